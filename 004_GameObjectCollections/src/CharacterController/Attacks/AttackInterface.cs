@@ -1,0 +1,8 @@
+namespace GameObjectCollections.Attacks
+{
+    public interface AttackInterface
+    {
+        int AttackPower { get; }
+        AttackTeams AttackTeam { get; }
+    }
+}

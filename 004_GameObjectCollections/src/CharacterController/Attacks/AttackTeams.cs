@@ -1,0 +1,9 @@
+namespace GameObjectCollections.Attacks
+{
+    public enum AttackTeams
+    {
+        None = 0,
+        GoodGuys = 1,
+        BadGuys = 2,
+    }
+}

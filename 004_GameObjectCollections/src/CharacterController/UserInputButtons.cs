@@ -1,0 +1,17 @@
+namespace GameObjectCollections.CharacterController
+{
+    public enum UserInputButtons
+    {
+        Jump = 0,
+        Attack,
+        ReverseAttack,
+        Grenade,
+        Hold,
+        Weapon_0,
+        Weapon_1,
+        Weapon_2,
+        Weapon_3,
+        Rage,
+        LockOn,
+    }
+}

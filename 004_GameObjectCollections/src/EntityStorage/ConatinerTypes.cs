@@ -1,0 +1,10 @@
+namespace GameObjects.EntityStorage
+{
+    public enum ConatinerTypes
+    {
+        Value,
+        Reference,
+        CollectionReference,
+        CollectionValue
+    }
+}

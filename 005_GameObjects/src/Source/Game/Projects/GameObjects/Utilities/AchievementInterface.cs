@@ -1,0 +1,11 @@
+namespace GameObjects
+{
+    public enum Achievements
+    {
+        Smile_You_Son_Of_A
+    }
+    public interface AchievementInterface
+    {
+        void AchievementReached(Achievements Achievement);
+    }
+}

@@ -1,0 +1,4 @@
+namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller
+{
+    public delegate void ForegroundAnimationTimeDelegateF();
+}
