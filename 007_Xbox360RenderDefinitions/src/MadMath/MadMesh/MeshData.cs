@@ -3,10 +3,6 @@ using Base3DWrappers;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using EvteLor.Definitions.MadMaterial;
-using EvteLor.Definitions.MadSkeleton;
-using EvteLor.Definitions.MadLocation;
-using EvteLor.Definitions.MadLOD;
-using XmlSerials;
 
 
 namespace EvteLor.Definitions.MadMesh

@@ -69,7 +69,7 @@ namespace EvteLor.Definitions.MadParticles
                 foreach (ParticleForce pf in ParentMachine.ParticleForces)
                 {
                     dir.SetAs_Subtract(pf.Position, Position);
-                    Vector3Class.LengthSq(dir, ref tempfloat);
+                    Vector3Class.LengthSq(dir, out tempfloat);
 
                     if (tempfloat < pf.ForceRadius * pf.ForceRadius)
                     {

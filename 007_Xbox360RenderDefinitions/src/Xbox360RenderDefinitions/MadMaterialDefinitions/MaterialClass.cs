@@ -1,7 +1,7 @@
 using System.IO;
 
 using Base3DWrappers;
-using EvteLor.Utilities;
+using Utilities;
 
 namespace EvteLor.Definitions.MadMaterial
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Base3DWrappers;
-using EvteLor.Utilities;
+using Utilities;
 
 namespace EvteLor.Definitions.MadMesh
 {

@@ -1,5 +1,5 @@
 using System.IO;
-using EvteLor.Utilities;
+using Utilities;
 
 namespace EvteLor.Definitions.MadMesh
 {

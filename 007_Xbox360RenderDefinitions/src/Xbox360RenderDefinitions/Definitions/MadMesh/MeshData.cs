@@ -185,13 +185,13 @@ namespace EvteLor.Definitions.MadMesh
                 Vector3Class vertexnormal = vertices[i].normal;
                 Vector3Class tangentpoint = tangent_vector_list[i];
                 float dotproduct = 0;
-                Vector3Class.Dot(vertexnormal, tangentpoint, ref dotproduct);
+                Vector3Class.Dot(vertexnormal, tangentpoint, out dotproduct);
                 Vector3Class.Multiply(vertexnormal, ref dotproduct, temp_normal);
                 Vector3Class.Subtract(tangentpoint, temp_normal, temp_normal);
                 temp_normal.Normalize();
                 vertices[i].tangent = new Vector4Class(temp_normal.X, temp_normal.Y, temp_normal.Z, 0);
                 Vector3Class.Cross(vertexnormal, tangentpoint, temp_normal);
-                Vector3Class.Dot(temp_normal, bitangent_vector_list[i], ref dotproduct);
+                Vector3Class.Dot(temp_normal, bitangent_vector_list[i], out dotproduct);
                 vertices[i].tangent.W = dotproduct < 0 ? -1 : 1;
 
             }

@@ -1,7 +1,6 @@
 using Base3DWrappers;
 using System.IO;
-using EvteLor.Utilities;
-using Base3DWrappers.CoreObjects;
+using Utilities;
 
 namespace EvteLor.Definitions.MadCamera
 {

@@ -1,4 +1,4 @@
-using EvteLor.Utilities;
+using Utilities;
 using System;
 
 namespace EvteLor.Definitions.MadExceptions

@@ -1,6 +1,6 @@
 using System.IO;
 using Base3DWrappers;
-using EvteLor.Utilities;
+using Utilities;
 
 namespace EvteLor.Definitions.MadLights
 {

@@ -65,5 +65,6 @@ namespace EvteLor.Definitions.MadMesh
         /// shader information is set, the renderer can be used as any other renderer.
         /// </summary>
         ScreenPlane,
+        none,
     }
 }

@@ -4,7 +4,7 @@ using EvteLor.Definitions.MadMesh;
 using EvteLor.Definitions.MadShaders;
 using Base3DWrappers;
 using EvteLor.Definitions.MadCamera;
-using EvteLor.Utilities;
+using Utilities;
 using EvteLor.Definitions;
 
 namespace EvteLor.Definitions.MadParticles
@@ -473,16 +473,16 @@ namespace EvteLor.Definitions.MadParticles
         static int Comparison(Particle p1, Particle p2)
         {
             float d1 = 0;
-            Vector3Class.DistanceSq(CompCamera.Position, p1.Position, ref d1);
+            Vector3Class.DistanceSq(CompCamera.Position, p1.Position, out d1);
             float d2 = 0;
-            Vector3Class.DistanceSq(CompCamera.Position, p2.Position, ref d2);
+            Vector3Class.DistanceSq(CompCamera.Position, p2.Position, out d2);
             return d2.CompareTo(d1);
         }
 
         private bool CameraHasMoved(CameraInterface Camera)
         {
             float dist = 0;
-            Vector3Class.DistanceSq(LastCameraPosition, Camera.Position, ref dist);
+            Vector3Class.DistanceSq(LastCameraPosition, Camera.Position, out dist);
             return dist > 0.01f;
         }
 

@@ -105,7 +105,7 @@ namespace Utilities
             GlobalTempValues.AnimateThread.TempVector3_1.Normalize();
             GlobalTempValues.AnimateThread.TempVector3_2.Normalize();
             float angle = 0;
-            Vector3Class.Dot(GlobalTempValues.AnimateThread.TempVector3_1, GlobalTempValues.AnimateThread.TempVector3_2, ref angle);
+            Vector3Class.Dot(GlobalTempValues.AnimateThread.TempVector3_1, GlobalTempValues.AnimateThread.TempVector3_2, out angle);
             angle = Math.Max(-1f, Math.Min(1f, angle));
             return FloatMath.Acos(angle);
         }
@@ -117,7 +117,7 @@ namespace Utilities
             GlobalTempValues.AnimateThread.TempVector3_1.Normalize();
             GlobalTempValues.AnimateThread.TempVector3_2.Normalize();
             float angle = 0;
-            Vector3Class.Dot(GlobalTempValues.AnimateThread.TempVector3_1, GlobalTempValues.AnimateThread.TempVector3_2, ref angle);
+            Vector3Class.Dot(GlobalTempValues.AnimateThread.TempVector3_1, GlobalTempValues.AnimateThread.TempVector3_2, out angle);
             angle = Math.Max(-1f, Math.Min(1f, angle));
             return FloatMath.Acos(angle);
         }
@@ -158,7 +158,7 @@ namespace Utilities
             GlobalTempValues.AnimateThread.TempVector3_1.SetValue(Constraint);
             GlobalTempValues.AnimateThread.TempVector3_1.Normalize();
             float Dot = 0;
-            Vector3Class.Dot(Vector, GlobalTempValues.AnimateThread.TempVector3_1, ref Dot);
+            Vector3Class.Dot(Vector, GlobalTempValues.AnimateThread.TempVector3_1, out Dot);
             Result.X = Dot * GlobalTempValues.AnimateThread.TempVector3_1.X;
             Result.Y = Dot * GlobalTempValues.AnimateThread.TempVector3_1.Y;
             Result.Z = Dot * GlobalTempValues.AnimateThread.TempVector3_1.Z;
@@ -180,7 +180,7 @@ namespace Utilities
             float YValBackup = GlobalTempValues.AnimateThread.TempVector3_2.Y;
             GlobalTempValues.AnimateThread.TempVector3_2.Y = 0;
             float Dot = 0;
-            Vector3Class.Dot(GlobalTempValues.AnimateThread.TempVector3_2, GlobalTempValues.AnimateThread.TempVector3_1, ref Dot);
+            Vector3Class.Dot(GlobalTempValues.AnimateThread.TempVector3_2, GlobalTempValues.AnimateThread.TempVector3_1, out Dot);
             Result.X = Dot * GlobalTempValues.AnimateThread.TempVector3_1.X;
             Result.Z = Dot * GlobalTempValues.AnimateThread.TempVector3_1.Z;
             Result.Y = YValBackup;

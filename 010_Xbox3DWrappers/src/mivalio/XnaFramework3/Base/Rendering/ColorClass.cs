@@ -1,4 +1,4 @@
-using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
 
 namespace Base3DWrappers
 {
@@ -25,7 +25,7 @@ namespace Base3DWrappers
 
         public ColorClass(byte R, byte G, byte B)
         {
-            BaseColor = new Color(R, G, B, 255);
+            BaseColor = new Color(R, G, B, (byte)255);
         }
 
         public byte A { get { return BaseColor.A; } }
@@ -78,7 +78,7 @@ namespace Base3DWrappers
 
         public void SetValue(byte R, byte G, byte B)
         {
-            BaseColor = new Color(R, G, B, 255);
+            BaseColor = new Color(R, G, B, (byte)255);
         }
         #endregion
 
