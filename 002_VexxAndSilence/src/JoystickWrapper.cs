@@ -125,20 +125,20 @@ namespace VexxAndSilence
             }
             switch (GameObjectCollections.GCUtilities.GlobalRumbleEnable[(int)this.ControllerIndex])
             {
-                case GameObjectCollections.GCUtilities.GlobalRumbleStates.NoLowPriority:
-                    if (VibroClass.Priority == VibroPriority.VeryLowPriority)
+                case GameObjectCollections.GCUtilities.GlobalRumbleStates.Some:
+                    if (VibroClass.Priority == VibroPriority.Low)
                     {
                         return;
                     }
                     break;
-                case GameObjectCollections.GCUtilities.GlobalRumbleStates.MediumAndHigh:
-                    if (VibroClass.Priority == VibroPriority.VeryLowPriority || VibroClass.Priority == VibroPriority.LowPriority)
+                case GameObjectCollections.GCUtilities.GlobalRumbleStates.Few:
+                    if (VibroClass.Priority == VibroPriority.Low || VibroClass.Priority == VibroPriority.Mid)
                     {
                         return;
                     }
                     break;
-                case GameObjectCollections.GCUtilities.GlobalRumbleStates.HighOnly:
-                    if (VibroClass.Priority != VibroPriority.HighPriority)
+                case GameObjectCollections.GCUtilities.GlobalRumbleStates.None:
+                    if (VibroClass.Priority != VibroPriority.Always)
                     {
                         return;
                     }

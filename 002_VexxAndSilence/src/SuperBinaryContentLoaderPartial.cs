@@ -64,7 +64,7 @@ namespace VexxAndSilence
         {
             LanguageTextureMap.Clear();
 
-            string Path1 = Path.Combine(ContentManagerStack[0].RootDirectory, "MadContent\\Textures\\Standard");
+            string Path1 = Path.Combine(ContentManagerStack[0].RootDirectory, "MadContent", "Textures", "Standard");
             string LanguageSubString = "_" + ISOlanguage.ToLower();
 
             foreach (string file in Directory.GetFiles(Path1))

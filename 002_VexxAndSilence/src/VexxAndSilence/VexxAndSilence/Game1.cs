@@ -209,7 +209,7 @@ namespace VexxAndSilence
             return Utilities.TimeProbe.GetTimeInSeconds();
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             if (GameException != null)
                 return;
@@ -277,15 +277,15 @@ namespace VexxAndSilence
                 case Buttons.Y:
                     return GameMainLoop.MadButtons.Y;
                 case Buttons.RightShoulder:
-                    return GameMainLoop.MadButtons.RightShoulder;
+                    return GameMainLoop.MadButtons.RShoulder;
                 case Buttons.RightTrigger:
-                    return GameMainLoop.MadButtons.RightTrigger;
+                    return GameMainLoop.MadButtons.RTrigger;
                 case Buttons.RightStick:
                     return GameMainLoop.MadButtons.Invalid;
                 case Buttons.LeftTrigger:
-                    return GameMainLoop.MadButtons.LeftTrigger;
+                    return GameMainLoop.MadButtons.LTrigger;
                 case Buttons.LeftShoulder:
-                    return GameMainLoop.MadButtons.LeftShoulder;
+                    return GameMainLoop.MadButtons.LShoulder;
                 case Buttons.LeftStick:
                     return GameMainLoop.MadButtons.Invalid;
                 case Buttons.Start:
@@ -832,7 +832,7 @@ namespace VexxAndSilence
                     tempV_2.SetValue(2f, 0.2f);
                     tempV_3.SetValue(0.1f, 0.13f);
 
-                    GameInstance.Scene.SetDisplayText(DebugNotification, "Bag_Bump", new GameObjects.EntityNameStruct("MojiFont"), tempV_1, tempV_2, tempV_3, TextGuid);
+                    GameInstance.Scene.SetDisplayText(DebugNotification, "Bag_Bump", new GameObjects.EntityNameStruct("MojiFont", null), tempV_1, tempV_2, tempV_3, TextGuid);
 
                     DebugNotification_Set = true;
                 }
@@ -861,7 +861,7 @@ namespace VexxAndSilence
 
                     string DebugString = string.Format("{0} {1}", ZombieCount, PhysicsPPS);
 
-                    GameInstance.Scene.SetDisplayText(DebugString, "Bag_Bump", new GameObjects.EntityNameStruct("MojiFont"), tempV_1, tempV_2, tempV_3, TextGuid);
+                    GameInstance.Scene.SetDisplayText(DebugString, "Bag_Bump", new GameObjects.EntityNameStruct("MojiFont", null), tempV_1, tempV_2, tempV_3, TextGuid);
                 }
             }
             else if (ViewStats)
@@ -925,7 +925,7 @@ namespace VexxAndSilence
                     tempV_2.SetValue(2f, 0.5f);
                     tempV_3.SetValue(0.1f, 0.13f);
 
-                    GameInstance.Scene.SetDisplayText(TimeProbeToString, "Bag_Bump", new GameObjects.EntityNameStruct("MojiFont"), tempV_1, tempV_2, tempV_3, TextGuid);
+                    GameInstance.Scene.SetDisplayText(TimeProbeToString, "Bag_Bump", new GameObjects.EntityNameStruct("MojiFont", null), tempV_1, tempV_2, tempV_3, TextGuid);
                 }
             }
             else
