@@ -29,7 +29,7 @@ namespace GameMainLoop
         Vector2Class Location = new Vector2Class(-1, 1);
         Vector2Class Size = new Vector2Class(2, 0.3f);
         Vector2Class LetterSize = new Vector2Class(0.1f, 0.13f);
-        EntityNameStruct Font = new EntityNameStruct("HollywoodFont");
+        EntityNameStruct Font = new EntityNameStruct("HollywoodFont", null);
 
         public override void Init(GameInstance GameInstance)
         {
@@ -41,12 +41,12 @@ namespace GameMainLoop
             HighScoresShader.LightingOn = false;
             HighScoresShader.MaterialStruct.Ambient.SetAs_White();
             HighScoresShader.MeshPrimitive = MadPrimitives.Sprite;
-            HighScoresShader.Pass = RenderController3D.QuadRenderPass_NoAlpha0;
+            HighScoresShader.Pass = EvteLor.Rendering.MadRenderer.QuadRenderPass_NoAlpha0;
             HighScoresShader.ZBuffer = ZBuffer.LessEqual;
             HighScoresShader.TextureName = "sp_MENU_HighScoresBG";
             HighScoresShader.Initialize(GameInstance.RenderController);
 
-            ScoreSound = new SoundWrapper(GameInstance, new EntityNameStruct("Hit_Metal_Heavy"));
+            ScoreSound = new SoundWrapper(GameInstance, new EntityNameStruct("Hit_Metal_Heavy", null));
         }
 
         public override void Begin()
@@ -187,8 +187,8 @@ namespace GameMainLoop
                 case MadButtons.B:
                 case MadButtons.X:
                 case MadButtons.Y:
-                case MadButtons.RTrigger:
-                case MadButtons.LTrigger:
+                case MadButtons.RightTrigger:
+                case MadButtons.LeftTrigger:
                     finished = true;
                     break;
             }

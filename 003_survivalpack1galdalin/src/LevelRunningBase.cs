@@ -7,12 +7,9 @@ using GameObjects.Camera;
 using GameObjectCollections.CharacterController;
 using GameObjectCollections.Level;
 using GameObjectCollections.PowerUp;
-using GameObjectCollections.Items.Pickup;
 using EvteLor.Definitions.MadMesh;
 using MadPhysicsDefinitions.Bodies;
 using MadPhysicsDefinitions;
-using GameObjectCollections.Effects;
-using GameObjectCollections.Particles.MadParticleSystem;
 using EvteLor.Definitions.MadShaders;
 using GameObjectCollections.Menu;
 using GameObjectCollections;
@@ -20,7 +17,7 @@ using Base3DWrappers;
 
 namespace GameMainLoop
 {
-    public abstract class LevelRunningBase : MainLoopComponent
+    public abstract partial class LevelRunningBase : MainLoopComponent
     {
         public enum Results
         {
@@ -50,7 +47,7 @@ namespace GameMainLoop
 
             Running_ButtonMap_Classic[(int)MadButtons.X] = UserInputButtons.Up;
             Running_ButtonMap_Classic[(int)MadButtons.Y] = UserInputButtons.Left;
-            Running_ButtonMap_Classic[(int)MadButtons.RShoulder] = UserInputButtons.R2;
+            Running_ButtonMap_Classic[(int)MadButtons.RightShoulder] = UserInputButtons.R2;
             Running_ButtonMap_Classic[(int)MadButtons.A] = UserInputButtons.Down;
             Running_ButtonMap_Classic[(int)MadButtons.B] = UserInputButtons.Right;
 
@@ -58,8 +55,8 @@ namespace GameMainLoop
             Running_ButtonMap_Classic[(int)MadButtons.DPadRight] = UserInputButtons.PadRight;
             Running_ButtonMap_Classic[(int)MadButtons.DPadDown] = UserInputButtons.PadDown;
             Running_ButtonMap_Classic[(int)MadButtons.DPadLeft] = UserInputButtons.PadLeft;
-            Running_ButtonMap_Classic[(int)MadButtons.RTrigger] = UserInputButtons.R1;
-            Running_ButtonMap_Classic[(int)MadButtons.LShoulder] = UserInputButtons.L2;
+            Running_ButtonMap_Classic[(int)MadButtons.RightTrigger] = UserInputButtons.R1;
+            Running_ButtonMap_Classic[(int)MadButtons.LeftShoulder] = UserInputButtons.L2;
 
             // Test
             Running_ButtonMap_Test = new UserInputButtons[15];
@@ -70,7 +67,7 @@ namespace GameMainLoop
 
             Running_ButtonMap_Test[(int)MadButtons.X] = UserInputButtons.Up;
             Running_ButtonMap_Test[(int)MadButtons.A] = UserInputButtons.Left;
-            Running_ButtonMap_Test[(int)MadButtons.LShoulder] = UserInputButtons.R2;
+            Running_ButtonMap_Test[(int)MadButtons.LeftShoulder] = UserInputButtons.R2;
             Running_ButtonMap_Test[(int)MadButtons.Y] = UserInputButtons.Down;
             Running_ButtonMap_Test[(int)MadButtons.B] = UserInputButtons.Right;
 
@@ -78,8 +75,8 @@ namespace GameMainLoop
             Running_ButtonMap_Test[(int)MadButtons.DPadRight] = UserInputButtons.PadRight;
             Running_ButtonMap_Test[(int)MadButtons.DPadDown] = UserInputButtons.PadDown;
             Running_ButtonMap_Test[(int)MadButtons.DPadLeft] = UserInputButtons.PadLeft;
-            Running_ButtonMap_Test[(int)MadButtons.RTrigger] = UserInputButtons.R1;
-            Running_ButtonMap_Test[(int)MadButtons.RShoulder] = UserInputButtons.L2;
+            Running_ButtonMap_Test[(int)MadButtons.RightTrigger] = UserInputButtons.R1;
+            Running_ButtonMap_Test[(int)MadButtons.RightShoulder] = UserInputButtons.L2;
 
             // HUD
             CHUD = new CHUD(GameInstance);
@@ -274,7 +271,7 @@ namespace GameMainLoop
 
         protected virtual void CharacterCollision(int PlayerIndex, GameObject GameObject)
         {
-            if (GameObject.TopLevelParent.ItemType == GameItemTypes.Collection && ((BaseCollection)GameObject.TopLevelParent).CollectionType == CollectionTypes.Pickups && ((GamePowerUp)GameObject.TopLevelParent).PowerUpType == GamePowerUp.PowerUpTypes.ExtraLife)
+            if (GameObject.TopLevelParent.ItemType == GameItemTypes.Collection && ((BaseCollection)GameObject.TopLevelParent).CollectionType == CollectionTypes.PowerUp && ((GamePowerUp)GameObject.TopLevelParent).PowerUpType == GamePowerUp.PowerUpTypes.OneUp)
             {
                 PlayerLives[PlayerIndex]++;
             }

@@ -1,4 +1,3 @@
-using EvteLor.InputDevices;
 
 namespace GameMainLoop
 {

@@ -10,7 +10,6 @@ using Base3DWrappers;
 using MadPhysicsDefinitions.Bodies;
 using MadPhysicsDefinitions;
 using EvteLor.Definitions.MadShaders;
-using GameObjectCollections.HUD;
 
 namespace GameMainLoop
 {
@@ -32,7 +31,7 @@ namespace GameMainLoop
         Vector2Class Location = new Vector2Class(-1, 1);
         Vector2Class Size = new Vector2Class(2, 0.3f);
         Vector2Class LetterSize = new Vector2Class(0.1f, 0.13f);
-        EntityNameStruct Font = new EntityNameStruct("HollywoodFont");
+        EntityNameStruct Font = new EntityNameStruct("HollywoodFont", null);
         InitializationInterface Initialization;
 
         List<Levels> CurrentUnlockedLevels;
@@ -43,8 +42,8 @@ namespace GameMainLoop
         public override void Init(GameInstance GameInstance)
         {
             base.Init(GameInstance);
-            LevelSelectionMenu = (GameMenu)BaseCollection.Create(GameInstance, new EntityNameStruct("SurvivalPack1LevelSelectionMenu", Path.Combine(CollectionTypes.SurvivalPack1LevelSelectionMenu.ToString(), "survivalpack1")), CollectionTypes.SurvivalPack1LevelSelectionMenu);
-            LevelSelectMusic = new SoundWrapper(GameInstance, new EntityNameStruct("Level_select_music"));
+            LevelSelectionMenu = (GameMenu)BaseCollection.Create(GameInstance, new EntityNameStruct("SurvivalPack1LevelSelectionMenu", Path.Combine(CollectionTypes.Menu.ToString(), "survivalpack1")), CollectionTypes.Menu);
+            LevelSelectMusic = new SoundWrapper(GameInstance, new EntityNameStruct("Level_select_music", null));
         }
 
         public override void Begin()

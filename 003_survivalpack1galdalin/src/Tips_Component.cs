@@ -36,7 +36,7 @@ namespace GameMainLoop
             TipsShader.LightingOn = false;
             TipsShader.MaterialStruct.Ambient.SetAs_White();
             TipsShader.MeshPrimitive = MadPrimitives.Sprite;
-            TipsShader.Pass = RenderController3D.QuadRenderPass_NoAlpha0;
+            TipsShader.Pass = EvteLor.Rendering.MadRenderer.QuadRenderPass_NoAlpha0;
             TipsShader.ZBuffer = ZBuffer.LessEqual;
             TipsShader.AlphaTest = 0.0f;
             TipsShader.Alpha = 1.0f;

@@ -5,19 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Base3DWrappers;
-using RenderDefinitions;
-using RenderWrappers.DrawableData;
-using RenderWrappers.RenderUtilities;
-using PhysicsDefinitions;
-using UtilitiesClasses;
 using GameObjects;
-using GameObjects.Debugging;
-using GameObjects.Utilities;
-using GameObjects.MapCoursePiece;
-using GameObjects.MapCoursePieceEntities;
 using GameObjectCollections;
 using GameObjectCollections.Level;
-using GameObjectCollections.MapCoursePieceEntities;
 using GameObjectCollections.CharacterController;
 
 #endregion
@@ -133,7 +123,7 @@ namespace GameMainLoop
             BonusModes.FliessOnly,
             BonusModes.InfectionOnly,
             BonusModes.TelekinesisOverload,
-            BonusModes.Pacifist,
+            BonusModes.Passifist,
             BonusModes.NoTelekinesis,
             BonusModes.BoostOnly,
             BonusModes.NoPower,
@@ -191,18 +181,18 @@ namespace GameMainLoop
 
                 #region Create SoundWrappers
 
-                MainMusic = new SoundWrapper(GameInstance, new EntityNameStruct("Main_theme"));
-                ZombieRoar = new SoundWrapper(GameInstance, new EntityNameStruct("laugh"));
-				PlayerJoinSound = new SoundWrapper(GameInstance, new EntityNameStruct("zombie_pain"));
-				BonusCountDownSound = new SoundWrapper(GameInstance, new EntityNameStruct("bonus_warning"));
+                MainMusic = new SoundWrapper(GameInstance, new EntityNameStruct("Main_theme", null));
+                ZombieRoar = new SoundWrapper(GameInstance, new EntityNameStruct("laugh", null));
+				PlayerJoinSound = new SoundWrapper(GameInstance, new EntityNameStruct("zombie_pain", null));
+				BonusCountDownSound = new SoundWrapper(GameInstance, new EntityNameStruct("bonus_warning", null));
 
-                ExtraLifeSound = new SoundWrapper(GameInstance, new EntityNameStruct("extralife"));
+                ExtraLifeSound = new SoundWrapper(GameInstance, new EntityNameStruct("extralife", null));
 
-                MainMusic_Intro = new SoundWrapper(GameInstance, new EntityNameStruct("Halloween_Intro"));
+                MainMusic_Intro = new SoundWrapper(GameInstance, new EntityNameStruct("Halloween_Intro", null));
                 MainMusic_Loops = new SoundWrapper[]
                 {
-                    new SoundWrapper(GameInstance, new EntityNameStruct("Halloween_Loop1")),
-                    new SoundWrapper(GameInstance, new EntityNameStruct("Halloween_Loop2"))
+                    new SoundWrapper(GameInstance, new EntityNameStruct("Halloween_Loop1", null)),
+                    new SoundWrapper(GameInstance, new EntityNameStruct("Halloween_Loop2", null))
                 };
 
                 #endregion
@@ -293,7 +283,7 @@ namespace GameMainLoop
             (
                 (DeathFreeTimer > 0)
                 &&
-                (BonusMode.Current == BonusModes.NoBonus)
+                (BonusMode.Current == BonusModes.None)
             )
             {
                 DeathFreeTimer -= SecondsElapsed;
@@ -1535,7 +1525,7 @@ namespace GameMainLoop
 
             #region Pasifiest Score
 
-            if (InBonus && (BonusMode.Current == BonusModes.Pacifist))
+            if (InBonus && (BonusMode.Current == BonusModes.Passifist))
             {
                 PassifistTimer += SecondElapsed;
 
@@ -1556,7 +1546,7 @@ namespace GameMainLoop
             {
                 if (InBonus)
                 {
-                    SetBonusMode(BonusModes.NoBonus);
+                    SetBonusMode(BonusModes.None);
                 }
                 else
                 {
@@ -1583,7 +1573,7 @@ namespace GameMainLoop
             {
                 DeathFreeTimer = 2;
 
-                if (Mode == BonusModes.NoBonus)
+                if (Mode == BonusModes.None)
                 {
                     GCUtilities.MiniReset(GameInstance, MainLoopComponent.Running_Players);
                 }
@@ -1598,7 +1588,7 @@ namespace GameMainLoop
                 MainLoopComponent.Running_Players[0].SetUpdateBonusMode(Mode);
                 MainLoopComponent.Running_Players[1].SetUpdateBonusMode(Mode);
 
-                if (Mode != BonusModes.NoBonus)
+                if (Mode != BonusModes.None)
                 {
                     UpdateBonus(Mode);
                 }
@@ -1627,10 +1617,10 @@ namespace GameMainLoop
         {
             SurvivalWaves.RawCurrentWaveIndex = 0;
 
-            BonusMode.Current = BonusModes.NoBonus;
+            BonusMode.Current = BonusModes.None;
 
-            MainLoopComponent.Running_Players[0].SetUpdateBonusMode(BonusModes.NoBonus);
-            MainLoopComponent.Running_Players[1].SetUpdateBonusMode(BonusModes.NoBonus);
+            MainLoopComponent.Running_Players[0].SetUpdateBonusMode(BonusModes.None);
+            MainLoopComponent.Running_Players[1].SetUpdateBonusMode(BonusModes.None);
 
             InBonus = false;
 

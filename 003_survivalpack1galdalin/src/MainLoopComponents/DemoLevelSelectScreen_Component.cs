@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
-using EvteLor.InputDevices;
 using EvteLor.Definitions.MadShaders;
 using EvteLor.Definitions.MadMesh;
-using EvteLor.Definitions.MadBase;
 using EvteLor;
 using Microsoft.Xna.Framework;
 using Base3DWrappers;
-using EvteLorGameModuleConstants;
 using GameObjects;
 using GameObjects.Entity;
 
@@ -123,7 +120,7 @@ namespace GameMainLoop
                     }
                 case MadButtons.Y:
                     {
-                        MainLoopComponent.Initialization.SendFriendMessage(ControllerIndex, this.FriendMessage);
+                        MainLoopComponent.Initialization.SendFriendMessage(ControllerIndex, FriendMessage);
                         break;
                     }
                 case MadButtons.X:

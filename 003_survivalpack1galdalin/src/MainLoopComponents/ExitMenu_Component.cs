@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using Base3DWrappers;
 using EvteLor;
-using EvteLor.Definitions.MadBase;
 using EvteLor.Definitions.MadMesh;
 using EvteLor.Definitions.MadShaders;
-using EvteLor.InputDevices;
-using EvteLorGameModuleConstants;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
 using Microsoft.Xna.Framework;
@@ -33,7 +30,7 @@ namespace GameMainLoop
         {
             base.Init(GameInstance);
 
-            ExitMenu = (GameMenu)GameObjectCollections.BaseCollection.Create(GameInstance, new EntityNameStruct("ExitMenu", System.IO.Path.Combine(GameObjectCollections.CollectionTypes.Game_Module_Collections.ToString(), "survivalpack1")), GameObjectCollections.CollectionTypes.Game_Module_Collections);
+            ExitMenu = (GameMenu)GameObjectCollections.BaseCollection.Create(GameInstance, new EntityNameStruct("ExitMenu", System.IO.Path.Combine(GameObjectCollections.CollectionTypes.Menu.ToString(), "survivalpack1")), GameObjectCollections.CollectionTypes.Menu);
         }
 
         public override void Dispose()

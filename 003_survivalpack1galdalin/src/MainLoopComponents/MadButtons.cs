@@ -8,13 +8,14 @@ namespace GameMainLoop
         B = 3,
         X = 4,
         Y = 5,
-        RShoulder = 6,
-        LShoulder = 7,
-        RTrigger = 8,
-        LTrigger = 9,
+        RightShoulder = 6,
+        LeftShoulder = 7,
+        RightTrigger = 8,
+        LeftTrigger = 9,
         DPadUp = 10,
         DPadDown = 11,
         DPadLeft = 12,
-        DPadRight = 13
+        DPadRight = 13,
+        Invalid = -1
     }
 }

@@ -49,13 +49,13 @@ namespace GameMainLoop
             
             CHUDShader = new ShaderInfo();
             CHUDShader.AlphaTest = 0.1f;
-            CHUDShader.CullMode = MadShaders.CullMode.None;
-            CHUDShader.Effect = MadShaders.StandardShaders.SpecialLightManager;
+            CHUDShader.CullMode = EvteLor.Definitions.MadShaders.CullMode.None;
+            CHUDShader.Effect = EvteLor.Definitions.MadShaders.StandardShaders.SpecialLightManager;
             CHUDShader.LightingOn = false;
-            CHUDShader.MaterialStruct = MadMaterial.MaterialClass.DefaultMaterial;
+            CHUDShader.MaterialStruct = EvteLor.Definitions.MadMaterial.MaterialClass.DefaultMaterial;
             CHUDShader.MaterialStruct.Ambient.SetAs_White();
-            CHUDShader.MeshPrimitive = MadMesh.MadPrimitives.ShaderTextureDrawPrimitive;
-            CHUDShader.ZBuffer = MadShaders.ZBuffer.ZOff;
+            CHUDShader.MeshPrimitive = EvteLor.Definitions.MadMesh.MadPrimitives.ShaderTextureDrawPrimitive;
+            CHUDShader.ZBuffer = EvteLor.Definitions.MadShaders.ZBuffer.ZOff;
             CHUDShader.Initialize(GameInstance.RenderController);
 
             PlayerBGTexture = GameInstance.RenderController.LoadStandardTexture("sp_score_dock", 1);

@@ -1,6 +1,5 @@
 using System.Resources;
 using Base3DWrappers;
-using GameInterfaces;
 using GameObjectCollections;
 using GameObjectCollections.CharacterController.Silence;
 using GameObjectCollections.Menu;
@@ -37,7 +36,7 @@ namespace GameMainLoop
         {
             base.Init(GameInstance);
 
-            DeathMenu = (GameMenu)BaseCollection.Create(GameInstance, new EntityNameStruct("DeathMenu", System.IO.Path.Combine(CollectionTypes.GameMenus.ToString(), "survivalpack1")), CollectionTypes.GameMenus);
+            DeathMenu = (GameMenu)BaseCollection.Create(GameInstance, new EntityNameStruct("DeathMenu", System.IO.Path.Combine(CollectionTypes.Menu.ToString(), "survivalpack1")), CollectionTypes.Menu);
             FinalDeathSound = new SoundWrapper(GameInstance, new EntityNameStruct("final_death_sound", (string)null));
 
             PreMenuShader = new ShaderInfo();

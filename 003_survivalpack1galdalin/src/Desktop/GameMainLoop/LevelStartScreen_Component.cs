@@ -1,6 +1,5 @@
 using System;
 using Base3DWrappers;
-using GameInterfaces;
 using GameObjects;
 using EvteLor.Definitions;
 using EvteLor.Definitions.MadMesh;

@@ -32,7 +32,7 @@ public class StartMenu_Component:MainLoopComponent
 	{
 		base.Init(GameInstance);
 
-		StartMenu = (GameObjectCollections.Menu.GameMenu)GameObjectCollections.BaseCollection.Create(GameInstance, new GameObjects.EntityNameStruct("survivalpackstartmenu", System.IO.Path.Combine(GameObjectCollections.CollectionTypes.GameMenus.ToString(), "survivalpack1")), GameObjectCollections.CollectionTypes.GameMenus);
+		StartMenu = (GameObjectCollections.Menu.GameMenu)GameObjectCollections.BaseCollection.Create(GameInstance, new GameObjects.EntityNameStruct("survivalpackstartmenu", System.IO.Path.Combine(GameObjectCollections.CollectionTypes.Menu.ToString(), "survivalpack1")), GameObjectCollections.CollectionTypes.Menu);
 	}
 
 	public override void Begin()
@@ -165,10 +165,10 @@ public class StartMenu_Component:MainLoopComponent
 			break;
 
 		case MadButtons.Back:
-		case MadButtons.RShoulder:
-		case MadButtons.LShoulder:
-		case MadButtons.RTrigger:
-		case MadButtons.LTrigger:break;
+		case MadButtons.RightShoulder:
+		case MadButtons.LeftShoulder:
+		case MadButtons.RightTrigger:
+		case MadButtons.LeftTrigger:break;
 
 		}
 	}

@@ -2,27 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using GameObjectCollections;
-using GameObjectCollections.GUD;
 using GameObjectCollections.Level;
 using GameObjectCollections.Menu;
-using GameSandBox;
-using MadHelpers;
 using EvteLor.Definitions;
 using EvteLor.Definitions.MadShaders;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
-using MadPhysicsDefinitions.Collidables;
-using MadPhysicsDefinitions.Constraints;
 using GameObjects;
 using GameObjects.Camera;
-using GameObjects.CannonData;
-using GameObjects.Emitter;
 using GameObjects.Entity;
-using GameObjects.GUD;
-using GameObjects.Particle;
-using GameObjects.Player;
-using GameObjects.Scene;
-using GameObjects.Zone;
 using Base3DWrappers;
 
 namespace GameMainLoop
@@ -93,16 +81,16 @@ namespace GameMainLoop
 
             switch (GCUtilities.GlobalRumbleEnable[ControllerIndex])
             {
-                case GCUtilities.GlobalRumbleStates.RumbleOn_FullPower:
+                case GCUtilities.GlobalRumbleStates.All:
                     cursorItem ="VibrateAll";
                     break;
-                case GCUtilities.GlobalRumbleStates.RumbleOn_HalfPower:
+                case GCUtilities.GlobalRumbleStates.Some:
                     cursorItem = "VibrateSome";
                     break;
-                case GCUtilities.GlobalRumbleStates.RumbleOn_ReducedPower:
+                case GCUtilities.GlobalRumbleStates.Few:
                     cursorItem = "VibrateFew";
                     break;
-                case GCUtilities.GlobalRumbleStates.RumbleOff:
+                case GCUtilities.GlobalRumbleStates.None:
                     cursorItem = "VibrateNone";
                     break;
                 default: 
@@ -210,19 +198,19 @@ namespace GameMainLoop
                             MenuSoundSet();
                             break;
                         case "VibrateAll":
-                            GCUtilities.GlobalRumbleEnable[ControllerIndex] = GCUtilities.GlobalRumbleStates.RumbleOn_HalfPower;
+                            GCUtilities.GlobalRumbleEnable[ControllerIndex] = GCUtilities.GlobalRumbleStates.Some;
                             MenuRumbleSet(ControllerIndex);
                             break;
                         case "VibrateSome":
-                            GCUtilities.GlobalRumbleEnable[ControllerIndex] = GCUtilities.GlobalRumbleStates.RumbleOn_ReducedPower;
+                            GCUtilities.GlobalRumbleEnable[ControllerIndex] = GCUtilities.GlobalRumbleStates.Few;
                             MenuRumbleSet(ControllerIndex);
                             break;
                         case "VibrateFew":
-                            GCUtilities.GlobalRumbleEnable[ControllerIndex] = GCUtilities.GlobalRumbleStates.RumbleOff;
+                            GCUtilities.GlobalRumbleEnable[ControllerIndex] = GCUtilities.GlobalRumbleStates.None;
                             MenuRumbleSet(ControllerIndex);
                             break;
                         case "VibrateNone":
-                            GCUtilities.GlobalRumbleEnable[ControllerIndex] = GCUtilities.GlobalRumbleStates.RumbleOn_FullPower;
+                            GCUtilities.GlobalRumbleEnable[ControllerIndex] = GCUtilities.GlobalRumbleStates.All;
                             MenuRumbleSet(ControllerIndex);
                             break;
                         case "AlertFriend":

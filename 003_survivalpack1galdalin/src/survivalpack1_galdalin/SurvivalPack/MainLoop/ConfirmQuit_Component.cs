@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using EvteLor.Definitions.MadShaders;
 using MadPhysicsDefinitions.Bodies;
 using Base3DWrappers;
-using EvteLor.Definitions.MadRenderInterfaces;
 using GameObjects;
-using EvteLor.Definitions.MadGraph;
-using EvteLor.Definitions.MadMaterialStructs;
 
 namespace GameMainLoop
 {
@@ -42,8 +39,8 @@ namespace GameMainLoop
             ConfirmQuitShader.ZBuffer = ZBuffer.Read;
 
             ConfirmQuitShader.Initialize(GameInstance.RenderController);
-            YesTexture = GameInstance.RenderController.LoadStandardTexture("MENU_Confirm_quit_YES");
-            NoTexture = GameInstance.RenderController.LoadStandardTexture("MENU_Confirm_quit_NO");
+            YesTexture = GameInstance.RenderController.LoadStandardTexture("MENU_Confirm_quit_YES", 0);
+            NoTexture = GameInstance.RenderController.LoadStandardTexture("MENU_Confirm_quit_NO", 0);
         }
 
         public override void Begin()
@@ -101,13 +98,13 @@ namespace GameMainLoop
                 if (Sum > AnaloguStickMin)
                 {
                     ConfirmQuitShader.TextureID = NoTexture;
-                    AnaloguStickTimer = AnaloguStickMax;
+                    AnaloguStickTimer = AnalogueStickSampleInterval;
                     AnalogueActive = true;
                 }
                 else if (Sum < -AnaloguStickMin)
                 {
                     ConfirmQuitShader.TextureID = YesTexture;
-                    AnaloguStickTimer = AnaloguStickMax;
+                    AnaloguStickTimer = AnalogueStickSampleInterval;
                     AnalogueActive = true;
                 }
             }            

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using MadPhysicsDefinitions.Bodies;
-using EvteLor.Definitions.MadRenderInterfaces;
 using EvteLor.Definitions.MadShaders;
 using GameObjects;
 using Base3DWrappers;
-using EvteLor.Definitions.MadGraph;
-using EvteLor.Definitions.MadMaterialStructs;
 using GameObjectCollections;
 
 namespace GameMainLoop

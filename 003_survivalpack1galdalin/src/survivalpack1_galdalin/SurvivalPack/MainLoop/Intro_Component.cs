@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using GameObjects;
 using EvteLor.Definitions.MadShaders;
-using EvteLor.Definitions.MadRenderInterfaces;
 using Base3DWrappers;
-using EvteLor.Definitions.MadGraph;
 using MadPhysicsDefinitions.Bodies;
 using MadPhysicsDefinitions;
-using EvteLor.Definitions.MadMaterialStructs;
-using GameObjectCollections.LevelControllers;
 using GameObjectCollections.CharacterController.Silence;
 using System.Threading;
 

@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using EvteLor.Definitions.MadShaders;
 using GameObjects;
 using Base3DWrappers;
-using EvteLor.Definitions.MadRenderInterfaces;
-using EvteLor.Definitions.MadMaterialStructs;
 using MadPhysicsDefinitions.Bodies;
 using MadPhysicsDefinitions;
-using EvteLor.Definitions.MadGraph;
 
 namespace GameMainLoop
 {
@@ -37,11 +34,11 @@ namespace GameMainLoop
         {
             base.Init(GameInstance);
 
-            BGMusic = new SoundWrapper(GameInstance, new EntityNameStruct("silent_massage_music"));
+            BGMusic = new SoundWrapper(GameInstance, new EntityNameStruct("silent_massage_music", null));
             Vibratos = new Vibrato[VibratosCount];
             int i = 0;
             Vibratos[i] = new Vibrato();
-            Vibratos[i].Sound = new SoundWrapper(GameInstance, new EntityNameStruct("Silence_Laugh_5"));
+            Vibratos[i].Sound = new SoundWrapper(GameInstance, new EntityNameStruct("Silence_Laugh_5", null));
             Vibratos[i].Vibro = new VibroClass();
             Vibratos[i].Vibro.Duration = 1.5f;
             Vibratos[i].Vibro.High = 1f;
@@ -50,7 +47,7 @@ namespace GameMainLoop
 
             i = 1;
             Vibratos[i] = new Vibrato();
-            Vibratos[i].Sound = new SoundWrapper(GameInstance, new EntityNameStruct("Silence_Laugh_6"));
+            Vibratos[i].Sound = new SoundWrapper(GameInstance, new EntityNameStruct("Silence_Laugh_6", null));
             Vibratos[i].Vibro = new VibroClass();
             Vibratos[i].Vibro.Duration = 2.5f;
             Vibratos[i].Vibro.High = 0;
@@ -59,7 +56,7 @@ namespace GameMainLoop
 
             i = 2;
             Vibratos[i] = new Vibrato();
-            Vibratos[i].Sound = new SoundWrapper(GameInstance, new EntityNameStruct("Silence_Laugh_7"));
+            Vibratos[i].Sound = new SoundWrapper(GameInstance, new EntityNameStruct("Silence_Laugh_7", null));
             Vibratos[i].Vibro = new VibroClass();
             Vibratos[i].Vibro.Duration = 2f;
             Vibratos[i].Vibro.High = 1f;
@@ -80,9 +77,9 @@ namespace GameMainLoop
             SilentMassageShader.AlphaTest = 0;
             SilentMassageShader.Alpha = 1;
             SilentMassageShader.Initialize(GameInstance.RenderController);
-            Textures[0] = GameInstance.RenderController.LoadStandardTexture("sp_massage");
-            Textures[1] = GameInstance.RenderController.LoadStandardTexture("sp_massage_med");
-            Textures[2] = GameInstance.RenderController.LoadStandardTexture("sp_massage_high");
+            Textures[0] = GameInstance.RenderController.LoadStandardTexture("sp_massage", 0);
+            Textures[1] = GameInstance.RenderController.LoadStandardTexture("sp_massage_med", 0);
+            Textures[2] = GameInstance.RenderController.LoadStandardTexture("sp_massage_high", 0);
             SilentMassageShader.TextureID = Textures[0];
             finished = false;
             BGMusic.Play(true);

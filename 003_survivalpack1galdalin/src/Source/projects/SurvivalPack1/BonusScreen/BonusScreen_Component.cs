@@ -7,21 +7,7 @@ using MadPhysicsDefinitions.Bodies;
 using MadPhysicsDefinitions;
 using System.IO;
 using GameObjects;
-using GameObjectCollections.Physics;
-using GameObjectCollections.Physics.Views;
 using GameObjectCollections;
-using MadMesh.Texture.TextureLoader;
-using MadMesh.Collada.ColladaModels;
-using MadMesh.Collada.ColladaModels.Scenes;
-using MadMesh.Collada.ColladaModels.Scenes.Nodes;
-using MadMesh.Collada.ColladaIntermediates;
-using MadMesh.Collada.ColladaIntermediates.Nodes;
-using MadMesh.Collada;
-using MadLevelManager;
-using GameObjects.FlowControl;
-using GameObjects.Level;
-using EvteLor.Corners2D;
-using GameObjects.Display;
 
 namespace GameMainLoop
 {
@@ -64,7 +50,7 @@ namespace GameMainLoop
 				if( Mode.ToString() == (tI+1).ToString() )	{	break;	}
 
 				String		TextureName	=	"BonusMode_"+ Mode.ToString();
-				this.BonusTextureIDs.Add( GameInstance.RenderController.LoadStandardTexture(ref TextureName, (int)MadTextureLoader.TextureConstants.NoPowerOf2	) );
+				this.BonusTextureIDs.Add( GameInstance.RenderController.LoadStandardTexture(ref TextureName, 1) );
 
 			}
 

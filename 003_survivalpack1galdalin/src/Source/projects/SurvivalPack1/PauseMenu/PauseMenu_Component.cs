@@ -4,34 +4,12 @@ using Base3DWrappers;
 using GameObjectCollections;
 using GameObjectCollections.Menu;
 using GameObjects;
-using GameObjects.Display;
 using GameObjects.Entity;
-using GameObjects.FlowControl;
-using GameObjects.Level;
-using GameObjects.Particle;
-using GameObjects.SceneUpdates;
-using GameObjects.SpacePartitions;
-using GPlatformBase._3DWrappers;
-using MadBegin.Genres;
-using MadComponents.PhysicsComponents;
-using EvteLor.Corners2D;
 using EvteLor.Definitions.MadShaders;
 using EvteLor.Definitions.MadMesh;
-using MadMesh.Collada;
-using MadMesh.Collada.ColladaIntermediates;
-using MadMesh.Collada.ColladaIntermediates.Nodes;
-using MadMesh.Collada.ColladaModels;
-using MadMesh.Collada.ColladaModels.Scenes;
-using MadMesh.Collada.ColladaModels.Scenes.Nodes;
-using MadMesh.Texture.TextureLoader;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
-using MadPhysicsDefinitions.Controllers;
-using GameObjectCollections.Display;
-using GameObjectCollections.Particle;
-using GameObjectCollections.SpacePartitions;
 using GameObjectCollections.Level;
-using GameObjectCollections.Entity;
 
 namespace GameMainLoop
 {
@@ -74,8 +52,8 @@ namespace GameMainLoop
 			this.PauseShader.Initialize(GameInstance.RenderController);
 
 
-			this.PauseTextures[0]	=	GameInstance.RenderController.LoadStandardTexture("sp_player1pause", (int)MadTextureLoader.TextureConstants.NoPowerOf2	);
-			this.PauseTextures[1]	=	GameInstance.RenderController.LoadStandardTexture("sp_player2pause", (int)MadTextureLoader.TextureConstants.NoPowerOf2	);
+			this.PauseTextures[0]	=	GameInstance.RenderController.LoadStandardTexture("sp_player1pause", 1);
+			this.PauseTextures[1]	=	GameInstance.RenderController.LoadStandardTexture("sp_player2pause", 1);
 
 		}
 
