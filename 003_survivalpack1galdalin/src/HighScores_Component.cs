@@ -187,8 +187,8 @@ namespace GameMainLoop
                 case MadButtons.B:
                 case MadButtons.X:
                 case MadButtons.Y:
-                case MadButtons.RightTrigger:
-                case MadButtons.LeftTrigger:
+                case MadButtons.RTrigger:
+                case MadButtons.LTrigger:
                     finished = true;
                     break;
             }

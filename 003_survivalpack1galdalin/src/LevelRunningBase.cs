@@ -47,7 +47,7 @@ namespace GameMainLoop
 
             Running_ButtonMap_Classic[(int)MadButtons.X] = UserInputButtons.Up;
             Running_ButtonMap_Classic[(int)MadButtons.Y] = UserInputButtons.Left;
-            Running_ButtonMap_Classic[(int)MadButtons.RightShoulder] = UserInputButtons.R2;
+            Running_ButtonMap_Classic[(int)MadButtons.RShoulder] = UserInputButtons.R2;
             Running_ButtonMap_Classic[(int)MadButtons.A] = UserInputButtons.Down;
             Running_ButtonMap_Classic[(int)MadButtons.B] = UserInputButtons.Right;
 
@@ -55,8 +55,8 @@ namespace GameMainLoop
             Running_ButtonMap_Classic[(int)MadButtons.DPadRight] = UserInputButtons.PadRight;
             Running_ButtonMap_Classic[(int)MadButtons.DPadDown] = UserInputButtons.PadDown;
             Running_ButtonMap_Classic[(int)MadButtons.DPadLeft] = UserInputButtons.PadLeft;
-            Running_ButtonMap_Classic[(int)MadButtons.RightTrigger] = UserInputButtons.R1;
-            Running_ButtonMap_Classic[(int)MadButtons.LeftShoulder] = UserInputButtons.L2;
+            Running_ButtonMap_Classic[(int)MadButtons.RTrigger] = UserInputButtons.R1;
+            Running_ButtonMap_Classic[(int)MadButtons.LShoulder] = UserInputButtons.L2;
 
             // Test
             Running_ButtonMap_Test = new UserInputButtons[15];
@@ -67,7 +67,7 @@ namespace GameMainLoop
 
             Running_ButtonMap_Test[(int)MadButtons.X] = UserInputButtons.Up;
             Running_ButtonMap_Test[(int)MadButtons.A] = UserInputButtons.Left;
-            Running_ButtonMap_Test[(int)MadButtons.LeftShoulder] = UserInputButtons.R2;
+            Running_ButtonMap_Test[(int)MadButtons.LShoulder] = UserInputButtons.R2;
             Running_ButtonMap_Test[(int)MadButtons.Y] = UserInputButtons.Down;
             Running_ButtonMap_Test[(int)MadButtons.B] = UserInputButtons.Right;
 
@@ -75,8 +75,8 @@ namespace GameMainLoop
             Running_ButtonMap_Test[(int)MadButtons.DPadRight] = UserInputButtons.PadRight;
             Running_ButtonMap_Test[(int)MadButtons.DPadDown] = UserInputButtons.PadDown;
             Running_ButtonMap_Test[(int)MadButtons.DPadLeft] = UserInputButtons.PadLeft;
-            Running_ButtonMap_Test[(int)MadButtons.RightTrigger] = UserInputButtons.R1;
-            Running_ButtonMap_Test[(int)MadButtons.RightShoulder] = UserInputButtons.L2;
+            Running_ButtonMap_Test[(int)MadButtons.RTrigger] = UserInputButtons.R1;
+            Running_ButtonMap_Test[(int)MadButtons.RShoulder] = UserInputButtons.L2;
 
             // HUD
             CHUD = new CHUD(GameInstance);

@@ -165,10 +165,10 @@ public class StartMenu_Component:MainLoopComponent
 			break;
 
 		case MadButtons.Back:
-		case MadButtons.RightShoulder:
-		case MadButtons.LeftShoulder:
-		case MadButtons.RightTrigger:
-		case MadButtons.LeftTrigger:break;
+		case MadButtons.RShoulder:
+		case MadButtons.LShoulder:
+		case MadButtons.RTrigger:
+		case MadButtons.LTrigger:break;
 
 		}
 	}
