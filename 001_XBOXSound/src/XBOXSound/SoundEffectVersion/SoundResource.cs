@@ -74,7 +74,8 @@ namespace VelvoDor.SoundEffectVersion
 
 			if ( SoundEffectInstance == null )
 			{
-				throw new NotImplementedException();
+				SoundEffectInstance = SoundEffectWrapper.SoundEffect.CreateInstance();
+				SoundEffectInstance.IsLooped = Looping;
 			}
 			if ( SoundEffectInstance.State == SoundState.Paused )
 			{
