@@ -25,6 +25,7 @@ namespace Base3DWrappers
 
         public static bool operator ==(PointClass left, PointClass right)
         {
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null)) return ReferenceEquals(left, right);
             return (((left.X == right.X) && (left.Y == right.Y)));
         }
 

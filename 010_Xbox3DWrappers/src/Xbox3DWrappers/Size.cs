@@ -21,6 +21,7 @@ namespace Base3DWrappers
 
         public static bool operator ==(SizeClass left, SizeClass right)
         {
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null)) return ReferenceEquals(left, right);
             return (((left.Width == right.Width) && (left.Height == right.Height)));
         }
 

@@ -239,12 +239,13 @@ namespace Base3DWrappers
 
         public static bool operator ==(Vector3Class VectorA, Vector3Class VectorB)
         {
+            if (ReferenceEquals(VectorA, null) || ReferenceEquals(VectorB, null)) return ReferenceEquals(VectorA, VectorB);
             return VectorA.BaseVector == VectorB.BaseVector;
         }
 
         public static bool operator !=(Vector3Class VectorA, Vector3Class VectorB)
         {
-            return VectorA.BaseVector != VectorB.BaseVector;
+            return !(VectorA == VectorB);
         }
 
         public static void TransformCoordinate(Vector3Class Vector, MatrixClass Matrix, Vector3Class Result)

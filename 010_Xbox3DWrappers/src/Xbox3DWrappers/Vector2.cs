@@ -41,12 +41,13 @@ namespace Base3DWrappers
 
         public static bool operator ==(Vector2Class value1, Vector2Class value2)
         {
+            if (ReferenceEquals(value1, null) || ReferenceEquals(value2, null)) return ReferenceEquals(value1, value2);
             return value1.BaseVector == value2.BaseVector;
         }
 
         public static bool operator !=(Vector2Class value1, Vector2Class value2)
         {
-            return value1.BaseVector != value2.BaseVector;
+            return !(value1 == value2);
         }
 
         public void SetValue(Vector2Class Vector)

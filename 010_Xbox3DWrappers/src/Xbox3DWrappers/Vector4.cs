@@ -50,12 +50,13 @@ namespace Base3DWrappers
 
         public static bool operator ==(Vector4Class VectorA, Vector4Class VectorB)
         {
+            if (ReferenceEquals(VectorA, null) || ReferenceEquals(VectorB, null)) return ReferenceEquals(VectorA, VectorB);
             return VectorA.BaseVector == VectorB.BaseVector;
         }
 
         public static bool operator !=(Vector4Class VectorA, Vector4Class VectorB)
         {
-            return VectorA.BaseVector != VectorB.BaseVector;
+            return !(VectorA == VectorB);
         }
 
 

@@ -37,8 +37,9 @@ namespace EvteLor.Definitions.MadMesh
 
             meshes.AddRange(ExtractMeshes(current_frame.sibling, current_transform));
 
-            MatrixClass.Multiply(current_frame.transform, current_transform, current_transform);
-            meshes.AddRange(ExtractMeshes(current_frame.first_child, current_transform));
+            MatrixClass child_transform = MatrixClass.Create();
+            MatrixClass.Multiply(current_frame.transform, current_transform, child_transform);
+            meshes.AddRange(ExtractMeshes(current_frame.first_child, child_transform));
             return meshes;
         }
     }

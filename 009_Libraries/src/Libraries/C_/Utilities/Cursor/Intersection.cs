@@ -10,7 +10,7 @@ namespace Utilities
         {
             if (IsBoxed(x, y, p0, p1, p2)
                 && IsWedged(x, y, p0, p1, p2)
-                && IsWedged(x, y, p1, p0, p2)
+                && IsWedged(x, y, p1, p2, p0)
                 && IsWedged(x, y, p2, p0, p1))
                 return true;
             return false;

@@ -338,12 +338,13 @@ namespace Base3DWrappers
 
         public static bool operator ==(MatrixClass value1, MatrixClass value2)
         {
+            if (ReferenceEquals(value1, null) || ReferenceEquals(value2, null)) return ReferenceEquals(value1, value2);
             return (value1.BaseMatrix == value2.BaseMatrix);
         }
 
         public static bool operator !=(MatrixClass value1, MatrixClass value2)
         {
-            return (value1.BaseMatrix != value2.BaseMatrix);
+            return !(value1 == value2);
         }
 
         #endregion

@@ -44,11 +44,12 @@ namespace Base3DWrappers
 
         public static bool operator !=(ColorClass left, ColorClass right)
         {
-            return left.BaseColor != right.BaseColor;
+            return !(left == right);
         }
 
         public static bool operator ==(ColorClass left, ColorClass right)
         {
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null)) return ReferenceEquals(left, right);
             return left.BaseColor == right.BaseColor;
         }
 
