@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.ArticulatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using Base3DWrappers;

@@ -1,7 +1,6 @@
 using System.IO;
 using GameObjects;
 using GameObjects.Entity;
-using EvteLor.Visual.Mesh.Actor;
 using Base3DWrappers;
 
 namespace GameObjects

@@ -10,7 +10,6 @@ using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Volumes.Infomation;
 using MadPhysicsDefinitions.Bodies;
 using Base3DWrappers;
-using Base3DWrappers.Volumes;
 
 
 namespace GameObjectCollections.Level

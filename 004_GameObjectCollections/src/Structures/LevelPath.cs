@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
-using GameObjects.Entity.GameObject.StateMachine.PathStateMachine;
 using System.IO;
 using GameObjects;
 using Utilities;

@@ -4,25 +4,17 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using GameObjects;
 using GameObjects.Entity;
-using GameObjects.EventTimer;
+using static GameObjects.EventTimer;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
 using Utilities;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Mesh;
-using Utilities.GeneralMath;
-using Utilities.Conversions;
-using GameObjects.Level.LevelData;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
-using Utilities.QuickBody;
 using MadPhysicsDefinitions.Bodies;
 using MadPhysicsDefinitions;
 using Base3DWrappers;
 using GameObjectCollections.Gun;
-using Utilities.Sounds;
-using Utilities.Generic;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjectCollections.Attacks;
-using GameObjectCollections.Constraints;
 
 
 namespace GameObjectCollections.CharacterController.BotBoss

@@ -3,7 +3,6 @@ using System.Linq;
 using System.IO;
 using Base3DWrappers;
 using GameObjects;
-using GameObjectCollections.Level.Areas;
 
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;

@@ -4,7 +4,7 @@ using GameObjects;
 
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
-using GameObjects.EventTimer;
+using static GameObjects.EventTimer;
 
 namespace GameObjectCollections.CutScene.CutSceneCommands
 {

@@ -3,7 +3,6 @@ using System.IO;
 using Base3DWrappers;
 
 using GameObjects;
-using GameObjects.EventTimer;
 
 using GameObjectCollections.Level;
 

@@ -9,7 +9,6 @@ using GameObjects;
 
 using Utilities;
 using EvteLor.Definitions;
-using GameObjectCollections.Drawable.Flash;
 
 namespace GameObjectCollections.Menu
 {

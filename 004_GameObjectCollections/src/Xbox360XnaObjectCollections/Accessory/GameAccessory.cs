@@ -1,15 +1,11 @@
 using System;
 using GameObjects;
 using GameObjects.Entity;
-using GameObjects.Entity.Empty;
 using GameObjects.Entity.PhysicsEntity;
-using GameObjects.Entity.PhysicsEntity.Audio;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.FurryBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
-using GameObjects.Scene.Portal;
 
 using MadPhysicsDefinitions.Bodies;
 using MadPhysicsDefinitions.RigidType;

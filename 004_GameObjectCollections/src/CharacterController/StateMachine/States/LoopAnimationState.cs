@@ -1,19 +1,13 @@
 using System;
 using System.IO;
-using Base3DWrappers.Enum;
 using Base3DWrappers;
 using GameObjects;
-using GameObjects.GameDataInfo;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller.ControllerSync;
-using GameObjects.EventTimer;
-using GameObjects.GraphicsPrimitives;
-using GameObjects.GraphicsTypes;
 using Utilities;
 
 namespace GameObjectCollections.CharacterController.StateMachine.States

@@ -4,7 +4,6 @@ using Base3DWrappers;
 using GameObjectCollections.PowerUp;
 using GameObjects;
 using GameObjects.Entity;
-using MadCollisionDefinitions;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
 using Utilities;

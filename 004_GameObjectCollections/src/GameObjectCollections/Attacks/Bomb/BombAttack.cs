@@ -8,15 +8,12 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.SplatterEntity;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
-using Base3DWrappers.MatrixExtentions;
 using Base3DWrappers;
-using MadMeshUtilities.MadModelUtilities;
 using Utilities;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Primitives;
 using MadPhysicsDefinitions.Bodies;
 using EvteLor.Definitions.MadMesh;
-using EvteLor.Definitions.MadSerialization;
 using GameObjectCollections.Level;
 
 namespace GameObjectCollections.Attacks.Bomb

@@ -4,10 +4,8 @@ namespace GameObjectCollections.CharacterController.StateMachine
   using GameObjectCollections;
   using GameObjects;
   using GameObjects.Entity;
-  using GameObjects.Entity.PhysicsEntity.CharacterController;
   using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
   using GameObjectCollections.CharacterController.StateMachine.States;
-  using EvteLor.UserControl.Controller;
   using System;
   using System.Collections.Generic;
   using System.IO;

@@ -3,7 +3,7 @@ using System.IO;
 using GameObjects;
 using Base3DWrappers;
 using Utilities;
-using GameObjects.EventTimer;
+using static GameObjects.EventTimer;
 
 namespace GameObjectCollections.CutScene.CutSceneCommands
 {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using GameObjects;
 using GameObjects.Entity;
-using GameObjects.Scene;
-using GameObjects.Entity.PhysicsEntity.Visible.Body.AnimatedBody.Controller;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BridaRelRollingGame;
 using GameObjects.Entity;
 using System.IO;
 using Base3DWrappers;

@@ -3,7 +3,6 @@ using Base3DWrappers;
 using GameObjectCollections.CharacterController.Silence;
 using GameObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
-using GameObjects.Scene.Portal;
 using MadPhysicsDefinitions.Bodies;
 using MadPhysicsDefinitions.Faces;
 using MadPhysicsDefinitions.RigidType;

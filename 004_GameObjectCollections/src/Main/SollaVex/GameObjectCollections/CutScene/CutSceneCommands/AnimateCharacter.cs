@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using GameObjects;
-using GameObjects.Entity.PhysicsEntity.Visible.Body.AnimatedBody.Controller;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
 
