@@ -354,7 +354,7 @@ namespace GameObjectCollections.Attacks.Projectile
 
             tempV.SetAs_Cross(tempV, XZPathTangent);
 
-            Base3DWrappers.Vector3Class.Dot(tempV, Direction, ref temp);
+            Base3DWrappers.Vector3Class.Dot(tempV, Direction, out temp);
             if (temp > 0)
             {
                 pitch = FloatMath.PI - pitch;

@@ -648,7 +648,7 @@ namespace GameObjectCollections
                 if (Opponents[i].Enabled)
                 {
                     tempV.SetAs_Subtract(Position, Opponents[i].Position);
-                    Vector3Class.Dot(OpponentInitialDir, tempV, ref dot);
+                    Vector3Class.Dot(OpponentInitialDir, tempV, out dot);
                     if (dot < 0)
                     {
                         return StandardEnableCheck();
@@ -680,7 +680,7 @@ namespace GameObjectCollections
             {
                 if (Opponents[i].Enabled)
                 {
-                    Vector3Class.XZDistanceSq(Opponents[i].Position, Position, ref temp);
+                    Vector3Class.XZDistanceSq(Opponents[i].Position, Position, out temp);
                     if (temp < EnableDistSquared_Z)
                     {
                         if (SpawnVisible || !CharacterVisibilityCheck())
@@ -703,7 +703,7 @@ namespace GameObjectCollections
             {
                 return true;
             }
-            Vector3Class.XZDistanceSq(LoadedCharacters[i].Opponent.Position, LoadedCharacters[i].Position, ref temp);
+            Vector3Class.XZDistanceSq(LoadedCharacters[i].Opponent.Position, LoadedCharacters[i].Position, out temp);
             if (temp > DisableDistSquared_Z)
             {
                 return true;

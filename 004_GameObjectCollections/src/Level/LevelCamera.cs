@@ -148,7 +148,7 @@ namespace GameObjectCollections.Level
             tempV.Y = 0f;
 
 
-            Vector3Class.Dot(tempV, CameraSectors[CameraIndex].InitialHitVector, ref temp);
+            Vector3Class.Dot(tempV, CameraSectors[CameraIndex].InitialHitVector, out temp);
 
             if (temp > 0)
             {

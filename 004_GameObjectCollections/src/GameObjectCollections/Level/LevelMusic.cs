@@ -185,7 +185,7 @@ namespace GameObjectCollections.Level
             //don't want to activate if player is hitting vert wall
             TempVector.Y = 0;
             float Dot = 0;
-            Vector3Class.Dot(TempVector, MusicSectors[MusicSectorIndex].InitialHitVector, ref Dot);
+            Vector3Class.Dot(TempVector, MusicSectors[MusicSectorIndex].InitialHitVector, out Dot);
 
 
             if (Dot > 0)

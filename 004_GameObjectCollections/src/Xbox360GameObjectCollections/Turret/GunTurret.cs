@@ -50,7 +50,7 @@ namespace GameObjectCollections.Turret
                 {
                     if (Opponents[i].Enabled)
                     {
-                        Vector3Class.DistanceSq(Opponents[i].CharacterNode.Position, this.GunAccessory.Position, ref temp);
+                        Vector3Class.DistanceSq(Opponents[i].CharacterNode.Position, this.GunAccessory.Position, out temp);
                         if (temp < closestdistance)
                         {
                             index = i;

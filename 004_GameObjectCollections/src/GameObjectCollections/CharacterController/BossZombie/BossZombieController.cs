@@ -260,7 +260,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
             tempV.SetAs_Subtract(Opponent.Position, tempV);
             tempV.Y += Opponent.CharacterNode.PhysicsBody.BoundingRadius;
             tempV.Normalize();
-            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, ref temp);
+            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, out temp);
             if (temp < 0)//Firin behind myself
                 tempV.SetValue(CharacterNode.FacingDirection);
             VomitGun.Fire(tempV, Opponent.CharacterNode.PhysicsBody.XZConstraintTangent, Opponent.CharacterNode.PhysicsBody.Position);
@@ -272,7 +272,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
             tempV.SetAs_Subtract(Opponent.Position, tempV);
             tempV.Y += Opponent.CharacterNode.PhysicsBody.BoundingRadius;
             tempV.Normalize();
-            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, ref temp);
+            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, out temp);
             if (temp > 0)//Firin in front of myself
             {
                 tempV.SetValue(CharacterNode.FacingDirection);

@@ -874,7 +874,7 @@ namespace GameObjectCollections.CharacterController.Silence
         {
             toCurrent.SetAs_Subtract(PathEnd, CharacterNode.Position);
 
-            Vector3Class.Dot(toCurrent, PathDirection, ref temp);
+            Vector3Class.Dot(toCurrent, PathDirection, out temp);
             if (temp < 0)
             {
                 tempV.SetValue(PathEnd.X, CharacterNode.Position.Y, PathEnd.Z);
@@ -1203,7 +1203,7 @@ namespace GameObjectCollections.CharacterController.Silence
                 CurrentLockTarget.GetLockPosition(tempV2);
                 tempV2.SetAs_Subtract(tempV2, SniperPosition);
                 tempV2.Normalize();
-                Vector3Class.Dot(tempV, tempV2, ref temp);
+                Vector3Class.Dot(tempV, tempV2, out temp);
                 if (temp > LockCos || AnalogueStick.IsEmpty())
                 {
                     SetLockAnalogue(AnalogueStick, Result, CurrentLockTarget);
@@ -1222,7 +1222,7 @@ namespace GameObjectCollections.CharacterController.Silence
                     ((SniperLockable)LockCandidate).GetLockPosition(tempV2);
                     tempV2.SetAs_Subtract(tempV2, SniperPosition);
                     tempV2.Normalize();
-                    Vector3Class.Dot(tempV, tempV2, ref temp);
+                    Vector3Class.Dot(tempV, tempV2, out temp);
 
                     if (temp < 0)
                         continue;
@@ -1231,7 +1231,7 @@ namespace GameObjectCollections.CharacterController.Silence
                         continue;
 
                     ((SniperLockable)LockCandidate).GetLockPosition(tempV2);
-                    Vector3Class.DistanceSq(SniperPosition, tempV2, ref Dist);
+                    Vector3Class.DistanceSq(SniperPosition, tempV2, out Dist);
                     if (Dist < BestDist)
                     {
                         BestDist = Dist;

@@ -636,7 +636,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 				return;
 			}
 			float distSqrd = 0f;
-			Vector3Class.DistanceSq(Opponent.Position, Position, ref distSqrd);
+			Vector3Class.DistanceSq(Opponent.Position, Position, out distSqrd);
 			if (distSqrd < AggroDistSqrd) {
 				Chase();
 			}
@@ -651,7 +651,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			tempV.SetAs_Subtract(Opponent.Position, Position);
 			Rotation.XZAlignVector(tempV, CharacterNode.PhysicsBody.XZConstraint, tempV); //align it.
 			Vector3Class xzconstraint = CharacterNode.PhysicsBody.XZConstraint;
-			Vector3Class.Dot(tempV, xzconstraint, ref temp);
+			Vector3Class.Dot(tempV, xzconstraint, out temp);
 			tempV.SetValue(xzconstraint);
 			if (temp < 0f) {
 				tempV.Negate();
@@ -665,7 +665,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			}
 
 			tempV.SetAs_Subtract(Opponent.Position, Position);
-			Vector3Class.Dot(CharacterNode.FacingDirection, tempV, ref temp);
+			Vector3Class.Dot(CharacterNode.FacingDirection, tempV, out temp);
 			if (temp > 0f) {
 				ZombieState = ZombieStates.Turn;
 				AttackSphere.Enabled = false;
@@ -673,7 +673,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 				return;
 			}
 			float distSqrd = 0f;
-			Vector3Class.XZDistanceSq(Opponent.Position, Position, ref distSqrd);
+			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
 			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, ref temp);
 			if (distSqrd > GunFireDistanceMinSqrd) {
 				tempV.SetValue(0, 0, 0);//this can result in a small teleport
@@ -695,7 +695,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			float move = -MoveSpeed;
 			//check we are facing the player
 			tempV.SetAs_Subtract(Opponent.Position, Position);
-			Vector3Class.Dot(CharacterNode.FacingDirection, tempV, ref temp);
+			Vector3Class.Dot(CharacterNode.FacingDirection, tempV, out temp);
 			if (temp < 0f) {
 				ZombieState = ZombieStates.Turn;
 				AttackSphere.Enabled = false;
@@ -703,7 +703,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 				return;
 			}
 			float distSqrd = 0f;
-			Vector3Class.XZDistanceSq(Opponent.Position, Position, ref distSqrd);
+			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
 			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, ref temp);
 			if (IsShooter && distSqrd < GunFireDistanceMaxSqrd && distSqrd > GunFireDistanceMinSqrd) {
 				tempV.SetValue(0, 0, 0);  //this can result in a small teleport
@@ -736,7 +736,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 		}
 		private void OnTurnFinished() {
 			float distSqrd = 0f;
-			Vector3Class.XZDistanceSq(Opponent.Position, Position, ref distSqrd);
+			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
 			if (IsShooter && !IsMelee && distSqrd < GunFireDistanceMinSqrd) {
 				ZombieState = ZombieStates.Retreating;
 				return;
@@ -1054,7 +1054,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			}
 
 			tempV.SetAs_Subtract(Opponent.Position, Position);
-			Vector3Class.Dot(CharacterNode.FacingDirection, tempV, ref temp);
+			Vector3Class.Dot(CharacterNode.FacingDirection, tempV, out temp);
 			if (temp > 0f) {
 				ZombieState = ZombieStates.Turn;
 				AttackSphere.Enabled = false;
@@ -1062,7 +1062,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 				return;
 			}
 			float distSqrd = 0f;
-			Vector3Class.XZDistanceSq(Opponent.Position, Position, ref distSqrd);
+			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
 			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, ref temp);
 			float height = FlyHeight - (CharacterNode.Position.Y - Opponent.Position.Y);
 			if (distSqrd > GunFireDistanceMinSqrd && Math.Abs(height) < FlyHeightTolerance) {
@@ -1095,7 +1095,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			float move = -MoveSpeed;
 			//check we are facing the player
 			tempV.SetAs_Subtract(Opponent.Position, Position);
-			Vector3Class.Dot(CharacterNode.FacingDirection, tempV, ref temp);
+			Vector3Class.Dot(CharacterNode.FacingDirection, tempV, out temp);
 			if (temp < 0f) {
 				ZombieState = ZombieStates.Turn;
 				AttackSphere.Enabled = false;
@@ -1103,7 +1103,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 				return;
 			}
 			float distSqrd = 0f;
-			Vector3Class.XZDistanceSq(Opponent.Position, Position, ref distSqrd);
+			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
 			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, ref temp);
 			float height = FlyHeight - (CharacterNode.Position.Y - Opponent.Position.Y);
 			if (IsShooter && distSqrd < GunFireDistanceMaxSqrd && 

@@ -174,7 +174,7 @@ namespace GameObjectCollections.CharacterController
                     EnemyCharacter e = (EnemyCharacter)GameInstance.Scene.EnemyList[i];
                     if (!e.IsDead && e.MeleeAttackReady)
                     {
-                        Vector3Class.DistanceSq(Position, e.Position, ref temp);
+                        Vector3Class.DistanceSq(Position, e.Position, out temp);
                         float range = 2 * (((GamePhysicsEntity)CharacterNode).PhysicsBody.AxisAlignedBoundingBoxMax.Z -
                             ((GamePhysicsEntity)CharacterNode).PhysicsBody.AxisAlignedBoundingBoxMin.Z) +
                             (((GamePhysicsEntity)e.CharacterNode).PhysicsBody.AxisAlignedBoundingBoxMax.Z -
@@ -183,7 +183,7 @@ namespace GameObjectCollections.CharacterController
                         if (temp < range)
                         {
                             tempV.SetAs_Subtract(e.Position, Position);
-                            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, ref temp);
+                            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, out temp);
                             if (temp > 0)
                                 return true;
                         }

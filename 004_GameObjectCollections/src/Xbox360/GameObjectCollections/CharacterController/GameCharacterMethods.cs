@@ -131,7 +131,7 @@ namespace GameObjectCollections.CharacterController
                 //Account for vertical motion in the speed
                 tempV.SetValue(CharacterNode.PhysicsBody.Velocity);
                 tempV.Y = 0;
-                Vector3Class.Length(tempV, ref temp);
+                Vector3Class.Length(tempV, out temp);
                 float vel = 0;
                 Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, tempV, ref vel);
                 vel = (Math.Sign(vel) * temp);

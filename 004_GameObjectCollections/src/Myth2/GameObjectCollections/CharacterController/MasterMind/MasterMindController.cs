@@ -634,7 +634,7 @@ namespace GameObjectCollections.CharacterController.MasterMind
         }
         private void AnimateRushAttack()
         {
-            Vector3Class.XZDistanceSq(this.InitialPosition, this.Position, ref this.temp);
+            Vector3Class.XZDistanceSq(this.InitialPosition, this.Position, out this.temp);
             if (this.temp > this.RushDistance * this.RushDistance)
             {
                 this.tempV.SetValue(0, 0, 0);
@@ -648,7 +648,7 @@ namespace GameObjectCollections.CharacterController.MasterMind
         private void AnimateRetreat()
         {
             this.tempV.SetAs_Subtract(this.InitialPosition, this.Position);
-            Vector3Class.Dot(this.tempV, this.CharacterNode.FacingDirection, ref this.temp);
+            Vector3Class.Dot(this.tempV, this.CharacterNode.FacingDirection, out this.temp);
             if (this.temp > 0)
             {
                 this.tempV.SetValue(0, 0, 0);
@@ -682,7 +682,7 @@ namespace GameObjectCollections.CharacterController.MasterMind
                         CharacterNode.GetConnection("PooBomb").ConnectionTransform.GetTranslation(this.tempV2);
                         this.tempV2.Y += this.PooYOffset;
                         float DistSq = 0;
-                        Vector3Class.XZDistanceSq(this.tempV2, this.Opponent.Position, ref DistSq);
+                        Vector3Class.XZDistanceSq(this.tempV2, this.Opponent.Position, out DistSq);
                         this.tempV.SetValue(this.CharacterNode.FacingDirection);
                         this.tempV.Negate();
                         this.tempV.Y = this.BombYVelocityOffset;
@@ -805,9 +805,9 @@ namespace GameObjectCollections.CharacterController.MasterMind
         private void AnimateLineUp()
         {
             this.tempV.SetAs_Subtract(this.LineUpDestination, this.Position);
-            Vector3Class.Dot(this.tempV, this.LineUpDirection, ref temp);
+            Vector3Class.Dot(this.tempV, this.LineUpDirection, out temp);
             float DistSq = 0;
-            Vector3Class.XZDistanceSq(this.LineUpDestination, this.Position, ref DistSq);
+            Vector3Class.XZDistanceSq(this.LineUpDestination, this.Position, out DistSq);
             if (DistSq < 0.1f)
             {
                 this.tempV.SetValue(0, 0, 0);

@@ -397,7 +397,7 @@ namespace GameObjectCollections.Gun
             Vector3Class.Subtract(Target, Position, tempV);
             if (Projectile.UsesGravity)
             {
-                Vector3Class.XZDistance(Target, Position, ref temp); // how far away
+                Vector3Class.XZDistance(Target, Position, out temp); // how far away
                 float TimeTravel = temp / Projectile.Speed; // the time of travel
 
                 float Slop = (Target.Y - Position.Y - (Constants.Gravity * TimeTravel * TimeTravel)) / TimeTravel;//this calculates the yDiff needed to put the bullet at the target at the time of travel.
@@ -594,7 +594,7 @@ namespace GameObjectCollections.Gun
                         subdir.SetAs_TransformNormal(OffsetDirection, tempM);
                     }
                     vel.SetValue(BaseBody.PhysicsBody.Velocity);
-                    Vector3Class.Dot(vel, Direction, ref raiseCheck);
+                    Vector3Class.Dot(vel, Direction, out raiseCheck);
                     temp = .1f * raiseCheck;
                     tempV.SetAs_Multiply(Direction, ref temp);
                     subpos.SetAs_Add(Position, tempV);
