@@ -19,6 +19,17 @@ namespace GameObjectCollections
         Fear = 9,
         MarioBros = 10,
         ReverseShot = 11,
-        TurretsInvincible = 12
+        TurretsInvincible = 12,
+        NoSpeedRage = 13,
+        FliessOnly = 14,
+        InfectionOnly = 15,
+        TelekinesisOverload = 16,
+        NoTelekinesis = 17,
+        BoostOnly = 18,
+        NoPower = 19,
+        NoBoost = 20,
+        DestructionOverload = 21,
+        AttrackAndRun = 22,
+        DoubbleShootingOverload = 23
     }
 }

@@ -140,7 +140,7 @@ namespace GameObjectCollections.Attacks.Projectile
 
         public override CollectionTypes CollectionType
         {
-            get { return GameObjects.CollectionTypes.ProjectileAttack; }
+            get { return CollectionTypes.ProjectileAttack; }
         }
 
         protected GameParticleMachine FinalExplosion
@@ -172,7 +172,7 @@ namespace GameObjectCollections.Attacks.Projectile
 
         public ProjectileAttack Clone()
         {
-            ProjectileAttack pa=(ProjectileAttack)Create(GameInstance,  this.ItemName, GameObjects.CollectionTypes.ProjectileAttack);
+            ProjectileAttack pa=(ProjectileAttack)Create(GameInstance,  this.ItemName, CollectionTypes.ProjectileAttack);
             pa.Init();
             return pa;
         }

@@ -20,7 +20,7 @@ namespace GameObjects
                 this.UniqueName = GameObject.UniqueName;
             }
 
-            protected override GameObjectContainer.ConatinerTypes ConatinerType
+            protected override ConatinerTypes ConatinerType
             {
                 get { return ConatinerTypes.Reference; }
             }

@@ -13,5 +13,17 @@ namespace GameObjectCollections.CharacterController
         Weapon_3,
         Rage,
         LockOn,
+        None = -1,
+        Up = 11,
+        Down,
+        Left,
+        Right,
+        PadUp,
+        PadDown,
+        PadLeft,
+        PadRight,
+        R1,
+        R2,
+        L2,
     }
 }

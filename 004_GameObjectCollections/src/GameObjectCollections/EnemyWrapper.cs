@@ -295,7 +295,7 @@ namespace GameObjectCollections
             Init();
         }
 
-        public int SimultaneousCount { get { return Math.Min(_SimultaneousCount, this.SurvivalWaves.CurrentWave.Enemy_MaxSimultaneousCount); } }
+        public int SimultaneousCount { get { return Math.Min(_SimultaneousCount, SurvivalWaves.CurrentWave.Enemy_MaxSimultaneousCount); } }
 
         public EnemyWrapper(GameInstance GameInstance, EntityNameStruct Name, CollectionTypes Type)
             : base(GameInstance)

@@ -462,7 +462,7 @@ namespace GameObjectCollections.MovingPlatform
         {
             GetNodes(Nodes);
             Platform.PhysicsBody.ClearAllowedCollision();
-            Platform.PhysicsBody.AddAllowedCollision(GamePhysicsDefinitions.Characters);
+            Platform.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
             Platform.PhysicsBody.CollisionMode = CollisionModes.Kinematic;
             tempV.SetValue(0, 0, 0);
             Platform.PhysicsBody.GravityDirection = tempV;

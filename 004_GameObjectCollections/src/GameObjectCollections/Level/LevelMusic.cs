@@ -63,7 +63,7 @@ namespace GameObjectCollections.Level
                 {
                     (this.CollectionNodes[i - 1].AsEmptyPhysicsVolume).PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.DispatchOnly;
                     (this.CollectionNodes[i - 1].AsEmptyPhysicsVolume).PhysicsBody.ClearAllowedCollision();
-                    (this.CollectionNodes[i - 1].AsEmptyPhysicsVolume).PhysicsBody.AddAllowedCollision(BridaRelDefinitions.Collisions.CollisionGroups.PlayerCharacter);
+                    (this.CollectionNodes[i - 1].AsEmptyPhysicsVolume).PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
                 }
 
             }

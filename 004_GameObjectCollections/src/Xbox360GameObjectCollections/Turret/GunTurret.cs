@@ -264,7 +264,7 @@ namespace GameObjectCollections.Turret
            return ideal;
         }
         
-        public override void OnCollisionBegin(MadPhysicsDefinitions.Bodies.PhysicsBody HitBody, GameObject GameObject, List<MadPhysicsDefinitions.CollisionInfoClass> Info)
+        public override void OnCollisionBegin(MadPhysicsDefinitions.Bodies.PhysicsBody HitBody, GameObjects.Entity.GameObject GameObject, List<MadPhysicsDefinitions.CollisionInfoClass> Info)
         {
             base.OnCollisionBegin(HitBody, GameObject, Info);
             if (GunBase.IsDestroyed)

@@ -116,7 +116,7 @@ namespace GameObjectCollections.Accessory
             for (int i = 0; i < CollectionNodes.Length; i++)
             {
                 ConnectionNames[i] = breader.ReadString();
-                MeshOffsets[i] = breader.ReadMatrix();
+                MeshOffsets[i] = Utilities.SerialUtilities.ReadMatrix(breader);
             }
 
             if (breader.ReadBoolean())

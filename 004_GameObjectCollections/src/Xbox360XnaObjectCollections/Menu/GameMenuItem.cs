@@ -163,13 +163,13 @@ namespace GameObjectCollections.Menu
             this.GameInstance = GameInstance;
 
             Name = breader.ReadString();
-            breader.ReadVector2(CursorPosition);
+            Utilities.SerialUtilities.ReadVector2(breader, CursorPosition);
             for (int i = 0; i < TextureNames.Length; i++)
                 if (breader.ReadBoolean())
                 {
                     TextureNames[i] = breader.ReadString();
-                    DefaultTexturePositions[i] = breader.ReadVector2();
-                    DefaultTextureSizes[i] = breader.ReadVector2();
+                    DefaultTexturePositions[i] = Utilities.SerialUtilities.ReadVector2(breader);
+                    DefaultTextureSizes[i] = Utilities.SerialUtilities.ReadVector2(breader);
                     string TextureName = TextureNames[i];
                     Textures[i] = GameInstance.RenderController.LoadStandardTexture(ref TextureName, 1);
                 }
@@ -183,13 +183,13 @@ namespace GameObjectCollections.Menu
             for (int i = 0; i < count; i++)
             {
                 string Language = breader.ReadString();
-                LocalizedTexturePositions[Language] = breader.ReadVector2Array();
+                LocalizedTexturePositions[Language] = Utilities.SerialUtilities.ReadVector2Array(breader);
             }
             count = breader.ReadInt32();
             for (int i = 0; i < count; i++)
             {
                 string Language = breader.ReadString();
-                LocalizedTextureSizes[Language] = breader.ReadVector2Array();
+                LocalizedTextureSizes[Language] = Utilities.SerialUtilities.ReadVector2Array(breader);
             }
         }
         public void Write(System.IO.BinaryWriter bwriter)

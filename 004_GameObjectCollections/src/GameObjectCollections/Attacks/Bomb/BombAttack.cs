@@ -277,7 +277,7 @@ namespace GameObjectCollections.Attacks.Bomb
             AttackSphere.Enabled = true;
             AttackSphere.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.OTHER_CONTACT_TEST;
             AttackSphere.PhysicsBody.ClearAllowedCollision();
-            AttackSphere.PhysicsBody.AddAllowedCollision(ObjectTypes.Plane);
+            AttackSphere.PhysicsBody.AddAllowedCollision(6);//plane entity
             AttackSphere.PhysicsBody.PhysicsType = PhysicsTypes.NONE;
 
             if (BlastParticleMachine != null)
@@ -364,7 +364,7 @@ namespace GameObjectCollections.Attacks.Bomb
             }
         }
 
-        public override void OnCollisionBegin(PhysicsBody HitBody, Entity.GameObject GameObject, List<CollisionInfoClass> Info)
+        public override void OnCollisionBegin(PhysicsBody HitBody, GameObject GameObject, List<CollisionInfoClass> Info)
         {
             if (Disposed)
                 return;

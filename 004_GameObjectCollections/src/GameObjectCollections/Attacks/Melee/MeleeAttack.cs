@@ -328,7 +328,7 @@ namespace GameObjectCollections.Attacks.Melee
     {
       this.AttackSphere.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.Translate | MadPhysicsDefinitions.Bodies.CollisionModes.RayTest;
       this.AttackSphere.PhysicsBody.ClearAllowedCollision();
-      this.AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicalMaterialTemplateTypes.Hardbody);
+      this.AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
     }
 
     public void Reset()
@@ -468,7 +468,7 @@ namespace GameObjectCollections.Attacks.Melee
 
       if (GameObject.ItemType == GameItemTypes.Character)
       {
-        if (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType != PhysicsBodyTypes.Character)
+        if (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType != (int)PhysicsTypes.Character)
         {
           return;//not a player in game,its the camera
         }

@@ -456,7 +456,7 @@ namespace GameObjectCollections.CharacterController.Silence
 
         EventTimer.EventTimerElapsedDelegateF OnDeathFinishedDel;
         EventTimer.EventTimerElapsedDelegateF OnInvincibilityFinishedDel;
-        Controller.ForegroundAnimationTimeDelegateF OnGunSwitchFinishedDel;
+        GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller.ForegroundAnimationTimeDelegateF OnGunSwitchFinishedDel;
 
         void OnGunSwitchFinished()
         {
@@ -559,7 +559,7 @@ namespace GameObjectCollections.CharacterController.Silence
         GameObjects.Connections.ConnectionSphere SpeechBubbleConnection;
         GameObjects.SoundWrapper[] ScoreSounds;
 
-        public override void ButtonDown(GameObjectCollections.UserInputButtons Button)
+        public override void ButtonDown(UserInputButtons Button)
         {
             if (Locked)
                 return;
@@ -1071,7 +1071,7 @@ namespace GameObjectCollections.CharacterController.Silence
             SniperMelee.ControllerIndex = ControllerIndex;
         }
 
-        public override bool GlobalInvincibility
+        public bool GlobalInvincibility
         {
             get
             {

@@ -99,7 +99,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			ConnectAttackSphere();
 			AttackSphere.PhysicsBody.ClearAllowedCollision();
 			AttackSphere.PhysicsBody.AddAllowedCollision(6);//create plane entity 
-			AttackSphere.PhysicsBody.PhysicsType = PhysicsType.Sim;
+			AttackSphere.PhysicsBody.PhysicsType = PhysicsTypes.Sim;
 			DestructState = 0;
 			Energy = EnergyLevels[DestructState];
 			for (int i = 0; i < CollectionNodes.Length; i++) {

@@ -27,7 +27,7 @@ namespace GameObjectCollections.CharacterController
             if (isOnGround)
                 return;
             
-            if (GameObject is GameBody && (GameObject.AsPhysicsEntity.PhysicsBody.CollisionMode & COLLISION_MODE.STOPPER) > 0)
+            if (GameObject is GameBody && (GameObject.AsPhysicsEntity.PhysicsBody.CollisionMode & CollisionModes.STOPPER) > 0)
             { 
                 if(GameObject.ItemType == GameItemTypes.None && (GameObject as GameRigidBody).SoundSurface != SoundSurfaces.None)
                     GroundSoundSurface = (GameObject as GameRigidBody).SoundSurface;

@@ -105,8 +105,8 @@ namespace GameObjectCollections.CutScene.CutSceneCommands
         public CameraMove(GameObjects.GameInstance GameInstance, GameCutScene GameCutScene, System.IO.BinaryReader breader)
             : base(GameInstance, GameCutScene, breader)
         {
-            PositionOffset = breader.ReadVector3();
-            TargetOffset = breader.ReadVector3();
+            PositionOffset = Utilities.SerialUtilities.ReadVector3(breader);
+            TargetOffset = Utilities.SerialUtilities.ReadVector3(breader);
 
             PositionMarker = breader.ReadString();
             TargetMarker = breader.ReadString();

@@ -90,8 +90,8 @@ namespace GameObjects.EntityStorage
             ObjectName = new EntityNameStruct(breader);
             UniqueName = breader.ReadString();
             ObjectType = (GameItemTypes)breader.ReadByte();
-            breader.ReadVector3(Translation);
-            breader.ReadVector3(Rotation);
+            Utilities.SerialUtilities.ReadVector3(breader, Translation);
+            Utilities.SerialUtilities.ReadVector3(breader, Rotation);
         }
         public virtual void Write(BinaryWriter bwriter)
         {
@@ -101,8 +101,8 @@ namespace GameObjects.EntityStorage
                 UniqueName = "";
             bwriter.Write(UniqueName);
             bwriter.Write((byte)ObjectType);
-            bwriter.Write(Translation);
-            bwriter.Write(Rotation);
+            Utilities.SerialUtilities.Write(bwriter, Translation);
+            Utilities.SerialUtilities.Write(bwriter, Rotation);
         }
         static GameObjectContainer Load(ConatinerTypes ContainerType, GameInstance GameInstance, BinaryReader breader)
         {

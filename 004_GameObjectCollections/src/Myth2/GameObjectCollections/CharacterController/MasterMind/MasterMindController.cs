@@ -392,14 +392,14 @@ namespace GameObjectCollections.CharacterController.MasterMind
         {
             this.AttackSphere.PhysicsBody.CollisionMode = CollisionModes.Rigid | CollisionModes.ProvidesCollisionResponse;
             this.AttackSphere.PhysicsBody.ClearAllowedCollision();
-            this.AttackSphere.PhysicsBody.AddAllowedCollision((int)GameCollisionMasterTypes.UserCharacter);
+            this.AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
             this.tempM.SetAs_Identity();
             this.AttackSphere.Connect(this.CharacterNode.GetConnection("PeopleLauncher"), this.tempM);
             this.AttackSphere.Enabled = false;
 
             this.FinalAttackSphere.PhysicsBody.CollisionMode = CollisionModes.Rigid | CollisionModes.ProvidesCollisionResponse;
             this.FinalAttackSphere.PhysicsBody.ClearAllowedCollision();
-            this.FinalAttackSphere.PhysicsBody.AddAllowedCollision((int)GameCollisionMasterTypes.UserCharacter);
+            this.FinalAttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
             this.FinalAttackSphere.Enabled = false;
         }
 

@@ -323,7 +323,7 @@ namespace GameObjectCollections.Gun
         {
             if (GunAccessory != null)
             {
-                GunAccessory.MaterialHack((int)(currentAutoHeat * 255f));
+                GunAccessory.MaterialHack((int)(currentAutoHeat * 255f), 0, 0);
             }
             if (OverHeatPM != null)
             {

@@ -150,7 +150,7 @@ namespace GameObjectCollections
 
                 Animate(0, AnalogStick);
 
-                if (Character.DownButtonsContains(BUTTONS.ATTACK) >= 0)
+                if (Character.DownButtonsContains((int)UserInputButtons.Attack) >= 0)
                 {
                     SetIdleAnimation();
                     HandleEvent(TransitionEventTypes.AttackButtonPress);
