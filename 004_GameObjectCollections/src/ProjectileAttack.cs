@@ -52,7 +52,7 @@ namespace GameObjectCollections.Attacks.Projectile
         {
             AddObject_Instant(AttackUtilities.CreateAttackSphere(GameInstance, Base3DWrappers.Vector3Class.Create(.1f, .1f, .1f), PrimitiveTypes.Sphere));
 
-            AddObject_Instant(GameObjects.Entity.GameObject.Create(GameInstance, GameObjects.GameItemTypes.Unknown, RigidBody));
+            AddObject_Instant(GameObjects.Entity.GameObject.Create(GameInstance, GameObjects.GameItemTypes.RigidBody, RigidBody));
 
             Init();
         }
@@ -512,7 +512,7 @@ namespace GameObjectCollections.Attacks.Projectile
             if (GameObject.TopLevelParent == this.TopLevelParent)
                 return;
 
-            if (GameObject.ItemType == GameObjects.GameItemTypes.EmptyCompoundPolyCollidable)
+            if (GameObject.ItemType == GameObjects.GameItemTypes.PhysicsVolume)
             {
                 if (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType != 1)
                     return;

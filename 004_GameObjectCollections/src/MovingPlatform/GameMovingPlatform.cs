@@ -188,7 +188,7 @@ namespace GameObjectCollections.MovingPlatform
         public GameMovingPlatform(GameInstance GameInstance, EntityNameStruct PlatformName)
             : base(GameInstance)
         {
-            AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.ActorEntity, PlatformName));
+            AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.RigidBody, PlatformName));
             AddPathNode();
 
             Init();

@@ -270,7 +270,7 @@ namespace GameObjectCollections.Turret
             if (GunBase.IsDestroyed)
             { return; }
             bool kill = false;
-            if (GameObject.ItemType == GameItemTypes.Entity)
+            if (GameObject.ItemType == GameItemTypes.PhysicsVolume)
             {
                 PhysicsTypes ptype = (PhysicsTypes)GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType;
 

@@ -372,7 +372,7 @@ namespace GameObjectCollections.Attacks.Bomb
             if (GameObject.TopLevelParent == TopLevelParent)
                 return;
 
-            if (GameObject.ItemType == GameItemTypes.RIGID && ((int)GameObject.AsRigidBody.PhysicsBody.CollisionMode & (int)MadPhysicsDefinitions.Bodies.CollisionModes.WORLD_COLLIDABLE) > 0)
+            if (GameObject.ItemType == GameItemTypes.RigidBody && ((int)GameObject.AsRigidBody.PhysicsBody.CollisionMode & (int)MadPhysicsDefinitions.Bodies.CollisionModes.WORLD_COLLIDABLE) > 0)
             {
                 if (GameObject.AsRigidBody.PhysicsBody.Mass == 0) //If i hit the ground, zero velocity.
                 {
@@ -404,7 +404,7 @@ namespace GameObjectCollections.Attacks.Bomb
             : base(GameInstance)
         {
             AddObject(AttackUtilities.CreateAttackSphere(GameInstance, Vector3Class.Create(0.1f, 0.1f, 0.1f), PrimitiveTypes.Sphere));
-            AddObject(GameObject.Create(GameInstance, GameItemTypes.RIGID, RigidBody));
+            AddObject(GameObject.Create(GameInstance, GameItemTypes.RigidBody, RigidBody));
             FuseSound = new SoundWrapper(GameInstance, new EntityNameStruct());
             BlastSound = new SoundWrapper(GameInstance, new EntityNameStruct());
             GroundCollideSound = new SoundWrapper(GameInstance, new EntityNameStruct());

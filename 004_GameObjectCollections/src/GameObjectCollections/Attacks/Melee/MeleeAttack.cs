@@ -466,7 +466,7 @@ namespace GameObjectCollections.Attacks.Melee
         return;//don't melee yourself
       }
 
-      if (GameObject.ItemType == GameItemTypes.Character)
+      if (GameObject.ItemType == GameItemTypes.AnimatedBody)
       {
         if (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType != (int)PhysicsTypes.Character)
         {

@@ -367,7 +367,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
 		public BossZombieController(GameInstance GameInstance)
             :base(GameInstance)
 		{
-			AddObject_Instant(GameObject.Create(GameInstance,GameItemTypes.CharacterMesh, 
+			AddObject_Instant(GameObject.Create(GameInstance,GameItemTypes.AnimatedBody, 
                 new EntityNameStruct("Boss_FatZombie", "Enemys")));            
             AddObject_Instant(BaseCollection.Create(GameInstance, new EntityNameStruct("Vomit", "Gun\\Boss_FatZombie"), CollectionTypes.Gun));
             AddObject_Instant(BaseCollection.Create(GameInstance, new EntityNameStruct("SlapOfLove", "MeleeAttack\\Boss_FatZombie"), CollectionTypes.MeleeAttack));
@@ -436,7 +436,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
             OnSetSpeedTweak();
             tempM.SetValue(CharacterNode.NonScaledTransform);
             CharacterNode.Dispose();
-            CollectionNodes[0] = GameObject.Create(GameInstance, GameItemTypes.CharacterMesh, CharacterNode.ItemName);
+            CollectionNodes[0] = GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, CharacterNode.ItemName);
             CharacterNode.SetNonScaledTransform(tempM);
             CharacterNode.ParentObject = this;
             VomitGun.Reset();

@@ -959,7 +959,7 @@ namespace GameObjectCollections.CharacterController.Silence
         public override void OnCollisionBegin(PhysicsBody HitNode, GameObjects.Entity.GameObject GameObject, List<CollisionInfoClass> Info)
         {
             base.OnCollisionBegin(HitNode, GameObject, Info);
-            if (!OnPath && GameObject.TopLevelParent.ItemType == GameItemTypes.Character && ((BaseCollection)GameObject.TopLevelParent).CollectionType == CollectionTypes.LevelPath)
+            if (!OnPath && GameObject.TopLevelParent.ItemType == GameItemTypes.Collection && ((BaseCollection)GameObject.TopLevelParent).CollectionType == CollectionTypes.LevelPath)
             {
                 CurrentPath = (LevelPath)GameObject.TopLevelParent;
                 PathNode = -1;

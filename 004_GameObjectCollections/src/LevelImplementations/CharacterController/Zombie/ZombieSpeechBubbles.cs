@@ -40,7 +40,7 @@ namespace GameObjectCollections.CharacterController.Zombie
         {
             for (int i = 0; i < SpeechBubbles.Length; i++)
             {
-                this.AddObject_Instant(GameObjects.Entity.GameObject.Create(GameInstance, GameItemTypes.None, SpeechBubbles[i]));
+                this.AddObject_Instant(GameObjects.Entity.GameObject.Create(GameInstance, GameItemTypes.RigidBody, SpeechBubbles[i]));
                 this.CollectionNodes[i].Enabled = false;
             }
         }

@@ -176,7 +176,7 @@ namespace GameObjectCollections.Level
             // Turn death volumes into the newClass
             for (int i = 0; i < CollectionNodes.Length; i++)
             {
-                if (CollectionNodes[i].ItemType == GameItemTypes.EmptyPhysicsVolume && ((GameObjects.PhysicsTypes)((GameObjects.Entity.PhysicsEntity.GamePhysicsEntity)CollectionNodes[i].AsEmptyPhysicsVolume).PhysicsBody.PhysicsType) == GameObjects.PhysicsTypes.Deadly)
+                if (CollectionNodes[i].ItemType == GameItemTypes.PhysicsVolume && ((GameObjects.PhysicsTypes)((GameObjects.Entity.PhysicsEntity.GamePhysicsEntity)CollectionNodes[i].AsEmptyPhysicsVolume).PhysicsBody.PhysicsType) == GameObjects.PhysicsTypes.Deadly)
                 {
                     String n = CollectionNodes[i].UniqueName;
                     CollectionNodes[i] = new GameDeathVolume(GameInstance, CollectionNodes[i].AsEmptyPhysicsVolume);
@@ -281,7 +281,7 @@ namespace GameObjectCollections.Level
                 {
                     InitialAnimations[GameObject.UniqueName].LoadAsBackground(GameObject.AsAnimatedBody, 0, true);
                 }
-                if (GameObject.ItemType == GameItemTypes.EmptyPhysicsVolume)
+                if (GameObject.ItemType == GameItemTypes.PhysicsVolume)
                 {
                     // Get rid of mask.
                     GameObject.AsPhysicsEntity.PhysicsBody.ClearAllowedCollision();

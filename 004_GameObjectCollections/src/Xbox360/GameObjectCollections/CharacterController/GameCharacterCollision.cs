@@ -29,7 +29,7 @@ namespace GameObjectCollections.CharacterController
             
             if (GameObject is GameBody && (GameObject.AsPhysicsEntity.PhysicsBody.CollisionMode & CollisionModes.STOPPER) > 0)
             { 
-                if(GameObject.ItemType == GameItemTypes.None && (GameObject as GameRigidBody).SoundSurface != SoundSurfaces.None)
+                if(GameObject.ItemType == GameItemTypes.RigidBody && (GameObject as GameRigidBody).SoundSurface != SoundSurfaces.None)
                     GroundSoundSurface = (GameObject as GameRigidBody).SoundSurface;
 
                 Utilities.Rotation.XZAlignVector(CI.Normal ,((GamePhysicsEntity)CharacterNode).PhysicsBody.XZConstraint, tempV);
@@ -66,7 +66,7 @@ namespace GameObjectCollections.CharacterController
 
         public override void OnCollisionBegin(PhysicsBody HitNode, GameObject GameObject, List<CollisionInfoClass> Info)
         {
-            if (GameObject.ItemType == GameItemTypes.Entity)
+            if (GameObject.ItemType == GameItemTypes.PhysicsVolume)
             {
                 switch ((PhysicsTypes)GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType)
                 {

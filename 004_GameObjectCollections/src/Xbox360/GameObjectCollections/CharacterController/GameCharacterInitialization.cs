@@ -50,7 +50,7 @@ namespace GameObjectCollections.CharacterController
         {
             SetDefaultValues();
 
-            this.AddObject(GameObject.Create(GameInstance, GameItemTypes.Visible, CharacterName));
+            this.AddObject(GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, CharacterName));
             this.Animate(0);
 
             StateMachine = new GameObjectCollections.CharacterController.StateMachine.CharacterStateMachine(

@@ -28,8 +28,8 @@ namespace GameObjectCollections.InteractiveObjects
         public DestructableObject(GameInstance GameInstance, EntityNameStruct RigidBody)
             : base(GameInstance)
         {
-            this.AddObject(GameObject.Create(GameInstance, GameItemTypes.EmptyItem, RigidBody));
-            this.AddObject(GameObject.Create(GameInstance, GameItemTypes.EmptyItem, RigidBody));
+            this.AddObject(GameObject.Create(GameInstance, GameItemTypes.RigidBody, RigidBody));
+            this.AddObject(GameObject.Create(GameInstance, GameItemTypes.RigidBody, RigidBody));
             this.DamageSound = new SoundWrapper(GameInstance, new EntityNameStruct());
             this.DestroySound = new SoundWrapper(GameInstance, new EntityNameStruct());
             this.PostDestroySound = new SoundWrapper(GameInstance, new EntityNameStruct());
@@ -385,7 +385,7 @@ namespace GameObjectCollections.InteractiveObjects
                 {
                     return;
                 }
-                if ((GameObject.ItemType == GameItemTypes.PhysicsEntity) && 
+                if ((GameObject.ItemType == GameItemTypes.PhysicsVolume) && 
                     (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType== PhysicsTypes.PlayerWeapon))
                 {
                     if (this.PowerUpDrop != null)

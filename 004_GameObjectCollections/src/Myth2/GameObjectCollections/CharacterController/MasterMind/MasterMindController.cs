@@ -261,8 +261,8 @@ namespace GameObjectCollections.CharacterController.MasterMind
         public MasterMindController(GameInstance GameInstance)
             : base(GameInstance)
         {
-            this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.StaticMeshSource, new EntityNameStruct("MasterMind")));
-            this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.StaticMeshSource, new EntityNameStruct("MasterMind_Destructed")));
+            this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, new EntityNameStruct("MasterMind")));
+            this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, new EntityNameStruct("MasterMind_Destructed")));
             this.AddObject_Instant((GunAttack)BaseCollection.Create(GameInstance, new EntityNameStruct("BusLauncher", "Gun\\MasterMind"), CollectionTypes.Gun));
             this.AddObject_Instant((GunAttack)BaseCollection.Create(GameInstance, new EntityNameStruct("CarGun", "Gun\\MasterMind"), CollectionTypes.Gun));
             this.AddObject_Instant((GunAttack)BaseCollection.Create(GameInstance, new EntityNameStruct("PeopleGun", "Gun\\MasterMind"), CollectionTypes.Gun));
@@ -375,7 +375,7 @@ namespace GameObjectCollections.CharacterController.MasterMind
             this.SetPosition(this.InitialPosition);
             this.tempM.SetValue(this.CharacterNode.NonScaledTransform);
             this.CharacterNode.Dispose();
-            this.CollectionNodes[0] = GameObject.Create(this.GameInstance, GameItemTypes.StaticMeshSource, this.CharacterNode.ItemName);
+            this.CollectionNodes[0] = GameObject.Create(this.GameInstance, GameItemTypes.AnimatedBody, this.CharacterNode.ItemName);
             this.CharacterNode.SetNonScaledTransform(this.tempM);
             this.CharacterNode.ParentObject = this;
 
