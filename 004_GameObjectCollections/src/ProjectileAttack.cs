@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.ArticulatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using Base3DWrappers;
@@ -53,7 +52,7 @@ namespace GameObjectCollections.Attacks.Projectile
         {
             AddObject_Instant(AttackUtilities.CreateAttackSphere(GameInstance, Base3DWrappers.Vector3Class.Create(.1f, .1f, .1f), PrimitiveTypes.Sphere));
 
-            AddObject_Instant(GameObjects.Entity.GameObject.Create(GameInstance, GameObjects.GameItemTypes.Unknown, RigidBody));
+            AddObject_Instant(GameObjects.Entity.GameObject.Create(GameInstance, GameObjects.GameItemTypes.RigidBody, RigidBody));
 
             Init();
         }
@@ -141,7 +140,7 @@ namespace GameObjectCollections.Attacks.Projectile
 
         public override CollectionTypes CollectionType
         {
-            get { return GameObjects.CollectionTypes.ProjectileAttack; }
+            get { return CollectionTypes.ProjectileAttack; }
         }
 
         protected GameParticleMachine FinalExplosion
@@ -173,7 +172,7 @@ namespace GameObjectCollections.Attacks.Projectile
 
         public ProjectileAttack Clone()
         {
-            ProjectileAttack pa=(ProjectileAttack)Create(GameInstance,  this.ItemName, GameObjects.CollectionTypes.ProjectileAttack);
+            ProjectileAttack pa=(ProjectileAttack)Create(GameInstance,  this.ItemName, CollectionTypes.ProjectileAttack);
             pa.Init();
             return pa;
         }
@@ -355,7 +354,7 @@ namespace GameObjectCollections.Attacks.Projectile
 
             tempV.SetAs_Cross(tempV, XZPathTangent);
 
-            Base3DWrappers.Vector3Class.Dot(tempV, Direction, ref temp);
+            Base3DWrappers.Vector3Class.Dot(tempV, Direction, out temp);
             if (temp > 0)
             {
                 pitch = FloatMath.PI - pitch;
@@ -513,7 +512,7 @@ namespace GameObjectCollections.Attacks.Projectile
             if (GameObject.TopLevelParent == this.TopLevelParent)
                 return;
 
-            if (GameObject.ItemType == GameObjects.GameItemTypes.EmptyCompoundPolyCollidable)
+            if (GameObject.ItemType == GameObjects.GameItemTypes.PhysicsVolume)
             {
                 if (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType != 1)
                     return;

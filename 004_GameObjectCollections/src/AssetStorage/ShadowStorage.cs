@@ -1,7 +1,6 @@
 using System.IO;
 using GameObjects;
 using GameObjects.Entity;
-using EvteLor.Visual.Mesh.Actor;
 using Base3DWrappers;
 
 namespace GameObjects
@@ -21,7 +20,7 @@ namespace GameObjects
                 this.UniqueName = GameObject.UniqueName;
             }
 
-            protected override GameObjectContainer.ConatinerTypes ConatinerType
+            protected override ConatinerTypes ConatinerType
             {
                 get { return ConatinerTypes.Reference; }
             }

@@ -10,7 +10,6 @@ using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Volumes.Infomation;
 using MadPhysicsDefinitions.Bodies;
 using Base3DWrappers;
-using Base3DWrappers.Volumes;
 
 
 namespace GameObjectCollections.Level
@@ -149,7 +148,7 @@ namespace GameObjectCollections.Level
             tempV.Y = 0f;
 
 
-            Vector3Class.Dot(tempV, CameraSectors[CameraIndex].InitialHitVector, ref temp);
+            Vector3Class.Dot(tempV, CameraSectors[CameraIndex].InitialHitVector, out temp);
 
             if (temp > 0)
             {

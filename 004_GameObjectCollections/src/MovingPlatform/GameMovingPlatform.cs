@@ -1,28 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Base3DWrappers;
-using GameUtilities;
 using System.IO;
 using EvteLor;
 using GameObjects;
 using EvteLor.Definitions;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity;
-using Base3DWrappers.GraphicsWrappers;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
-using EvteLor.Definitions.MadShader;
 using GameObjectCollections.CharacterController;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
-using GameUtilities.MeshStorage.ActorMeshStorage;
-using EvteLor.RenderPipeline;
-using EvteLor.Definitions.MadRender;
-using EvteLor.RenderPipeline.DrawManagers;
-using EvteLor.RenderPipeline.DrawManagers.MeshDrawInfo;
-using EvteLor.Visual;
-using EvteLor.Visual.Mesh;
-using EvteLor.Visual.Mesh.Actor;
 using EvteLor.Definitions.MadLights;
 using GameObjects.EntityStorage;
 
@@ -199,7 +188,7 @@ namespace GameObjectCollections.MovingPlatform
         public GameMovingPlatform(GameInstance GameInstance, EntityNameStruct PlatformName)
             : base(GameInstance)
         {
-            AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.ActorEntity, PlatformName));
+            AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.RigidBody, PlatformName));
             AddPathNode();
 
             Init();
@@ -473,7 +462,7 @@ namespace GameObjectCollections.MovingPlatform
         {
             GetNodes(Nodes);
             Platform.PhysicsBody.ClearAllowedCollision();
-            Platform.PhysicsBody.AddAllowedCollision(GamePhysicsDefinitions.Characters);
+            Platform.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
             Platform.PhysicsBody.CollisionMode = CollisionModes.Kinematic;
             tempV.SetValue(0, 0, 0);
             Platform.PhysicsBody.GravityDirection = tempV;

@@ -50,7 +50,7 @@ namespace GameObjectCollections.Turret
                 {
                     if (Opponents[i].Enabled)
                     {
-                        Vector3Class.DistanceSq(Opponents[i].CharacterNode.Position, this.GunAccessory.Position, ref temp);
+                        Vector3Class.DistanceSq(Opponents[i].CharacterNode.Position, this.GunAccessory.Position, out temp);
                         if (temp < closestdistance)
                         {
                             index = i;
@@ -264,13 +264,13 @@ namespace GameObjectCollections.Turret
            return ideal;
         }
         
-        public override void OnCollisionBegin(MadPhysicsDefinitions.Bodies.PhysicsBody HitBody, GameObject GameObject, List<MadPhysicsDefinitions.CollisionInfoClass> Info)
+        public override void OnCollisionBegin(MadPhysicsDefinitions.Bodies.PhysicsBody HitBody, GameObjects.Entity.GameObject GameObject, List<MadPhysicsDefinitions.CollisionInfoClass> Info)
         {
             base.OnCollisionBegin(HitBody, GameObject, Info);
             if (GunBase.IsDestroyed)
             { return; }
             bool kill = false;
-            if (GameObject.ItemType == GameItemTypes.Entity)
+            if (GameObject.ItemType == GameItemTypes.PhysicsVolume)
             {
                 PhysicsTypes ptype = (PhysicsTypes)GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType;
 

@@ -8,15 +8,12 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.SplatterEntity;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
-using Base3DWrappers.MatrixExtentions;
 using Base3DWrappers;
-using MadMeshUtilities.MadModelUtilities;
 using Utilities;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Primitives;
 using MadPhysicsDefinitions.Bodies;
 using EvteLor.Definitions.MadMesh;
-using EvteLor.Definitions.MadSerialization;
 using GameObjectCollections.Level;
 
 namespace GameObjectCollections.Attacks.Bomb
@@ -280,7 +277,7 @@ namespace GameObjectCollections.Attacks.Bomb
             AttackSphere.Enabled = true;
             AttackSphere.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.OTHER_CONTACT_TEST;
             AttackSphere.PhysicsBody.ClearAllowedCollision();
-            AttackSphere.PhysicsBody.AddAllowedCollision(ObjectTypes.Plane);
+            AttackSphere.PhysicsBody.AddAllowedCollision(6);//plane entity
             AttackSphere.PhysicsBody.PhysicsType = PhysicsTypes.NONE;
 
             if (BlastParticleMachine != null)
@@ -367,7 +364,7 @@ namespace GameObjectCollections.Attacks.Bomb
             }
         }
 
-        public override void OnCollisionBegin(PhysicsBody HitBody, Entity.GameObject GameObject, List<CollisionInfoClass> Info)
+        public override void OnCollisionBegin(PhysicsBody HitBody, GameObject GameObject, List<CollisionInfoClass> Info)
         {
             if (Disposed)
                 return;
@@ -375,7 +372,7 @@ namespace GameObjectCollections.Attacks.Bomb
             if (GameObject.TopLevelParent == TopLevelParent)
                 return;
 
-            if (GameObject.ItemType == GameItemTypes.RIGID && ((int)GameObject.AsRigidBody.PhysicsBody.CollisionMode & (int)MadPhysicsDefinitions.Bodies.CollisionModes.WORLD_COLLIDABLE) > 0)
+            if (GameObject.ItemType == GameItemTypes.RigidBody && ((int)GameObject.AsRigidBody.PhysicsBody.CollisionMode & (int)MadPhysicsDefinitions.Bodies.CollisionModes.WORLD_COLLIDABLE) > 0)
             {
                 if (GameObject.AsRigidBody.PhysicsBody.Mass == 0) //If i hit the ground, zero velocity.
                 {
@@ -407,7 +404,7 @@ namespace GameObjectCollections.Attacks.Bomb
             : base(GameInstance)
         {
             AddObject(AttackUtilities.CreateAttackSphere(GameInstance, Vector3Class.Create(0.1f, 0.1f, 0.1f), PrimitiveTypes.Sphere));
-            AddObject(GameObject.Create(GameInstance, GameItemTypes.RIGID, RigidBody));
+            AddObject(GameObject.Create(GameInstance, GameItemTypes.RigidBody, RigidBody));
             FuseSound = new SoundWrapper(GameInstance, new EntityNameStruct());
             BlastSound = new SoundWrapper(GameInstance, new EntityNameStruct());
             GroundCollideSound = new SoundWrapper(GameInstance, new EntityNameStruct());

@@ -6,9 +6,8 @@ using GameObjects.Entity;
 using GameObjectCollections.Gun;
 using Utilities;
 using Base3DWrappers;
-using GameObjectCollections.Attacks.Homing;
 using MadPhysicsDefinitions.Bodies;
-using GameObjects.EventTimer;
+using static GameObjects.EventTimer;
 using GameObjectCollections.Attacks.Melee;
 using GameObjectCollections.InteractiveObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
@@ -261,7 +260,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
             tempV.SetAs_Subtract(Opponent.Position, tempV);
             tempV.Y += Opponent.CharacterNode.PhysicsBody.BoundingRadius;
             tempV.Normalize();
-            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, ref temp);
+            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, out temp);
             if (temp < 0)//Firin behind myself
                 tempV.SetValue(CharacterNode.FacingDirection);
             VomitGun.Fire(tempV, Opponent.CharacterNode.PhysicsBody.XZConstraintTangent, Opponent.CharacterNode.PhysicsBody.Position);
@@ -273,7 +272,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
             tempV.SetAs_Subtract(Opponent.Position, tempV);
             tempV.Y += Opponent.CharacterNode.PhysicsBody.BoundingRadius;
             tempV.Normalize();
-            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, ref temp);
+            Vector3Class.Dot(tempV, CharacterNode.FacingDirection, out temp);
             if (temp > 0)//Firin in front of myself
             {
                 tempV.SetValue(CharacterNode.FacingDirection);
@@ -368,7 +367,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
 		public BossZombieController(GameInstance GameInstance)
             :base(GameInstance)
 		{
-			AddObject_Instant(GameObject.Create(GameInstance,GameItemTypes.CharacterMesh, 
+			AddObject_Instant(GameObject.Create(GameInstance,GameItemTypes.AnimatedBody, 
                 new EntityNameStruct("Boss_FatZombie", "Enemys")));            
             AddObject_Instant(BaseCollection.Create(GameInstance, new EntityNameStruct("Vomit", "Gun\\Boss_FatZombie"), CollectionTypes.Gun));
             AddObject_Instant(BaseCollection.Create(GameInstance, new EntityNameStruct("SlapOfLove", "MeleeAttack\\Boss_FatZombie"), CollectionTypes.MeleeAttack));
@@ -437,7 +436,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
             OnSetSpeedTweak();
             tempM.SetValue(CharacterNode.NonScaledTransform);
             CharacterNode.Dispose();
-            CollectionNodes[0] = GameObject.Create(GameInstance, GameItemTypes.CharacterMesh, CharacterNode.ItemName);
+            CollectionNodes[0] = GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, CharacterNode.ItemName);
             CharacterNode.SetNonScaledTransform(tempM);
             CharacterNode.ParentObject = this;
             VomitGun.Reset();

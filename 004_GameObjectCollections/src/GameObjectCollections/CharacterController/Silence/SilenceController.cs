@@ -456,7 +456,7 @@ namespace GameObjectCollections.CharacterController.Silence
 
         EventTimer.EventTimerElapsedDelegateF OnDeathFinishedDel;
         EventTimer.EventTimerElapsedDelegateF OnInvincibilityFinishedDel;
-        Controller.ForegroundAnimationTimeDelegateF OnGunSwitchFinishedDel;
+        GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller.ForegroundAnimationTimeDelegateF OnGunSwitchFinishedDel;
 
         void OnGunSwitchFinished()
         {
@@ -559,7 +559,7 @@ namespace GameObjectCollections.CharacterController.Silence
         GameObjects.Connections.ConnectionSphere SpeechBubbleConnection;
         GameObjects.SoundWrapper[] ScoreSounds;
 
-        public override void ButtonDown(GameObjectCollections.UserInputButtons Button)
+        public override void ButtonDown(UserInputButtons Button)
         {
             if (Locked)
                 return;
@@ -874,7 +874,7 @@ namespace GameObjectCollections.CharacterController.Silence
         {
             toCurrent.SetAs_Subtract(PathEnd, CharacterNode.Position);
 
-            Vector3Class.Dot(toCurrent, PathDirection, ref temp);
+            Vector3Class.Dot(toCurrent, PathDirection, out temp);
             if (temp < 0)
             {
                 tempV.SetValue(PathEnd.X, CharacterNode.Position.Y, PathEnd.Z);
@@ -959,7 +959,7 @@ namespace GameObjectCollections.CharacterController.Silence
         public override void OnCollisionBegin(PhysicsBody HitNode, GameObjects.Entity.GameObject GameObject, List<CollisionInfoClass> Info)
         {
             base.OnCollisionBegin(HitNode, GameObject, Info);
-            if (!OnPath && GameObject.TopLevelParent.ItemType == GameItemTypes.Character && ((BaseCollection)GameObject.TopLevelParent).CollectionType == CollectionTypes.LevelPath)
+            if (!OnPath && GameObject.TopLevelParent.ItemType == GameItemTypes.Collection && ((BaseCollection)GameObject.TopLevelParent).CollectionType == CollectionTypes.LevelPath)
             {
                 CurrentPath = (LevelPath)GameObject.TopLevelParent;
                 PathNode = -1;
@@ -1071,7 +1071,7 @@ namespace GameObjectCollections.CharacterController.Silence
             SniperMelee.ControllerIndex = ControllerIndex;
         }
 
-        public override bool GlobalInvincibility
+        public bool GlobalInvincibility
         {
             get
             {
@@ -1203,7 +1203,7 @@ namespace GameObjectCollections.CharacterController.Silence
                 CurrentLockTarget.GetLockPosition(tempV2);
                 tempV2.SetAs_Subtract(tempV2, SniperPosition);
                 tempV2.Normalize();
-                Vector3Class.Dot(tempV, tempV2, ref temp);
+                Vector3Class.Dot(tempV, tempV2, out temp);
                 if (temp > LockCos || AnalogueStick.IsEmpty())
                 {
                     SetLockAnalogue(AnalogueStick, Result, CurrentLockTarget);
@@ -1222,7 +1222,7 @@ namespace GameObjectCollections.CharacterController.Silence
                     ((SniperLockable)LockCandidate).GetLockPosition(tempV2);
                     tempV2.SetAs_Subtract(tempV2, SniperPosition);
                     tempV2.Normalize();
-                    Vector3Class.Dot(tempV, tempV2, ref temp);
+                    Vector3Class.Dot(tempV, tempV2, out temp);
 
                     if (temp < 0)
                         continue;
@@ -1231,7 +1231,7 @@ namespace GameObjectCollections.CharacterController.Silence
                         continue;
 
                     ((SniperLockable)LockCandidate).GetLockPosition(tempV2);
-                    Vector3Class.DistanceSq(SniperPosition, tempV2, ref Dist);
+                    Vector3Class.DistanceSq(SniperPosition, tempV2, out Dist);
                     if (Dist < BestDist)
                     {
                         BestDist = Dist;
