@@ -15,7 +15,12 @@ namespace GameObjects.Camera
         {
             PhysicsMove,
             InstantMove,
-            TimedMove
+            TimedMove,
+            AutomaticMotion = PhysicsMove,
+            Scripted = PhysicsMove,
+            _Recent = PhysicsMove,
+            Static = InstantMove,
+            _Instant = InstantMove
         }
 
         public enum FixedPositions
@@ -34,8 +39,8 @@ namespace GameObjects.Camera
         protected bool use_FinalTarget;
         protected CameraInfo TargetCameraInfo = new CameraInfo();
         protected bool Update = true;
-        private AnimatedBody.GameAnimatedBody TargetBody1;
-        private AnimatedBody.GameAnimatedBody TargetBody2;
+        private GameAnimatedBody TargetBody1;
+        private GameAnimatedBody TargetBody2;
         protected Guid LockID = Guid.Empty;
         private CameraInfoMotionTypes CameraInfoMotionType = CameraInfoMotionTypes.InstantMove;
         private Vector3Class FinalTarget = Vector3Class.Create(0f, 0f, 0f);
@@ -194,7 +199,7 @@ namespace GameObjects.Camera
             Update = true;
         }
 
-        public void SetInfo_Continuous( AnimatedBody.GameAnimatedBody TargetBody1, AnimatedBody.GameAnimatedBody TargetBody2,
+        public void SetInfo_Continuous( GameAnimatedBody TargetBody1, GameAnimatedBody TargetBody2,
                                         Vector3Class PosOffset, Vector3Class TargetOffset, Guid ID )
         {
             if ( ID != LockID )

@@ -7,7 +7,6 @@ using PhysicsEntity = GameObjects.Entity.PhysicsEntity;
 using Entity = GameObjects.Entity;
 using SkyBox = GameObjects.Entity.SkyBox;
 using Camera = GameObjects.Camera;
-using SoundEntity = GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.SoundEntity;
 using Text = GameObjects.Text;
 using Utilities;
 
@@ -773,7 +772,7 @@ namespace GameObjects
                     if (SceneNodes[i].UniqueName == SpawnPointName)
                     {
                         if (SceneNodes[i].ItemType == GameItemTypes.PhysicsVolume &&
-                            SceneNodes[i].AsPhysicsEntity.PhysicsBody.PhysicsType == PhysicsTypes.Trigger_SpawnPoint)
+                            (PhysicsTypes)SceneNodes[i].AsPhysicsEntity.PhysicsBody.PhysicsType == PhysicsTypes.Trigger_SpawnPoint)
                         {
                             Result.SetValue(SceneNodes[i].Position);
                             return;
@@ -786,7 +785,7 @@ namespace GameObjects
             {
                 if (SceneNodes[i].ItemType == GameItemTypes.PhysicsVolume)
                 {
-                    if (SceneNodes[i].AsPhysicsEntity.PhysicsBody.PhysicsType == PhysicsTypes.Trigger_SpawnPoint)
+                    if ((PhysicsTypes)SceneNodes[i].AsPhysicsEntity.PhysicsBody.PhysicsType == PhysicsTypes.Trigger_SpawnPoint)
                     {
                         Vector3Class.DistanceSq(Position, SceneNodes[i].Position, out Distance);
                         if (Distance < Closest)

@@ -54,7 +54,7 @@ namespace GameObjects
                 instance.LineShader.ZBuffer = ZBuffer.NORMAL_ALWAYS_WRITE;
             }
             float lensq = 0;
-            Vector3Class.LengthSq(Vector, ref lensq);
+            Vector3Class.LengthSq(Vector, out lensq);
             if (lensq < 0.01f)
             {
                 return;

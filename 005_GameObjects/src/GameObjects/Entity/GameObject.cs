@@ -5,7 +5,6 @@ using GameObjects.Entity.PhysicsEntity;
 using Base3DWrappers;
 using System;
 using Utilities;
-using EvteLor.Definitions.MadRenderer;
 using MadSoundDefinitions;
 using MadPhysicsDefinitions.Bodies;
 using GameObjects.Connections;
@@ -500,6 +499,14 @@ namespace GameObjects.Entity
         public virtual string[] GetConnectionNames()
         {
             return new string[0];
+        }
+
+        /// <summary>
+        /// The named connection sphere of this object; an object without connection spheres has none to give.
+        /// </summary>
+        public virtual ConnectionSphere GetConnection(string ConnectionName)
+        {
+            return null;
         }
     }
 }

@@ -8,7 +8,6 @@ using EvteLor.Definitions.MadShaders;
 using EvteLor.Definitions.MadCamera;
 using EvteLor.Definitions.MadMesh;
 using EvteLor.Definitions.MadFont;
-using MadSoundDefinitions;
 using Base3DWrappers;
 
 namespace GameObjects.Text

@@ -31,7 +31,7 @@ namespace GameObjects.Entity.PhysicsEntity
             Min.SetValue(physicsBody.AxisAlignedBoundingBoxMin);
         }
 
-        public virtual ConnectionSphere GetConnection(string ConnectionName)
+        public override ConnectionSphere GetConnection(string ConnectionName)
         {
             foreach (ConnectionSphere sphere in ConnectionSpheres)
             {

@@ -8,6 +8,7 @@ namespace GameObjects
         Dirt,
         Wet,
         Wood,
-        Metal
+        Metal,
+        None = Undefined
     }
 }

@@ -1,5 +1,4 @@
 using Base3DWrappers;
-using EvteLor.GraphicsRelated;
 using EvteLor.Definitions.MadShaders;
 
 namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity

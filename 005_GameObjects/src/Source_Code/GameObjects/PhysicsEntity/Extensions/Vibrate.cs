@@ -1,4 +1,3 @@
-using Xbox360.Utilities;
 
 namespace GameObjects
 {
@@ -13,6 +12,7 @@ namespace GameObjects
     // The priority levels of vibrations
     public enum VibroPriority
     {
-        Low = 0, Mid, High, Always
+        Low = 0, Mid, High, Always,
+        VeryLowPriority = Low - 1, LowPriority = Low, HighPriority = High, Critical_1 = Always
     };
 }

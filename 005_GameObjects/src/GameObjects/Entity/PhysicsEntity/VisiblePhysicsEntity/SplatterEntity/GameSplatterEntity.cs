@@ -1,6 +1,4 @@
-using EvteLor.GraphicsRelated;
 using EvteLor.Definitions.MadSplatter;
-using EvteLor.Definitions.MadRenderer;
 using Base3DWrappers;
 using EvteLor.Definitions.MadShaders;
 using MadPhysicsDefinitions.Bodies;

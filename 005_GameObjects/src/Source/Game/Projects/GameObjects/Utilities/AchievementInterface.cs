@@ -2,7 +2,8 @@ namespace GameObjects
 {
     public enum Achievements
     {
-        Smile_You_Son_Of_A
+        Smile_You_Son_Of_A,
+        KillShark
     }
     public interface AchievementInterface
     {

@@ -1,19 +1,12 @@
-using MadInput;
-using MadMesh;
-using MadThreading;
 using Microsoft.Xna.Framework;
 using System.IO;
 
 using Base3DWrappers;
-using Base3DWrappers.Primitives;
 using EvteLor.Definitions.MadShaders;
 using Utilities;
-using Utilities.FileSystem;
 
 using EvteLor.Definitions.MadMesh;
-using MadPhysicsDefinitions;
 
-using MadPhysicsDefinitions.Materials;
 
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
 

@@ -643,9 +643,9 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
         internal void Dispose()
         {
-            RecycledAnimationSets.ClearAndNull();
-            LayeredAnimationSets.ClearAndNull();
-            PreRecycledAnimationSets.ClearAndNull();
+            RecycledAnimationSets.ClearAndNull(null);
+            LayeredAnimationSets.ClearAndNull(null);
+            PreRecycledAnimationSets.ClearAndNull(null);
 
             Disposed = true;
         }
@@ -822,7 +822,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         {
             lock (Controllers)
             {
-                Keepers.ClearAndNull();
+                Keepers.ClearAndNull(null);
                 int i = 0;
                 for (; i < Controllers.Count; i++)
                 {
@@ -833,7 +833,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
                 t = Controllers;
                 Controllers = Keepers;
                 Keepers = t;
-                Keepers.ClearAndNull();
+                Keepers.ClearAndNull(null);
             }
         }
     }

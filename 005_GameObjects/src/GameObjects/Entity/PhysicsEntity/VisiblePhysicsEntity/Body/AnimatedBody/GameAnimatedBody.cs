@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using EvteLor.Definitions.MadPhysics;
 using MadPhysicsDefinitions.Bodies;
 using Utilities;
-using Utilities.ArrayUtilities;
 using EvteLor.Definitions.MadShaders;
 using EvteLor.Definitions;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
@@ -330,6 +328,23 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
 
 
+
+        /// <summary>
+        /// A fur shader is drawn as shells: every pass of the shader is one layer of the fur.
+        /// </summary>
+        private void FurRender(ShaderInfo FurShader, bool DrawWireFrame, int SelectedMesh, DrawOrder Level)
+        {
+            lock (RenderTempM)
+            {
+                if (!NewWorldUpdate)
+                    RenderTempM.SetAs_Multiply(MeshTransform, NonScaledTransform);
+            }
+
+            for (int Pass = 0; Pass < FurShader.TotalPasses; Pass++)
+            {
+                BotRender.Draw(this.GameInstance.RenderController, RenderTempM, SelectedMesh, DrawWireFrame, Pass, Level);
+            }
+        }
 
         public override void DrawExtras(bool DrawPhysics, bool DrawBones, bool DrawWireFrame)
         {

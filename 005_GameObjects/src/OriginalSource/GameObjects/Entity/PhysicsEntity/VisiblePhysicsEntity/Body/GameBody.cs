@@ -3,11 +3,8 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body
     using System;
     using System.IO;
     using Base3DWrappers;
-    using Business3D;
     using MadPhysicsDefinitions.Bodies;
     using Microsoft.Xna.Framework;
-    using SoundInterface;
-    using SoundInterface.Cues;
     using Utilities;
 
     public abstract class GameBody : GameVisiblePhysicsEntity

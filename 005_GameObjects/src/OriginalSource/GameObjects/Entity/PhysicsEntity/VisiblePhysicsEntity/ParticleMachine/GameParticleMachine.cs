@@ -6,7 +6,6 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
     using Base3DWrappers;
     using EvteLor.Definitions.MadParticles;
     using EvteLor.Definitions.MadShaders;
-    using EvteLor.Definitions.QueueItems;
     using Microsoft.Xna.Framework;
     using Utilities;
 

@@ -15,6 +15,27 @@ namespace GameObjects
         Camera = 26,
         Light = 27,
         SplatterEntity = 28,
-        Void = 29
+        Void = 29,
+        Accessory = 30,
+        ActorEntity,
+        BulletShell,
+        Character,
+        CharacterMesh,
+        EmptyCompoundPolyCollidable,
+        EmptyItem,
+        EnemyWrapper_FakeObject,
+        Entity,
+        Gun,
+        HitSpark,
+        Level,
+        MeleeAttack,
+        None,
+        PhysicsEntity,
+        PowerUp,
+        Projectile_Attack,
+        StaticMeshSource,
+        Unknown,
+        Visible,
+        Zombie
     }
 }

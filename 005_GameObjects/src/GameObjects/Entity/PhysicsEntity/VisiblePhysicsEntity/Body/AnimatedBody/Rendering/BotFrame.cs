@@ -5,9 +5,6 @@ using EvteLor.Definitions;
 using EvteLor.Definitions.MadShaders;
 using EvteLor.Definitions.MadCamera;
 using EvteLor.Definitions.MadMesh;
-using MadPhysicsDefinitions;
-using MadPhysicsDefinitions.Primitives;
-using MadSoundDefinitions;
 using Base3DWrappers;
 using Utilities;
 

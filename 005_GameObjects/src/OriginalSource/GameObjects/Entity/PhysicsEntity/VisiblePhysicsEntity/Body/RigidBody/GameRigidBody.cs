@@ -4,7 +4,6 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody
     using System.IO;
     using Base3DWrappers;
     using EvteLor.Definitions.MadShaders;
-    using EvteLor.Definitions.QueueItems;
     using MadPhysicsDefinitions.Bodies;
     using Utilities;
 

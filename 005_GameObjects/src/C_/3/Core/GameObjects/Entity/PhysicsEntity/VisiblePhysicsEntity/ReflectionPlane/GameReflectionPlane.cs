@@ -1,20 +1,13 @@
 using System;
-using MadInput;
-using MadMesh;
-using MadThreading;
 using Microsoft.Xna.Framework;
 using System.IO;
 
 using Base3DWrappers;
-using Base3DWrappers.Primitives;
 using EvteLor.Definitions.MadShaders;
 using Utilities;
-using Utilities.FileSystem;
 
 using EvteLor.Definitions.MadMesh;
-using MadPhysicsDefinitions;
 
-using MadPhysicsDefinitions.Materials;
 
 namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ReflectionPlane
 {
@@ -87,6 +80,17 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ReflectionPlane
 
 
         private static Random Random = new Random();
+
+        /// <summary>
+        /// The plane draws the texture that its own render target fills with the reflected scene.
+        /// </summary>
+        private void Init()
+        {
+            string UniqueName = "ReflectionPlane" + Random.Next();
+            Shader.TextureID = GameInstance.RenderController.LoadRenderTargetTexture(ref UniqueName,
+                ReflectionResolution.Width, ReflectionResolution.Height);
+            reflectionRTS = GameInstance.RenderController.LoadRTS(ReflectionResolution.Width, ReflectionResolution.Height);
+        }
 
         public GameReflectionPlane(GameInstance GameInstance):
             base(GameInstance)
