@@ -35,7 +35,7 @@ namespace LanbeDex
 
         private Vector3Class[] LocalTriangle = new Vector3Class[] { Vector3Class.Create(), Vector3Class.Create(), Vector3Class.Create() };
 
-        public Collision_Trimesh(string MeshName, MatrixClass InitialMeshOffset, Definitions.RenderControllerInterface RenderController)
+        public Collision_Trimesh(string MeshName, MatrixClass InitialMeshOffset, EvteLor.Definitions.RenderControllerInterface RenderController)
         {
             this.InitialMeshOffset = InitialMeshOffset;
             lock (LoadedMeshes)
@@ -59,7 +59,7 @@ namespace LanbeDex
             }
         }
 
-        public static TrimeshQuadrant LoadMesh(string MeshName, Definitions.RenderControllerInterface RenderController)
+        public static TrimeshQuadrant LoadMesh(string MeshName, EvteLor.Definitions.RenderControllerInterface RenderController)
         {
             // we need to build a trimesh quadrant
             lock (LoadedMeshes)
@@ -71,7 +71,7 @@ namespace LanbeDex
                 }
                 else
                 {
-                    Definitions.MadMesh.MeshData Mesh = RenderController.GetMeshData(MeshName);
+                    EvteLor.Definitions.MadMesh.MeshData Mesh = RenderController.GetMeshData(MeshName);
                     NeoFaceData[] FaceData = new NeoFaceData[Mesh.Indices.Length / 3];
                     SubMin.SetValue(float.MaxValue, float.MaxValue, float.MaxValue);
                     SubMax.SetValue(float.MinValue, float.MinValue, float.MinValue);

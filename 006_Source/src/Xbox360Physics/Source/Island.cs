@@ -1,5 +1,5 @@
 using System;
-using LanbeDexDefinitions;
+using MadPhysicsDefinitions.Bodies;
 using Base3DWrappers;
 using Utilities;
 

@@ -21,6 +21,15 @@ namespace LanbeDex
         }
 
         World PhysicsWorld;
+
+        /// <summary>
+        /// A contact info of no world, to fill a recycler before the world makes its own.
+        /// </summary>
+        public static ContactInfo CreateBlank()
+        {
+            return new ContactInfo(null);
+        }
+
         public ContactInfo(World PhysicsWorld)
         {
             this.PhysicsWorld = PhysicsWorld;

@@ -72,7 +72,7 @@ namespace LanbeDex
             Rotation.GetVectorPortion(g1.Body.Velocity, Normal, tempV);
             Rotation.GetVectorPortion(g2.Body.Velocity, Normal, tempV2);
             tempV.SetAs_Subtract(tempV, tempV2);
-            Vector3Class.Length(tempV, ref CI.NormalSpeed);
+            Vector3Class.Length(tempV, out CI.NormalSpeed);
             return CI;
         }
         /// <summary>

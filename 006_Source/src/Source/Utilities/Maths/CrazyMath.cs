@@ -170,7 +170,7 @@ namespace LanbeDex
             a[2] /= aa[i];
 
             float l = 0f;
-            Vector3Class.Length(a, ref l);
+            Vector3Class.Length(a, out l);
             l = 1 / l;
             a[0] *= l;
             a[1] *= l;
@@ -289,7 +289,7 @@ namespace LanbeDex
 
             // find where the boxes lie and test for overlap
             float distance=0;
-            Vector3Class.Dot(toCentre, axis, ref distance);
+            Vector3Class.Dot(toCentre, axis, out distance);
             distance = Math.Abs(distance);
 
             return (distance <= boxA_projection + boxB_projection);
@@ -301,15 +301,15 @@ namespace LanbeDex
             
             boxTransform.getAxisVector(0, tempV1);
             float dotUnA=0;
-            Vector3Class.Dot(axis, tempV1, ref dotUnA);
+            Vector3Class.Dot(axis, tempV1, out dotUnA);
             result += boxHalfSize.X * Math.Abs(dotUnA);
  
             boxTransform.getAxisVector(1, tempV1);
-            Vector3Class.Dot(axis, tempV1, ref dotUnA);
+            Vector3Class.Dot(axis, tempV1, out dotUnA);
             result += boxHalfSize.Y * Math.Abs(dotUnA);
  
             boxTransform.getAxisVector(2, tempV1);
-            Vector3Class.Dot(axis, tempV1, ref dotUnA);
+            Vector3Class.Dot(axis, tempV1, out dotUnA);
             result += boxHalfSize.Z * Math.Abs(dotUnA);
 
             return result;

@@ -142,7 +142,7 @@ namespace LanbeDex {
         // set the speed in appropriate directions
         if (!XZConstraint.IsEmpty())
           Utilities.Rotation.XZAlignVector(velocity, XZConstraint, velocity);
-        Base3DWrappers.Vector3Class.Length(velocity, ref speed);
+        Base3DWrappers.Vector3Class.Length(velocity, out speed);
         if (speed > MaxVelocity) {
           temp = MaxVelocity / speed;
           velocity.SetAs_Multiply(velocity, ref temp);
@@ -161,9 +161,9 @@ namespace LanbeDex {
           angularvelocity.SetValue(0, 0, 0);
         } else {
           angularvelocity.SetValue(value);
-          Base3DWrappers.Vector3Class.LengthSq(angularvelocity, ref temp);
+          Base3DWrappers.Vector3Class.LengthSq(angularvelocity, out temp);
           if (temp > 10000) {
-            Base3DWrappers.Vector3Class.Length(angularvelocity, ref temp);
+            Base3DWrappers.Vector3Class.Length(angularvelocity, out temp);
             temp = 100 / temp;
             angularvelocity.SetAs_Multiply(angularvelocity, ref temp);
           }

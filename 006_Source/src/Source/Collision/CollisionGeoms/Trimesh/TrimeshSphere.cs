@@ -33,8 +33,8 @@ namespace LanbeDex.CollisionGeometries.Trimesh
             }
             float testDist = 0, finaldist = 0;
 
-            Base3DWrappers.Vector3Class.Dot(PlaneNormal ,SpherePosition, ref testDist);
-            Base3DWrappers.Vector3Class.Dot (PlaneNormal, v0, ref finaldist);
+            Base3DWrappers.Vector3Class.Dot(PlaneNormal ,SpherePosition, out testDist);
+            Base3DWrappers.Vector3Class.Dot (PlaneNormal, v0, out finaldist);
             testDist -= finaldist;
 
 
@@ -63,8 +63,8 @@ namespace LanbeDex.CollisionGeometries.Trimesh
             {
                 dir.SetValue(0, 1, 0);
             }
-            Base3DWrappers.Vector3Class.Dot (dir, PlaneNormal, ref testDist);
-            Base3DWrappers.Vector3Class.Dot (dir, dir, ref finaldist);
+            Base3DWrappers.Vector3Class.Dot (dir, PlaneNormal, out testDist);
+            Base3DWrappers.Vector3Class.Dot (dir, dir, out finaldist);
             testDist /= FloatMath.Sqrt(finaldist);
             Contact.Depth = MathEx.Abs(pd * testDist);
 
@@ -95,12 +95,12 @@ namespace LanbeDex.CollisionGeometries.Trimesh
             Diff[1 ] = Origin[1 ] - Center[1 ];
             Diff[2 ] = Origin[2 ] - Center[2 ];
             float A00 = 0, A01 = 0, A11 = 0, B0 = 0, B1 = 0, C = 0, det;
-            Base3DWrappers.Vector3Class.Dot(Edge0, Edge0, ref A00);
-            Base3DWrappers.Vector3Class.Dot (Edge0, Edge1, ref A01);
-            Base3DWrappers.Vector3Class.Dot (Edge1, Edge1, ref A11);
-            Base3DWrappers.Vector3Class.Dot (Diff, Edge0, ref B0);
-            Base3DWrappers.Vector3Class.Dot (Diff, Edge1, ref  B1);
-            Base3DWrappers.Vector3Class.Dot (Diff, Diff, ref C);
+            Base3DWrappers.Vector3Class.Dot(Edge0, Edge0, out A00);
+            Base3DWrappers.Vector3Class.Dot (Edge0, Edge1, out A01);
+            Base3DWrappers.Vector3Class.Dot (Edge1, Edge1, out A11);
+            Base3DWrappers.Vector3Class.Dot (Diff, Edge0, out B0);
+            Base3DWrappers.Vector3Class.Dot (Diff, Edge1, out  B1);
+            Base3DWrappers.Vector3Class.Dot (Diff, Diff, out C);
             det = MathEx.Abs((A00 * A11) - (A01 * A01));
             u = A01 * B1 - A11 * B0;
             v = A01 * B0 - A00 * B1;

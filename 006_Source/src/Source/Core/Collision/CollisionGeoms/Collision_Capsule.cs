@@ -199,7 +199,7 @@ namespace LanbeDex
             sphere2.SetValue(0f, 0f, 0f);
 
             float u = 0;
-            Base3DWrappers.Vector3Class.Dot(axis1, axis2, ref  u);
+            Base3DWrappers.Vector3Class.Dot(axis1, axis2, out  u);
             float k = 1 - u * u;
             float sparex = 0;
             if (k < 0.00001f)
@@ -207,7 +207,7 @@ namespace LanbeDex
                 // assume parallel
                 if (u < 0) axis2.Negate ();
                 q.SetAs_Subtract(pos1, pos2);
-                Base3DWrappers.Vector3Class.Dot(axis1, q, ref sparex);
+                Base3DWrappers.Vector3Class.Dot(axis1, q, out sparex);
                 float l11 = -llen;
                 float l12 = llen;
                 float l21 = -llen2 - sparex;
@@ -294,7 +294,7 @@ namespace LanbeDex
             p.Z += capsule.Rotation[10] * capsule.Length * 0.5f * planeSide;
 
             //get the distance using the point on the axis
-            Base3DWrappers.Vector3Class.Dot (p, plane.Normal, ref distance);
+            Base3DWrappers.Vector3Class.Dot (p, plane.Normal, out distance);
             distance = plane.D - distance + perpendicularDistance1;
             if (distance < 0)
             {
@@ -315,7 +315,7 @@ namespace LanbeDex
 				p.Z -= capsule.Rotation[10] * capsule.Length * 0.5f * planeSide;
 
                 //get the distance using the point on the axis
-                Base3DWrappers.Vector3Class.Dot (p, plane.Normal, ref distance);
+                Base3DWrappers.Vector3Class.Dot (p, plane.Normal, out distance);
                 distance = plane.D - distance + perpendicularDistance1;
                 if (distance >= 0)
                 {

@@ -127,14 +127,14 @@ namespace LanbeDex
             float rel_vel = 0, normalVel = 0;
             if (((int)contact.surface.mode & (int)ContactModes.bounce) > 0)
             {
-                Base3DWrappers.Vector3Class.Dot (J1l,JointNodes[0].OtherBody.Velocity, ref normalVel);
-                Base3DWrappers.Vector3Class.Dot(J1a, JointNodes[0].OtherBody.AngularVelocity, ref rel_vel);
+                Base3DWrappers.Vector3Class.Dot (J1l,JointNodes[0].OtherBody.Velocity, out normalVel);
+                Base3DWrappers.Vector3Class.Dot(J1a, JointNodes[0].OtherBody.AngularVelocity, out rel_vel);
                 normalVel += rel_vel;
                 if (JointNodes.Count > 1)
                 {
-                    Base3DWrappers.Vector3Class.Dot (J2l, JointNodes[1].OtherBody.Velocity, ref rel_vel);
+                    Base3DWrappers.Vector3Class.Dot (J2l, JointNodes[1].OtherBody.Velocity, out rel_vel);
                     normalVel += rel_vel;
-                    Base3DWrappers.Vector3Class.Dot (J2a, JointNodes[1].OtherBody.AngularVelocity, ref rel_vel);
+                    Base3DWrappers.Vector3Class.Dot (J2a, JointNodes[1].OtherBody.AngularVelocity, out rel_vel);
                     normalVel += rel_vel;
                 }
 

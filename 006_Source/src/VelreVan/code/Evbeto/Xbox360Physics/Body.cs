@@ -242,7 +242,7 @@ namespace LanbeDex
             {
                 LinearDamp = 0.001f;
                 LinearDampThreshold = 0.01f;
-                Vector3Class.LengthSq(Velocity, ref Ls);
+                Vector3Class.LengthSq(Velocity, out Ls);
                 if (Ls > LinearDampThreshold)
                 {
                     float oneMinusLinearDamp = 1 - LinearDamp;
@@ -258,7 +258,7 @@ namespace LanbeDex
             {
                 AngularDamp = 0.005f;
                 AngularDampThreshold = 0.0f;
-                Vector3Class.LengthSq(AngularVelocity, ref Ls2);
+                Vector3Class.LengthSq(AngularVelocity, out Ls2);
                 if (Ls2 > AngularDampThreshold)
                 {
                     float oneMinusAngularDamp = 1 - AngularDamp;
@@ -334,7 +334,7 @@ namespace LanbeDex
         public void ContinuousCollision_PrepRay(Vector3Class LastPosition, Vector3Class CurrentPosition)
         {
             tempV.SetAs_Subtract(CurrentPosition, LastPosition);
-            Vector3Class.Length(tempV, ref temp);
+            Vector3Class.Length(tempV, out temp);
             tempV.Normalize();
             ContinuousCollisionRay.SetInfo(LastPosition, temp, tempV);
             tempV.SetValue(0, 0, 0);
@@ -405,7 +405,7 @@ namespace LanbeDex
             FinalContactInfo CInfo = Contacts[0];
             #endregion
             #region handle
-            if ((CollisionMode & CollisionTypes.CCollideWithContinuousCollideObjectToStop) > 0 && (OtherBody.CollisionMode & CollisionTypes.CCollideWithContinuousCollideObjectItStoppedOn) > 0)
+            if ((CollisionMode & CollisionModes.CCollideWithContinuousCollideObjectToStop) > 0 && (OtherBody.CollisionMode & CollisionModes.CCollideWithContinuousCollideObjectItStoppedOn) > 0)
             {
                 NextPosition.SetValue(CInfo.Pos);
                 Position = NextPosition;
@@ -413,7 +413,7 @@ namespace LanbeDex
             }
             else
             {
-                if ((CollisionMode & CollisionTypes.CCollide) == 0 && (OtherBody.CollisionMode & CollisionTypes.CCollide) == 0)
+                if ((CollisionMode & CollisionModes.CCollide) == 0 && (OtherBody.CollisionMode & CollisionModes.CCollide) == 0)
                 {
                     if (PhysicsWorld.CollisionSynchronization != null)
                     {

@@ -273,7 +273,7 @@ namespace LanbeDex
             ret.IntersectionValue = float.MaxValue;
 
             tempV.SetAs_Subtract(toV, fromV);
-            Vector3Class.Length(tempV, ref temp);
+            Vector3Class.Length(tempV, out temp);
             tempV.Normalize();
             Collision_Ray CollisionRay = new Collision_Ray(fromV, temp, tempV);
             tempV.SetValue(0, 0, 0);
@@ -292,8 +292,8 @@ namespace LanbeDex
                         {
                             FinalContactInfo Contact = Contacts[j];
                             float Dist = 0;
-                            Vector3Class.DistanceSq(Contact.Pos, fromV, ref Dist);
-                            Vector3Class.DistanceSq(toV, fromV, ref temp);
+                            Vector3Class.DistanceSq(Contact.Pos, fromV, out Dist);
+                            Vector3Class.DistanceSq(toV, fromV, out temp);
                             Dist /= temp;
                             if (Dist < ret.IntersectionValue)
                             {
@@ -589,7 +589,7 @@ namespace LanbeDex
                     continue;
                 if ((((PrimaryBody.CollisionMode & CollisionModes.ForceCollideContinuous) == 0) && (PrimaryBody.Frozen || PrimaryBody.Mass <= 0)))
                     continue;
-                Vector3Class.DistanceSq(PrimaryBody.LastPosition, PrimaryBody.Position, ref temp);
+                Vector3Class.DistanceSq(PrimaryBody.LastPosition, PrimaryBody.Position, out temp);
                 if (PrimaryBody.Mass <= 0 && PrimaryBody.ContinuousCollisionMode && temp > 0.0001f)
                     PrimaryBody.ContinuousCollision_PrepRay(PrimaryBody.LastPosition, PrimaryBody.Position);
                 CheckedLiveBodies.Add(PrimaryBody);

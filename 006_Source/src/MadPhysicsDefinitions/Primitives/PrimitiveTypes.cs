@@ -1,0 +1,11 @@
+namespace MadPhysicsDefinitions.Primitives
+{
+    public enum PrimitiveTypes
+    {
+        Box,
+        Sphere,
+        Capsule,
+        Cylinder,
+        Plane,
+    }
+}

@@ -1,0 +1,9 @@
+namespace MadPhysicsDefinitions
+{
+    public enum SynchronizedCollisionStates
+    {
+        Begin,
+        Active,
+        End,
+    }
+}
