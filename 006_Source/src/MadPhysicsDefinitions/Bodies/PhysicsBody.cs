@@ -1,3 +1,4 @@
+using System.IO;
 using Base3DWrappers;
 using EvteLor.Definitions;
 
@@ -42,6 +43,18 @@ namespace MadPhysicsDefinitions.Bodies
         public virtual void Dispose()
         {
             disposed = true;
+        }
+
+        #endregion
+
+        #region Serialization
+
+        /// <summary>
+        /// Writes what the body is made of, as PhysicsBodyLoading.Read reads it back.
+        /// </summary>
+        public void Write(BinaryWriter bwriter)
+        {
+            PhysicsBodyCreationInfo.Write(bwriter);
         }
 
         #endregion
