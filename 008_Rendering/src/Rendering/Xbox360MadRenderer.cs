@@ -1145,20 +1145,14 @@ public partial class MadRenderer : RenderControllerInterface
 
     private void LoadShadowMapLayers()
     {
-        this.DeviceManager.Device.SetRenderTarget(0, this.ShadowMapTarget);
-        this.DeviceManager.Device.SetRenderTarget(1, null);
-        this.DeviceManager.Device.SetRenderTarget(2, null);
-        this.DeviceManager.Device.SetRenderTarget(3, null);
+        this.DeviceManager.Device.SetRenderTarget(this.ShadowMapTarget);
     }
 
     private void LoadInitial_LinearDepthLayers(bool test)
     {
         if (test)
         {
-            this.DeviceManager.Device.SetRenderTarget(0, this.InitialTarget);
-            this.DeviceManager.Device.SetRenderTarget(1, this.PositionTarget);
-            this.DeviceManager.Device.SetRenderTarget(2, this.PositionTarget2);
-            this.DeviceManager.Device.SetRenderTarget(3, this.NormalTarget);
+            this.DeviceManager.Device.SetRenderTargets(this.InitialTarget, this.PositionTarget, this.PositionTarget2, this.NormalTarget);
         }
         else
         {
@@ -1170,11 +1164,7 @@ public partial class MadRenderer : RenderControllerInterface
     {
         if (force || test)
         {
-            this.DeviceManager.Device.SetRenderTarget(1, null);
-            this.DeviceManager.Device.SetRenderTarget(2, null);
-            this.DeviceManager.Device.SetRenderTarget(3, null);
-
-            this.DeviceManager.Device.SetRenderTarget(0, null);
+            this.DeviceManager.Device.SetRenderTarget(null);
         }
     }
 
@@ -1194,6 +1184,11 @@ public partial class MadRenderer : RenderControllerInterface
         NormalTexture = this.DeviceManager.TextureManager.CreateRenderTarget("_NormalTexture", this.DeviceManager.Device.PresentationParameters.BackBufferWidth, this.DeviceManager.Device.PresentationParameters.BackBufferHeight, 1, MadRenderer.NormalTargetFormat);
         PositionTexture = this.DeviceManager.TextureManager.CreateRenderTarget("_PositionTexture", this.DeviceManager.Device.PresentationParameters.BackBufferWidth, this.DeviceManager.Device.PresentationParameters.BackBufferHeight, 1, MadRenderer.PositionTargetFormat);
         PositionTexture2 = this.DeviceManager.TextureManager.CreateRenderTarget("_PositionTexture2", this.DeviceManager.Device.PresentationParameters.BackBufferWidth, this.DeviceManager.Device.PresentationParameters.BackBufferHeight, 1, MadRenderer.PositionTargetFormat2);
+        //the renderer holds its own targets, so that Flush leaves them
+        foreach (int Target in new int[] { ShadowMapTexture, InitialTexture, NormalTexture, PositionTexture, PositionTexture2 })
+        {
+            this.DeviceManager.TextureManager.IncrRef(Target);
+        }
 
         BackgroundRenderShader = new ShaderInfo();
         BackgroundRenderShader.CullMode = CullMode.None;

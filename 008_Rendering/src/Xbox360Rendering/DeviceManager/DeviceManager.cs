@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -17,6 +18,14 @@ namespace EvteLor.Rendering.DeviceManager
         #region Private Fields
 
         private bool WireFrameOn = false;
+
+        // XNA 4.0 has no user clip planes nor alpha test on the device: they are kept here, for the shaders to clip by
+        private const int MaxUserClipPlanes = 6;
+        private Plane[] UserClipPlanes = new Plane[MaxUserClipPlanes];
+        private bool[] UserClipPlanesEnabled = new bool[MaxUserClipPlanes];
+        private bool AlphaTestEnabled = false;
+        private CompareFunction AlphaFunction = CompareFunction.Always;
+        private int ReferenceAlpha = 0;
 
         private BinaryContentLoaderInterface BinaryContentLoader;
 
@@ -130,7 +139,7 @@ namespace EvteLor.Rendering.DeviceManager
         {
             get
             {
-                switch (graphics.GraphicsDevice.RenderState.CullMode)
+                switch (graphics.GraphicsDevice.RasterizerState.CullMode)
                 {
                     case CullMode.CullClockwiseFace:
                         return EvteLor.Definitions.MadShaders.CullMode.CullClockwiseFace;
@@ -146,13 +155,13 @@ namespace EvteLor.Rendering.DeviceManager
                 switch (value)
                 {
                     case EvteLor.Definitions.MadShaders.CullMode.CullNone:
-                        graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+                        graphics.GraphicsDevice.RasterizerState = new RasterizerState { CullMode = CullMode.None, FillMode = graphics.GraphicsDevice.RasterizerState.FillMode };
                         break;
                     case EvteLor.Definitions.MadShaders.CullMode.CullCounterClockwiseFace:
-                        graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                        graphics.GraphicsDevice.RasterizerState = new RasterizerState { CullMode = CullMode.CullCounterClockwiseFace, FillMode = graphics.GraphicsDevice.RasterizerState.FillMode };
                         break;
                     case EvteLor.Definitions.MadShaders.CullMode.CullClockwiseFace:
-                        graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullClockwiseFace;
+                        graphics.GraphicsDevice.RasterizerState = new RasterizerState { CullMode = CullMode.CullClockwiseFace, FillMode = graphics.GraphicsDevice.RasterizerState.FillMode };
                         break;
                     default:
                         throw new Exception("device manager logic error szdoifj09");
@@ -169,11 +178,11 @@ namespace EvteLor.Rendering.DeviceManager
         {
             get
             {
-                return graphics.GraphicsDevice.RenderState.DepthBufferEnable;
+                return graphics.GraphicsDevice.DepthStencilState.DepthBufferEnable;
             }
             set
             {
-                graphics.GraphicsDevice.RenderState.DepthBufferEnable = value;
+                graphics.GraphicsDevice.DepthStencilState = new DepthStencilState { DepthBufferEnable = value, DepthBufferFunction = graphics.GraphicsDevice.DepthStencilState.DepthBufferFunction, DepthBufferWriteEnable = graphics.GraphicsDevice.DepthStencilState.DepthBufferWriteEnable };
             }
         }
 
@@ -181,17 +190,17 @@ namespace EvteLor.Rendering.DeviceManager
         {
             get
             {
-                return graphics.GraphicsDevice.RenderState.DepthBufferFunction != CompareFunction.Always;
+                return graphics.GraphicsDevice.DepthStencilState.DepthBufferFunction != CompareFunction.Always;
             }
             set
             {
                 if (value) //TRUE
                 {
-                    graphics.GraphicsDevice.RenderState.DepthBufferFunction = CompareFunction.LessEqual;
+                    graphics.GraphicsDevice.DepthStencilState = new DepthStencilState { DepthBufferEnable = graphics.GraphicsDevice.DepthStencilState.DepthBufferEnable, DepthBufferFunction = CompareFunction.LessEqual, DepthBufferWriteEnable = graphics.GraphicsDevice.DepthStencilState.DepthBufferWriteEnable };
                 }
                 else
                 {
-                    graphics.GraphicsDevice.RenderState.DepthBufferFunction = CompareFunction.Always;
+                    graphics.GraphicsDevice.DepthStencilState = new DepthStencilState { DepthBufferEnable = graphics.GraphicsDevice.DepthStencilState.DepthBufferEnable, DepthBufferFunction = CompareFunction.Always, DepthBufferWriteEnable = graphics.GraphicsDevice.DepthStencilState.DepthBufferWriteEnable };
                 }
             }
         }
@@ -200,11 +209,11 @@ namespace EvteLor.Rendering.DeviceManager
         {
             get
             {
-                return graphics.GraphicsDevice.RenderState.DepthBufferWriteEnable;
+                return graphics.GraphicsDevice.DepthStencilState.DepthBufferWriteEnable;
             }
             set
             {
-                graphics.GraphicsDevice.RenderState.DepthBufferWriteEnable = value;
+                graphics.GraphicsDevice.DepthStencilState = new DepthStencilState { DepthBufferEnable = graphics.GraphicsDevice.DepthStencilState.DepthBufferEnable, DepthBufferFunction = graphics.GraphicsDevice.DepthStencilState.DepthBufferFunction, DepthBufferWriteEnable = value };
             }
         }
 
@@ -228,16 +237,14 @@ namespace EvteLor.Rendering.DeviceManager
 
         public void AlphaBlendEnable(Blend sourceBlend, Blend destBlend)
         {
-            graphics.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            graphics.GraphicsDevice.RenderState.SourceBlend = sourceBlend;
-            graphics.GraphicsDevice.RenderState.DestinationBlend = destBlend;
+            graphics.GraphicsDevice.BlendState = new BlendState { ColorSourceBlend = sourceBlend, AlphaSourceBlend = sourceBlend, ColorDestinationBlend = destBlend, AlphaDestinationBlend = destBlend };
         }
 
         #endregion
 
         public void AlphaBlendDisable()
         {
-            graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
+            graphics.GraphicsDevice.BlendState = BlendState.Opaque;
         }
 
         public bool WireFrameRendering
@@ -253,11 +260,11 @@ namespace EvteLor.Rendering.DeviceManager
                 WireFrameOn = value;
                 if (WireFrameOn)
                 {
-                    graphics.GraphicsDevice.RenderState.FillMode = FillMode.WireFrame;
+                    graphics.GraphicsDevice.RasterizerState = new RasterizerState { CullMode = graphics.GraphicsDevice.RasterizerState.CullMode, FillMode = FillMode.WireFrame };
                 }
                 else
                 {
-                    graphics.GraphicsDevice.RenderState.FillMode = FillMode.Solid;
+                    graphics.GraphicsDevice.RasterizerState = new RasterizerState { CullMode = graphics.GraphicsDevice.RasterizerState.CullMode, FillMode = FillMode.Solid };
                 }
             }
         }
@@ -273,14 +280,14 @@ namespace EvteLor.Rendering.DeviceManager
 
         public void AlphaTestEnable(CompareFunction compare, int reference_alpha)
         {
-            graphics.GraphicsDevice.RenderState.AlphaTestEnable = true;
-            graphics.GraphicsDevice.RenderState.AlphaFunction = compare;
-            graphics.GraphicsDevice.RenderState.ReferenceAlpha = reference_alpha;
+            this.AlphaTestEnabled = true;
+            this.AlphaFunction = compare;
+            this.ReferenceAlpha = reference_alpha;
         }
 
         public void AlphaTestDisable()
         {
-            graphics.GraphicsDevice.RenderState.AlphaTestEnable = false;
+            this.AlphaTestEnabled = false;
         }
 
         #endregion
@@ -305,9 +312,9 @@ namespace EvteLor.Rendering.DeviceManager
         public int GetFreeClipIndex()
         {
             int i;
-            for (i = 0; i < graphics.GraphicsDevice.GraphicsDeviceCapabilities.MaxUserClipPlanes - 1; i++)
+            for (i = 0; i < MaxUserClipPlanes - 1; i++)
             {
-                if (!graphics.GraphicsDevice.ClipPlanes[i].IsEnabled)
+                if (!UserClipPlanesEnabled[i])
                 {
                     return i;
                 }
@@ -317,12 +324,12 @@ namespace EvteLor.Rendering.DeviceManager
 
         public void EnableClipPlane(int Index, PlaneClass ClipPlane)
         {
-            graphics.GraphicsDevice.ClipPlanes[Index].Plane = ClipPlane.BasePlane;
-            graphics.GraphicsDevice.ClipPlanes[Index].IsEnabled = true;
+            UserClipPlanes[Index] = ClipPlane.BasePlane;
+            UserClipPlanesEnabled[Index] = true;
         }
         public void DisableClipPlane(int Index)
         {
-            graphics.GraphicsDevice.ClipPlanes[Index].IsEnabled = false;
+            UserClipPlanesEnabled[Index] = false;
         }
 
         #endregion
@@ -332,15 +339,18 @@ namespace EvteLor.Rendering.DeviceManager
 
         public RenderTarget2D SwapRenderTarget(RenderTarget2D renderTarget2D)
         {
-            RenderTarget2D temp = (RenderTarget2D)graphics.GraphicsDevice.GetRenderTarget(0);
-            graphics.GraphicsDevice.SetRenderTarget(0, renderTarget2D);
+            RenderTargetBinding[] bound = graphics.GraphicsDevice.GetRenderTargets();
+            RenderTarget2D temp = bound.Length > 0 ? (RenderTarget2D)bound[0].RenderTarget : null;
+            graphics.GraphicsDevice.SetRenderTarget(renderTarget2D);
             return temp;
         }
 
-        public DepthStencilBuffer SwapDepthStencilBuffer(DepthStencilBuffer depthStencilBuffer)
+        public DepthFormat SwapDepthStencilBuffer(DepthFormat depthStencilBuffer)
         {
-            DepthStencilBuffer temp = graphics.GraphicsDevice.DepthStencilBuffer;
-            graphics.GraphicsDevice.DepthStencilBuffer = depthStencilBuffer;
+            // XNA 4.0 has no DepthStencilBuffer: the back buffer's depth buffer is set by its format, each render target carries its own
+            DepthFormat temp = graphics.PreferredDepthStencilFormat;
+            graphics.PreferredDepthStencilFormat = depthStencilBuffer;
+            graphics.ApplyChanges();
             return temp;
         }
 
@@ -371,7 +381,7 @@ namespace EvteLor.Rendering.DeviceManager
             this.BinaryContentLoader = BinaryContentLoader;
             this.EffectManager = new EvteLor.Rendering.DeviceManager.MadEffectManager.EffectManager(this.ContentDirectory + @"\Effects");
             this.MeshManager = new EvteLor.Rendering.DeviceManager.MadMeshManager.MeshManager(this.ContentDirectory + @"\Meshes");
-            this.TextureManager = new EvteLor.Rendering.DeviceManager.MadTextureManager.TextureManager(this.ContentDirectory + @"\Textures");
+            this.TextureManager = new EvteLor.Rendering.DeviceManager.MadTextureManager.TextureManager(Path.Combine(this.ContentDirectory, "Textures"));
             this.RTSManager = new EvteLor.Rendering.DeviceManager.MadRTSManager.RTSManager();
             this.SubManagerList = new Mad3DCollection[] { EffectManager, MeshManager, TextureManager, RTSManager };
         }

@@ -66,5 +66,16 @@ namespace EvteLor.Definitions.MadMesh
         /// </summary>
         ScreenPlane,
         none,
+        Dorn,
+        Cube = Box,
+        CONE = Cone,
+        CYLINDER = Cylinder,
+        Quad = Plane,
+        Sprite = Plane,
+        NormPlane = Plane,
+        Plane_Top1 = Plane,
+        TriangleStrip = Plane,
+        TRIANGLE_STRIP = Plane,
+        ShaderTextureDrawPrimitive = Plane,
     }
 }

@@ -7,6 +7,11 @@ namespace EvteLor.Definitions.MadShaders
     {
         None,
         CCW,
-        CW
+        CW,
+        Unknown,
+        CullNone = None,
+        CullCounterClockwiseFace = CCW,
+        CullClockwiseFace = CW,
+        NONE = None
     }
 }

@@ -8,6 +8,17 @@ namespace EvteLor.Definitions.MadShaders
         ReadWrite,
         Read,
         None,
-        Write
+        Write,
+        Unknown,
+        ReadOnly = Read,
+        WriteOnly = Write,
+        DISABLED = None,
+        ZOff = None,
+        DepthEnable = ReadWrite,
+        ZBufferOn = ReadWrite,
+        LessEqual = ReadWrite,
+        NORMAL = ReadWrite,
+        NORMAL_ALWAYS_WRITE = Write,
+        LinearDepth_ZTestZWriteAlwaysPass = Write
     }
 }

@@ -1,7 +1,6 @@
 using System.IO;
 using Utilities;
 
-using EffectPool = Microsoft.Xna.Framework.Graphics.EffectPool;
 using Effect = Microsoft.Xna.Framework.Graphics.Effect;
 using GraphicsDevice = Microsoft.Xna.Framework.Graphics.GraphicsDevice;
 using DeviceLostException = Microsoft.Xna.Framework.Graphics.DeviceLostException;
@@ -10,8 +9,6 @@ namespace EvteLor.Rendering.DeviceManager.MadEffectManager
 {
     class EffectManager : Mad3DCollection
     {
-        EffectPool StandardEffectPool = new EffectPool();
-
         public EffectManager(string dir)
             : base(dir)
         {
@@ -48,7 +45,7 @@ namespace EvteLor.Rendering.DeviceManager.MadEffectManager
         public int CloneEffect(Definitions.MadShaders.StandardShaders Shader, int Clone, string Name)
         {
 
-            MadEffect e = new MadEffect(Name, this[Clone].Effect.Clone(_device));
+            MadEffect e = new MadEffect(Name, this[Clone].Effect.Clone());
 
             return InsertObject(e);
         }
@@ -80,7 +77,7 @@ namespace EvteLor.Rendering.DeviceManager.MadEffectManager
 
             Reader.Close();
 
-            Effect effect = new Effect(_device, buffer, Microsoft.Xna.Framework.Graphics.CompilerOptions.None, StandardEffectPool);
+            Effect effect = new Effect(_device, buffer);
 
             if (technique != null)
             {

@@ -6,13 +6,12 @@ using GXVector3 = Microsoft.Xna.Framework.Vector3;
 using GXColor = Microsoft.Xna.Framework.Color;
 using EvteLor.Definitions.MadMesh;
 using Utilities;
-using CPPDelegates;
 using EvteLor.Rendering.MadMesh3D;
 using VertexElement = Microsoft.Xna.Framework.Graphics.VertexElement;
 
 namespace EvteLor.Rendering.DeviceManager.MadMeshManager
 {
-    class MeshManager : Mad3DCollection
+    partial class MeshManager : Mad3DCollection
     {
         /// <summary>
         /// Temporary Vector3 Values

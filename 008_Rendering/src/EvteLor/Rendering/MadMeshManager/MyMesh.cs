@@ -37,17 +37,17 @@ namespace EvteLor.Rendering.DeviceManager.MadMeshManager
             {
                 try
                 {
-                    VertexDeclaration = new VertexDeclaration(device, VerticeFormat);
+                    VertexDeclaration = new VertexDeclaration(vertexStride, VerticeFormat);
                 }
                 catch
                 {
                     VertexDeclaration = null;
                 }
             }
-            VertexBuffer = new VertexBuffer(device, Vertices.Length, Microsoft.Xna.Framework.Graphics.BufferUsage.WriteOnly);
+            VertexBuffer = new VertexBuffer(device, VertexDeclaration, VerticesLength / vertexStride, Microsoft.Xna.Framework.Graphics.BufferUsage.WriteOnly);
             VertexBuffer.SetData(Vertices, VerticesOffset, VerticesLength);
 
-            IndexBuffer = new IndexBuffer(device, InstanceCount * numFaces * 3 * 2, Microsoft.Xna.Framework.Graphics.BufferUsage.WriteOnly, Microsoft.Xna.Framework.Graphics.IndexElementSize.SixteenBits);
+            IndexBuffer = new IndexBuffer(device, Microsoft.Xna.Framework.Graphics.IndexElementSize.SixteenBits, InstanceCount * numFaces * 3, Microsoft.Xna.Framework.Graphics.BufferUsage.WriteOnly);
             IndexBuffer.SetData(Indices, IndicesOffset, IndicesLength);
         }
 
@@ -62,10 +62,9 @@ namespace EvteLor.Rendering.DeviceManager.MadMeshManager
         {
             if (CurrentMesh != this)
             {
-                GraphicsDevice g = VertexDeclaration.GraphicsDevice;
-                g.VertexDeclaration = VertexDeclaration;
+                GraphicsDevice g = VertexBuffer.GraphicsDevice;
                 g.Indices = IndexBuffer;
-                g.Vertices[0].SetSource(VertexBuffer, 0, Stride);
+                g.SetVertexBuffer(VertexBuffer);
                 CurrentMesh = this;
             }
         }
@@ -75,18 +74,18 @@ namespace EvteLor.Rendering.DeviceManager.MadMeshManager
         }
         public void RenderGroupItem()
         {
-            GraphicsDevice graphicsDevice = VertexDeclaration.GraphicsDevice;
+            GraphicsDevice graphicsDevice = VertexBuffer.GraphicsDevice;
             graphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, VertexCount, 0, FaceCount);
         }
         public void Draw()
         {
             Prep();
-            GraphicsDevice graphicsDevice = VertexDeclaration.GraphicsDevice;
+            GraphicsDevice graphicsDevice = VertexBuffer.GraphicsDevice;
             graphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, VertexCount, 0, FaceCount);
         }
         internal void RenderInstancedItem(int instance)
         {
-            GraphicsDevice graphicsDevice = VertexDeclaration.GraphicsDevice;
+            GraphicsDevice graphicsDevice = VertexBuffer.GraphicsDevice;
             graphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, instance*VertexCount, 0, instance*FaceCount);
         }
     }

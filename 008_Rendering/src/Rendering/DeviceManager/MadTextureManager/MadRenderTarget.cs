@@ -25,7 +25,7 @@ namespace EvteLor.Rendering.DeviceManager.MadTextureManager
         {
             get
             {
-                return RenderTarget.GetTexture();
+                return RenderTarget;
             }
             set
             {
@@ -44,10 +44,10 @@ namespace EvteLor.Rendering.DeviceManager.MadTextureManager
                 device,
                 Width,
                 Height,
-                MipLevels,
+                MipLevels != 1,
                 Format,
-                device.PresentationParameters.MultiSampleType,
-                device.PresentationParameters.MultiSampleQuality,
+                device.PresentationParameters.DepthStencilFormat,
+                device.PresentationParameters.MultiSampleCount,
                  RenderTargetUsage.DiscardContents);
         }
     }

@@ -69,7 +69,7 @@ namespace EvteLor.Rendering.DeviceManager.MadTextureManager
         public string GetFileName(ref string ObjectName, TextureManager.TextureTypes Type)
         {
             string Local = Path.Combine(LocalContentDirectory, Type.ToString());
-            return string.Format(@"{0}\{1}.{2}", Local, ObjectName, FileExtension);
+            return Path.Combine(Local, string.Format("{0}.{1}", ObjectName, FileExtension));
         }
 
         public List<string> GetExistingObjects(TextureManager.TextureTypes Type)
@@ -102,7 +102,7 @@ namespace EvteLor.Rendering.DeviceManager.MadTextureManager
 
 
         public int CreateTexture(ref string name, int width, int height,
-           int miplevels, TextureUsage usage, SurfaceFormat format,
+           int miplevels, SurfaceFormat format,
            TextureTypes TextureType)
         {
             if (_device == null)
@@ -110,7 +110,7 @@ namespace EvteLor.Rendering.DeviceManager.MadTextureManager
                 throw new DeviceLostException();
             }
 
-            Texture2D txt2d = new Texture2D(_device, width, height, miplevels, usage, format);
+            Texture2D txt2d = new Texture2D(_device, width, height, miplevels != 1, format);
 
 
             MadTexture NewTexture = new MadTexture(name, txt2d, TextureType);
@@ -198,7 +198,11 @@ namespace EvteLor.Rendering.DeviceManager.MadTextureManager
 
         public void Resize(int AmbientMaterialTexture, GraphicsDevice graphicsDevice, int p, int p_4)
         {
-            throw new Exception("The method or operation is not implemented.");
+            MadRenderTarget Old = (MadRenderTarget)this[AmbientMaterialTexture];
+            MadRenderTarget New = new MadRenderTarget(graphicsDevice, Old.Name, p, p_4, Old.RenderTarget.LevelCount, Old.RenderTarget.Format);
+            New.RefCount = Old.RefCount;
+            Old.Dispose();
+            this.Mad3DList[AmbientMaterialTexture] = New;
         }
 
 
