@@ -80,7 +80,7 @@ namespace EvteLor.Definitions.MadMesh
             else
                 bwriter.Write(false);
 
-            if (tangent != null)
+            if ((object)tangent != null)
             {
                 bwriter.Write(true);
                 Utilities.SerialUtilities.Write(bwriter, tangent);

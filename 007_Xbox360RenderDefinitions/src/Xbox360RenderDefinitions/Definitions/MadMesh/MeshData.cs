@@ -410,7 +410,7 @@ namespace EvteLor.Definitions.MadMesh
             {
                 vertexsize += 2 * 4;//extra 2 floats for instance id, that will be included into the texcoord for the vertexbuffer data
             }
-            if (vertices[0].tangent != null)
+            if ((object)vertices[0].tangent != null)
                 vertexsize += 4 * 4;
             if (vertices[0].color != null)
                 vertexsize += 3 * 4;
@@ -489,7 +489,7 @@ namespace EvteLor.Definitions.MadMesh
                         BitConverter.GetBytes(((float)0)).CopyTo(FinalVertices, vertexindex); vertexindex += 4;
                     }
                     //tangent
-                    if (vertices[0].tangent != null)
+                    if ((object)vertices[0].tangent != null)
                     {
                         BitConverter.GetBytes(vertexdata.tangent.X).CopyTo(FinalVertices, vertexindex); vertexindex += 4;
                         BitConverter.GetBytes(vertexdata.tangent.Y).CopyTo(FinalVertices, vertexindex); vertexindex += 4;

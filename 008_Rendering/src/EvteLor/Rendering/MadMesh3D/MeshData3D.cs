@@ -76,7 +76,7 @@ namespace EvteLor.Rendering.MadMesh3D
             {
                 Elements.Add(new VertexElement(Offset, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0)); Offset += 2 * 4;
             }
-            if (vertices[0].tangent != null)
+            if ((object)vertices[0].tangent != null)
             {
                 Elements.Add(new VertexElement(Offset, VertexElementFormat.Vector4, VertexElementUsage.Tangent, 0)); Offset += 4 * 4;
             }
