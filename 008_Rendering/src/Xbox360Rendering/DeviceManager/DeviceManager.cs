@@ -280,14 +280,14 @@ namespace EvteLor.Rendering.DeviceManager
 
         public void AlphaTestEnable(CompareFunction compare, int reference_alpha)
         {
-            this.AlphaTestEnabled = true;
+            this.AlphaTestEnabled = true; // XNA 4.0 has no alpha test on the device: kept here for the shaders to discard by
             this.AlphaFunction = compare;
             this.ReferenceAlpha = reference_alpha;
         }
 
         public void AlphaTestDisable()
         {
-            this.AlphaTestEnabled = false;
+            this.AlphaTestEnabled = false; // XNA 4.0 has no alpha test on the device: kept here for the shaders to discard by
         }
 
         #endregion
@@ -314,7 +314,7 @@ namespace EvteLor.Rendering.DeviceManager
             int i;
             for (i = 0; i < MaxUserClipPlanes - 1; i++)
             {
-                if (!UserClipPlanesEnabled[i])
+                if (!UserClipPlanesEnabled[i]) // XNA 4.0 has no user clip planes: kept here for the shaders to clip by
                 {
                     return i;
                 }
@@ -324,12 +324,12 @@ namespace EvteLor.Rendering.DeviceManager
 
         public void EnableClipPlane(int Index, PlaneClass ClipPlane)
         {
-            UserClipPlanes[Index] = ClipPlane.BasePlane;
+            UserClipPlanes[Index] = ClipPlane.BasePlane; // XNA 4.0 has no user clip planes: kept here for the shaders to clip by
             UserClipPlanesEnabled[Index] = true;
         }
         public void DisableClipPlane(int Index)
         {
-            UserClipPlanesEnabled[Index] = false;
+            UserClipPlanesEnabled[Index] = false; // XNA 4.0 has no user clip planes: kept here for the shaders to clip by
         }
 
         #endregion
