@@ -550,7 +550,7 @@ namespace Base3DWrappers
 
         public void SetAs_Reflection(PlaneClass ReflectionPlane)
         {
-            throw new Exception("The method or operation is not implemented.");
+            Matrix.CreateReflection(ref ReflectionPlane.BasePlane, out BaseMatrix);
         }
 
         public void SetAs_Inverse(MatrixClass Matrix)
