@@ -17,6 +17,7 @@ namespace MadPhysicsDefinitions.Primitives
         public MatrixClass Transform = MatrixClass.CreateFromIdentity();
 
         private static MatrixClass DrawTransform = MatrixClass.Create();
+        private ShaderInfo DebugShader;
 
         public abstract PrimitiveTypes PrimitiveType { get; }
 
@@ -30,21 +31,36 @@ namespace MadPhysicsDefinitions.Primitives
 
         public void DebugDraw(MatrixClass World, ColorClass Color, bool Wireframe, bool Alpha, RenderControllerInterface RenderController)
         {
-            ShaderInfo DebugShader = new ShaderInfo();
-            DebugShader.Effect = StandardShaders.deprStandard3DColored;
-            DebugShader.MeshPrimitive = DebugMesh;
+            if (DebugShader == null)
+            {
+                DebugShader = new ShaderInfo();
+                DebugShader.Effect = StandardShaders.deprStandard3DColored;
+                DebugShader.MeshPrimitive = DebugMesh;
+                DebugShader.LightingOn = false;
+                DebugShader.MaterialStruct = DebugShader.MaterialStruct.Clone();
+                DebugShader.Initialize(RenderController);
+            }
             DebugShader.RenderWireFrame = Wireframe;
-            DebugShader.LightingOn = false;
-            DebugShader.MaterialStruct = DebugShader.MaterialStruct.Clone();
             DebugShader.MaterialStruct.Ambient = new ColorClass(Alpha ? Color.A : (byte)255, Color);
             DebugShader.MaterialStruct.Diffuse = DebugShader.MaterialStruct.Ambient;
-            DebugShader.Initialize(RenderController);
 
             Vector3Class MeshScaling = Vector3Class.Create();
             GetDebugMeshScaling(MeshScaling);
             DrawTransform.SetAs_Scaling(MeshScaling);
             DrawTransform.SetAs_Multiply(DrawTransform, Transform, World);
             RenderController.Render(DebugShader, DrawTransform);
+        }
+
+        /// <summary>
+        /// Frees the renderer's resources that the debug drawing loaded
+        /// </summary>
+        public void Dispose(RenderControllerInterface RenderController)
+        {
+            if (DebugShader != null)
+            {
+                DebugShader.Dispose(RenderController);
+                DebugShader = null;
+            }
         }
 
         #endregion
