@@ -7,11 +7,9 @@ using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using Base3DWrappers;
 using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
-using MadPhysicsDefinitions.Bodies.JointNodes.ConstraintJoints.Prismatic;
 using Utilities;
 using MadPhysicsDefinitions.Primitives;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
-using MadPhysicsDefinitions.Bodies.JointNodes.ConstraintJoints.Fixed;
 using System.IO;
 using GameObjects;
 

@@ -7,7 +7,6 @@ using EvteLor.Definitions.MadDepthBlur;
 using GameObjectCollections.CharacterController;
 using GameObjects.Entity.PhysicsEntity;
 using MadPhysicsDefinitions;
-using MadPhysicsDefinitions.Volumes.Infomation;
 using MadPhysicsDefinitions.Bodies;
 using Base3DWrappers;
 

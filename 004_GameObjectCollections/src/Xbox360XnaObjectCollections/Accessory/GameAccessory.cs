@@ -8,11 +8,7 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
 
 using MadPhysicsDefinitions.Bodies;
-using MadPhysicsDefinitions.RigidType;
 using MadPhysicsDefinitions.Primitives;
-using MadPhysicsDefinitions.Contacts;
-using MadPhysicsDefinitions.Interfaces;
-using MadPhysicsDefinitions.Faces;
 
 using EvteLor.Definitions.MadShaders;
 

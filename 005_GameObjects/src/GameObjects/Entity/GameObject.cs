@@ -508,5 +508,24 @@ namespace GameObjects.Entity
         {
             return null;
         }
+
+        #region Decals
+
+        /// <summary>
+        /// The texture that a connected accessory lays on this object (-1: none)
+        /// </summary>
+        public int DecalTextureID = -1;
+
+        /// <summary>
+        /// Lays the accessory's decal texture on this object, or takes it off when TextureName is null.
+        /// </summary>
+        public void SetDecal(GameObject Accessory, string TextureName)
+        {
+            if (DecalTextureID >= 0)
+                GameInstance.RenderController.FreeTexture(DecalTextureID);
+            DecalTextureID = TextureName == null ? -1 : GameInstance.RenderController.LoadStandardTexture(TextureName, 0);
+        }
+
+        #endregion
     }
 }

@@ -76,5 +76,6 @@ namespace MadPhysicsDefinitions.Bodies
         Spawned = OneSided,
         SpeedLimiting = CCollide,
         Kinematic = Collidable | ForceCollideContinuous,
+        STOPPER = Collidable,
     }
 }

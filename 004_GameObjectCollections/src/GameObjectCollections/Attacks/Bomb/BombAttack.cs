@@ -211,7 +211,7 @@ namespace GameObjectCollections.Attacks.Bomb
 
             RigidObj.SetPosition(Position);
             RigidObj.Enabled = true;
-            RigidObj.PhysicsBody.PhysicsType = PhysicsTypes.BOUNCE;
+            RigidObj.PhysicsBody.PhysicsType = (int)PhysicsTypes.BOUNCE;
             RigidObj.PhysicsBody.CollisionMode |= MadPhysicsDefinitions.Bodies.CollisionModes.KILLZ_CONTACT_TEST;
             RigidObj.PhysicsBody.Frozen = false;
             RigidObj.PhysicsBody.XZConstraint = XZConstraint;
@@ -278,7 +278,7 @@ namespace GameObjectCollections.Attacks.Bomb
             AttackSphere.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.OTHER_CONTACT_TEST;
             AttackSphere.PhysicsBody.ClearAllowedCollision();
             AttackSphere.PhysicsBody.AddAllowedCollision(6);//plane entity
-            AttackSphere.PhysicsBody.PhysicsType = PhysicsTypes.NONE;
+            AttackSphere.PhysicsBody.PhysicsType = (int)PhysicsTypes.NONE;
 
             if (BlastParticleMachine != null)
             {

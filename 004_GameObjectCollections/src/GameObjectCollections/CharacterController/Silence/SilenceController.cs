@@ -386,7 +386,7 @@ namespace GameObjectCollections.CharacterController.Silence
             SphereCI.Primitives[0].Transform.SetAs_Translation(((Empty_CreationInfo)this.InvincibilitySphere.PhysicsBody.PhysicsBodyCreationInfo).PositionOffset);
             InvincibilityAttackSphere = new GameEmptyPhysicsVolume(GameInstance, GameObjects.PhysicsTypes.CPU, GameInstance.PhysicsWorld.PhysicsBodyStorage.LoadCompoundPhysicsBody(SphereCI));
             InvincibilityAttackSphere.PhysicsBody.CollisionMode = CollisionModes.NoResolve;
-            InvincibilityAttackSphere.PhysicsBody.PhysicsType = MadPhysicsDefinitions.Bodies.PhysicsTypes.CPU;
+            InvincibilityAttackSphere.PhysicsBody.PhysicsType = (int)GameObjects.PhysicsTypes.CPU;
             InvincibilitySphere.Enabled = false;
             InvincibilityAttackSphere.Enabled = false;
             AddObject_Instant(InvincibilitySphere);

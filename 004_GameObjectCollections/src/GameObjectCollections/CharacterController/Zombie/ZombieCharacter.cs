@@ -99,7 +99,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			ConnectAttackSphere();
 			AttackSphere.PhysicsBody.ClearAllowedCollision();
 			AttackSphere.PhysicsBody.AddAllowedCollision(6);//create plane entity 
-			AttackSphere.PhysicsBody.PhysicsType = PhysicsTypes.Sim;
+			AttackSphere.PhysicsBody.PhysicsType = (int)PhysicsTypes.Sim;
 			DestructState = 0;
 			Energy = EnergyLevels[DestructState];
 			for (int i = 0; i < CollectionNodes.Length; i++) {
@@ -674,7 +674,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			}
 			float distSqrd = 0f;
 			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
-			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, ref temp);
+			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, out temp);
 			if (distSqrd > GunFireDistanceMinSqrd) {
 				tempV.SetValue(0, 0, 0);//this can result in a small teleport
 				CharacterNode.PhysicsBody.Velocity = tempV;
@@ -704,7 +704,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			}
 			float distSqrd = 0f;
 			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
-			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, ref temp);
+			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, out temp);
 			if (IsShooter && distSqrd < GunFireDistanceMaxSqrd && distSqrd > GunFireDistanceMinSqrd) {
 				tempV.SetValue(0, 0, 0);  //this can result in a small teleport
 				CharacterNode.PhysicsBody.Velocity = tempV;
@@ -874,7 +874,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			}
 			if ((GameObject is GameBody) && GameObject.AsPhysicsEntity.PhysicsBody.Mass <= 0f && ((GameObject.AsPhysicsEntity.PhysicsBody.CollisionMode & MadPhysicsDefinitions.Bodies.CollisionModes.BallBlock) > 0) && CI.Normal.Y < 0.2f) {
 				tempV.SetAs_Subtract(Opponent.Position, Position);
-				Vector3Class.Dot(tempV, CI.Normal, ref temp);
+				Vector3Class.Dot(tempV, CI.Normal, out temp);
 				if (temp < 0f) {
 					ZombieState = ZombieStates.PreJump;
 					InAir.LoadAsBackground(CharacterNode, 0f, true);
@@ -1063,7 +1063,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			}
 			float distSqrd = 0f;
 			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
-			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, ref temp);
+			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, out temp);
 			float height = FlyHeight - (CharacterNode.Position.Y - Opponent.Position.Y);
 			if (distSqrd > GunFireDistanceMinSqrd && Math.Abs(height) < FlyHeightTolerance) {
 				tempV.SetValue(0, 0, 0);//this can result in a small teleport
@@ -1104,7 +1104,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			}
 			float distSqrd = 0f;
 			Vector3Class.XZDistanceSq(Opponent.Position, Position, out distSqrd);
-			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, ref temp);
+			Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, CharacterNode.FacingDirection, out temp);
 			float height = FlyHeight - (CharacterNode.Position.Y - Opponent.Position.Y);
 			if (IsShooter && distSqrd < GunFireDistanceMaxSqrd && 
 				distSqrd > GunFireDistanceMinSqrd && Math.Abs(height) < FlyHeightTolerance) {

@@ -368,7 +368,7 @@ namespace GameObjectCollections.Level
             TimeProbe.end("LoadTime_PhysMeshPreLoad", false, TimeProbe.GetTimeInSeconds());
             GameInstance.PhysicsWorld.BodyCount = Stats.PhysBodyCount;
             GameInstance.Scene.UpdateWorldDimensions(Partition, Stats.VisibleWorldAABBMax, Stats.VisibleWorldAABBMin, Stats.SceneNodeCount);
-            AnimatedBodyControllerStateSets.InitialFlush();
+            LayeredController.ClearDisposed();
             LayeredController.ControllerCount = Stats.AnimatedBodyControllerCount;
             GameParticleMachine.ParticleMachineCount = Stats.ParticleMachineCount;
             ParticleMachine.WorldCount = Stats.ParticleMachineWorldCount;

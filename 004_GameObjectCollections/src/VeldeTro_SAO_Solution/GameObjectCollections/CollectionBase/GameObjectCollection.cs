@@ -4,7 +4,6 @@ using GameObjects.Entity;
 using System.IO;
 using Base3DWrappers;
 using Utilities;
-using MadPhysicsDefinitions.Definitions;
 using EvteLor.Definitions.MadShaders;
 using GameObjects.EntityStorage;
 

@@ -133,7 +133,7 @@ namespace GameObjectCollections.CharacterController
                 tempV.Y = 0;
                 Vector3Class.Length(tempV, out temp);
                 float vel = 0;
-                Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, tempV, ref vel);
+                Vector3Class.Dot(CharacterNode.PhysicsBody.XZConstraint, tempV, out vel);
                 vel = (Math.Sign(vel) * temp);
 
                 //calculate the force to accelerate to a fixed ground speed

@@ -67,10 +67,10 @@ namespace GameObjectCollections.InteractiveObjects
             this.OnSwitchDel = OnSwitch;
             this.OnAttackBeginDel = OnAttackBegin;
             this.OnAttackFinishedDel = OnAttackFinished;
-            this.InitialRigidObj.PhysicsBody.PhysicsType = PhysicsTypes.Background;
+            this.InitialRigidObj.PhysicsBody.PhysicsType = (int)PhysicsTypes.Background;
             this.InitialRigidObj.PhysicsBody.ClearAllowedCollision();
-            this.InitialRigidObj.PhysicsBody.AddAllowedCollision(PhysicsTypes.PlayerWeapon);
-            this.InitialRigidObj.PhysicsBody.AddAllowedCollision(PhysicsTypes.DynamicObject);
+            this.InitialRigidObj.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.PlayerWeapon);
+            this.InitialRigidObj.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.DynamicObject);
             this.PostDestroySound.DebugLoopTest();
         }
 
@@ -386,7 +386,7 @@ namespace GameObjectCollections.InteractiveObjects
                     return;
                 }
                 if ((GameObject.ItemType == GameItemTypes.PhysicsVolume) && 
-                    (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType== PhysicsTypes.PlayerWeapon))
+                    (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType== (int)PhysicsTypes.PlayerWeapon))
                 {
                     if (this.PowerUpDrop != null)
                     {
@@ -515,8 +515,8 @@ namespace GameObjectCollections.InteractiveObjects
             this.AttackSphere.Enabled = true;
             this.AttackSphere.PhysicsBody.CollisionMode = CollisionModes.NotifyAlways | CollisionModes.OnlyNotifyWhenInAllowedCollisionTable;
             this.AttackSphere.PhysicsBody.ClearAllowedCollision();
-            this.AttackSphere.PhysicsBody.AddAllowedCollision(PhysicsTypes.Background);
-            this.AttackSphere.PhysicsBody.PhysicsType = PhysicsTypes.PlayerWeapon;
+            this.AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Background);
+            this.AttackSphere.PhysicsBody.PhysicsType = (int)PhysicsTypes.PlayerWeapon;
             this.GameInstance.EventTimer.AddEvent(this.OnAttackFinishedDel, this.AttackDuration);
             this.AttackSphere.Connect(this.FinalRigidObj.GlobalConnectionSphere, this.AttackSphereOffset);
         }

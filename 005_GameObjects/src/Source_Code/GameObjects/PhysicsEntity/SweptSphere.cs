@@ -31,5 +31,6 @@ namespace GameObjects
         ForceObject,
         NoForceImmovable,
         PlayerWeapon,
+        Sim,
     }
 }

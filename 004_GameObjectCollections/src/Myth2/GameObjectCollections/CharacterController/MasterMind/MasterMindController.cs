@@ -261,8 +261,8 @@ namespace GameObjectCollections.CharacterController.MasterMind
         public MasterMindController(GameInstance GameInstance)
             : base(GameInstance)
         {
-            this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, new EntityNameStruct("MasterMind")));
-            this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, new EntityNameStruct("MasterMind_Destructed")));
+            this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, new EntityNameStruct("MasterMind", null)));
+            this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, new EntityNameStruct("MasterMind_Destructed", null)));
             this.AddObject_Instant((GunAttack)BaseCollection.Create(GameInstance, new EntityNameStruct("BusLauncher", "Gun\\MasterMind"), CollectionTypes.Gun));
             this.AddObject_Instant((GunAttack)BaseCollection.Create(GameInstance, new EntityNameStruct("CarGun", "Gun\\MasterMind"), CollectionTypes.Gun));
             this.AddObject_Instant((GunAttack)BaseCollection.Create(GameInstance, new EntityNameStruct("PeopleGun", "Gun\\MasterMind"), CollectionTypes.Gun));

@@ -696,7 +696,7 @@ namespace GameObjectCollections.Gun
         {
             if (GameObject.VisibleCheckResult)
             {
-                Vector3Class.Distance(Info[0].Position, LaserSight.Position, ref temp);
+                Vector3Class.Distance(Info[0].Position, LaserSight.Position, out temp);
                 LaserSight_MaxLength = 24f;
                 LaserSightLength = Math.Min(temp / LaserSight_MaxLength, LaserSightLength);
             }

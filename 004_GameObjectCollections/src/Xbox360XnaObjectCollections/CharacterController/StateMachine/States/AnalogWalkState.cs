@@ -4,8 +4,6 @@ using GameObjectCollections.CharacterController.Silence;
 using GameObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using MadPhysicsDefinitions.Bodies;
-using MadPhysicsDefinitions.Faces;
-using MadPhysicsDefinitions.RigidType;
 using Utilities;
 using System.Collections.Generic;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
