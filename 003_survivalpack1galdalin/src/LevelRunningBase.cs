@@ -260,11 +260,11 @@ namespace GameMainLoop
             {
                 if (Body1 == ((GamePhysicsEntity)((GameCharacter)Running_Players[i]).CharacterNode).PhysicsBody)
                 {
-                    CharacterCollision(i, Body2.ParentObject.PhysTopLevelParent);
+                    CharacterCollision(i, (GameObject)Body2.ParentObject.PhysTopLevelParent);
                 }
                 if (Body2 == ((GamePhysicsEntity)((GameCharacter)Running_Players[i]).CharacterNode).PhysicsBody)
                 {
-                    CharacterCollision(i, Body1.ParentObject.PhysTopLevelParent);
+                    CharacterCollision(i, (GameObject)Body1.ParentObject.PhysTopLevelParent);
                 }
             }
         }

@@ -6,6 +6,11 @@ namespace EvteLor.Rendering
 {
 public partial class MadRenderer
 {
+    /// <summary>
+    /// The pass of the screen quad effects that draws the quad without alpha
+    /// </summary>
+    public const int QuadRenderPass_NoAlpha0 = 0;
+
     #region Resolution and Present
 
     public void Resize(SizeClass Resolution)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EvteLor.Definitions.MadShaders;
+using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
 using Base3DWrappers;
 using GameObjects;

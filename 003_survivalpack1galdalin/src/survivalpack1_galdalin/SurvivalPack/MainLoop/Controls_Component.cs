@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MadPhysicsDefinitions;
 using MadPhysicsDefinitions.Bodies;
 using EvteLor.Definitions.MadShaders;
 using GameObjects;
