@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using EvteLor.Definitions.MadFont;
+using EvteLor.Definitions.MadShaders;
+
+namespace ContentBuilder
+{
+    /// <summary>
+    /// Writes the placeholder content that the start of the game reads: blank where it is art.
+    /// Run from the repository root: dotnet run --project tools/ContentBuilder
+    /// </summary>
+    static class Program
+    {
+        #region What the start reads
+
+        // Content/MadContent/Textures/Standard/NAME.xnb, read through MadRenderer.LoadStandardTexture (008 TextureManager)
+        static readonly string[] StandardTextures = new string[]
+        {
+            // 003 Intro_Component
+            "MENU_Company_Screen", "MENU_Mad_Physics", "MENU_Mad_Game_Engine", "MENU_Loading_Screen_Initial", "sp_start_screen",
+            // 003 Loading_Component
+            "MENU_Loading_Screen_loaded", "now_loading",
+            // 003 SilentMassage_Component
+            "sp_massage", "sp_massage_med", "sp_massage_high",
+            // 003 ConfirmQuit_Component
+            "MENU_Confirm_quit_YES", "MENU_Confirm_quit_NO",
+            // 003 LevelStartScreen_Component
+            "text_Survival_intro",
+            // 003 BuyMe_Component (the intro shows it in trial mode)
+            "sp_PUMP_UP_001", "sp_PUMP_UP_002", "sp_PUMP_UP_003",
+            // 003 PauseMenu_Component
+            "sp_player1pause", "sp_player2pause",
+            // 003 Tips_Component
+            "sp_Tip_001", "sp_Tip_002", "sp_Tip_003", "sp_Tip_004", "sp_Tip_005", "sp_Tip_006",
+            // 003 CHUD (LevelRunningBase.Init)
+            "sp_score_dock", "select_pistol", "select_shotgun", "select_chaingun", "select_sniper", "HUD_dollar", "HUD_timer_dock",
+            "sp_wavetext", "sp_bonustext", "HUD_PressStart", "HUD_YouAreDead", "sniper_lock",
+            "HUD_numbers_000", "HUD_numbers_001", "HUD_numbers_002", "HUD_numbers_003", "HUD_numbers_004",
+            "HUD_numbers_005", "HUD_numbers_006", "HUD_numbers_007", "HUD_numbers_008", "HUD_numbers_009",
+            // 002 Game1 debug text background (GameTextManager.RenderText)
+            "Bag_Bump",
+            // 005 GameTextManager: the textures of the fonts below
+            "MojiFont", "HollywoodFont",
+        };
+
+        // 003 BonusScreen_Component loads "BonusMode_" + each BonusModes member after None (004 BonusModes)
+        static readonly string[] BonusModes = new string[]
+        {
+            "SniperLock", "PistolLock", "ChaingunLock", "ShotgunLock", "Passifist", "Jaws", "TurretFriends", "Suicidal", "Fear",
+            "MarioBros", "ReverseShot", "TurretsInvincible", "NoSpeedRage", "FliessOnly", "InfectionOnly", "TelekinesisOverload",
+            "NoTelekinesis", "BoostOnly", "NoPower", "NoBoost", "DestructionOverload", "AttrackAndRun", "DoubbleShootingOverload",
+        };
+
+        // Content/MadContent/Textures/Fur/NAME_0.xnb: 003 Loading_Component's animated texture "AnimatedTextureBase" (ShaderInfo.Initialize -> LoadFurTexture)
+        static readonly string[] FurTextures = new string[] { "load_shark" };
+
+        // MadContent/MojiWorldContent/Font/NAME.mof in the archive: 005 GameTextManager.RenderText (FontInfo)
+        static readonly string[] Fonts = new string[] { "MojiFont", "HollywoodFont" };
+
+        // XACT cues: 001 XBOXSoundPlayer.DecodeSoundName (file name lowercased, no extension) and SoundResource's NAME_looped;
+        // the names are those that 003-005 hand to SoundWrapper
+        static readonly string[] Cues = new string[]
+        {
+            "Main_theme", "laugh", "zombie_pain", "bonus_warning", "extralife", "Halloween_Intro", "Halloween_Loop1", "Halloween_Loop2",
+            "kids_scream_001", "Level_select_music", "silent_massage_music", "cash_register", "final_death_sound", "sniper_lock",
+            "WeaponChange", "Heartbeat", "Hit_Metal_Heavy", "Explosion Medium", "Explosion_Big", "BigBot_Active", "BigBot_Death", "BigBot_Hit",
+            "Silence_Laugh_1", "Silence_Laugh_2", "Silence_Laugh_3", "Silence_Laugh_4", "Silence_Laugh_5", "Silence_Laugh_6", "Silence_Laugh_7",
+        };
+
+        // StandardShaders members that 001-008 use and the rendering branch adds to 007's enum; with the rest of the enum
+        // they are the effects the renderer may load (MadRenderer.LoadEffect)
+        static readonly string[] AddedShaders = new string[]
+        {
+            "Fight3D_Deferred_WorldUpdate", "Fight3D_Deferred_Initial_Background", "Fight3D_Deferred_ShadowMapping", "Deferred_ShadowMapping",
+            "Fight3D_Lighting", "FightSplatter", "Particle_Quad", "Particle_Snow", "Particle_Spark", "Particle_Water", "Water", "Water_Multi",
+            "AnimatedTextureSingle", "ColorOnly", "DRAWPRIMITIVE", "FlatTextureOpaque", "Generic_1_TextureAlpha", "Letter",
+            "MenuItemTextureColour", "MotionBlur", "PlaneReflection", "PositionTexture", "SkinningGameObjects", "SpecialLightManager",
+            "Standard", "Transparancy1AlphaNoRenderNoLightningTextureNoMesh", "Vcolor_Alpha_PointTex0_Tfactor",
+        };
+
+        // effects that the renderer gives arrays of World matrices (StandardInstancedRender, for particle machines)
+        static readonly string[] InstancedShaders = new string[] { "Particle_Snow", "Particle_Spark", "Particle_Water" };
+
+        #endregion
+
+        static void Main(string[] args)
+        {
+            string Root = Directory.GetCurrentDirectory();
+            while (!File.Exists(Path.Combine(Root, "VexxAndSilence.csproj")))
+            {
+                Root = Path.GetDirectoryName(Root);
+                if (Root == null)
+                {
+                    throw new Exception("run from inside the repository");
+                }
+            }
+            string Content = Path.Combine(Root, "Content");
+            if (Directory.Exists(Content))
+            {
+                Directory.Delete(Content, true);
+            }
+
+            #region Textures
+
+            string Standard = Path.Combine(Content, "MadContent", "Textures", "Standard");
+            string Fur = Path.Combine(Content, "MadContent", "Textures", "Fur");
+            Directory.CreateDirectory(Standard);
+            Directory.CreateDirectory(Fur);
+            byte[] BlankTexture = Xnb.BlankTexture2D();
+            foreach (string Name in StandardTextures)
+            {
+                File.WriteAllBytes(Path.Combine(Standard, Name + ".xnb"), BlankTexture);
+            }
+            foreach (string Name in BonusModes)
+            {
+                File.WriteAllBytes(Path.Combine(Standard, "BonusMode_" + Name + ".xnb"), BlankTexture);
+            }
+            foreach (string Name in FurTextures)
+            {
+                File.WriteAllBytes(Path.Combine(Fur, Name + "_0.xnb"), BlankTexture);
+            }
+
+            #endregion
+
+            #region Sounds
+
+            List<string> CueNames = new List<string>();
+            foreach (string Cue in Cues)
+            {
+                CueNames.Add(Cue.ToLower());
+                CueNames.Add(Cue.ToLower() + "_looped");
+            }
+            File.WriteAllBytes(Path.Combine(Content, "Sounds.xgs"), Xact.Xgs());
+            File.WriteAllBytes(Path.Combine(Content, "Sound Bank.xsb"), Xact.Xsb("Wave Bank", CueNames));
+            File.WriteAllBytes(Path.Combine(Content, "Wave Bank.xwb"), Xact.Xwb("Wave Bank", new byte[Xact.Rate / 20 * 2]));
+            File.WriteAllBytes(Path.Combine(Content, "Wave Bank Streaming.xwb"), Xact.Xwb("Wave Bank Streaming"));
+
+            #endregion
+
+            #region Archive
+
+            Moj Archive = new Moj();
+
+            // 008 EffectManager.CreateEffect: Path.Combine(Path.Combine(RootDirectory, "MadContent\\XBoxEffects"), Shader) + ".bin"
+            byte[] Plain = EffectBin(Mgfx.Effect(false));
+            byte[] Instanced = EffectBin(Mgfx.Effect(true));
+            List<string> Shaders = new List<string>(Enum.GetNames(typeof(StandardShaders)));
+            foreach (string Shader in AddedShaders)
+            {
+                if (!Shaders.Contains(Shader))
+                {
+                    Shaders.Add(Shader);
+                }
+            }
+            foreach (string Shader in Shaders)
+            {
+                string Key = Path.Combine("MadContent\\XBoxEffects", Shader) + ".bin";
+                Archive.Add(Key, Array.IndexOf(InstancedShaders, Shader) >= 0 ? Instanced : Plain);
+            }
+
+            // 005 GameFileUtilities.GetItemFileName(Font): ContentDirectory/MojiWorldContent/Font/NAME.mof
+            foreach (string Name in Fonts)
+            {
+                FontInfo Font = new FontInfo();
+                Font.FontTexture = Name;
+                Font.AsciiAlphabetBegin = 32;
+                Font.AsciiAlphabetEnd = 126;
+                Font.FontSpacing = new float[Font.AsciiAlphabetEnd - Font.AsciiAlphabetBegin + 1];
+                for (int i = 0; i < Font.FontSpacing.Length; i++)
+                {
+                    Font.FontSpacing[i] = 1f;
+                }
+                MemoryStream Stream = new MemoryStream();
+                Font.Write(new BinaryWriter(Stream));
+                Archive.Add(Path.Combine("MadContent", "MojiWorldContent", "Font", Name + ".mof"), Stream.ToArray());
+            }
+
+            File.WriteAllBytes(Path.Combine(Content, "MadContent.moj"), Archive.ToArray());
+
+            #endregion
+
+            Console.WriteLine("wrote " + Content);
+        }
+
+        /// <summary>
+        /// An effect file as 008 EffectManager.CreateEffect reads it: has technique, [technique], length, MGFX code.
+        /// </summary>
+        static byte[] EffectBin(byte[] Code)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter W = new BinaryWriter(Stream);
+            W.Write(false);
+            W.Write(Code.Length);
+            W.Write(Code);
+            return Stream.ToArray();
+        }
+    }
+}
