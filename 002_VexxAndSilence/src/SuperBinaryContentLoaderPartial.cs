@@ -79,7 +79,7 @@ namespace VexxAndSilence
                     // file ends with language-specific substring
                     // add to map
                     string basename = filename.Substring(0, filename.Length - LanguageSubString.Length);
-                    LanguageTextureMap[basename.ToLower()] = filename.ToLower();
+                    LanguageTextureMap[basename.ToLower()] = file.Substring(0, file.Length - 4);
                 }
             }
 
@@ -126,10 +126,9 @@ namespace VexxAndSilence
 
         public T Load<T>(string filename)
         {
-            filename = filename.ToLower();
             if (LanguageTextureMap.ContainsKey(filename.ToLower()))
             {
-                filename = LanguageTextureMap[filename];
+                filename = LanguageTextureMap[filename.ToLower()];
             }
             T ret = ContentManagerStack[0].Load<T>(filename);
             return ret;
@@ -228,7 +227,8 @@ namespace VexxAndSilence
 
         public override T Load<T>(string assetName)
         {
-            T Res = ReadAsset<T>(assetName, null);
+            // the game names its assets from the working folder, the root included
+            T Res = ReadAsset<T>(System.IO.Path.GetRelativePath(RootDirectory, assetName), null);
             return Res;
         }
     }
