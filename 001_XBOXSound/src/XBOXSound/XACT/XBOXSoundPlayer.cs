@@ -72,7 +72,7 @@ namespace VelvoDor.XACT
 		}
 		string DecodeSoundName( string SoundFile )
 		{
-			SoundFile = SoundFile.Substring( SoundFile.LastIndexOf( "\\" ) + 1 );
+			SoundFile = SoundFile.Substring( SoundFile.LastIndexOfAny( new char[] { '\\', '/' } ) + 1 );
 			SoundFile = SoundFile.Substring( 0, SoundFile.Length - 4 );
 			return SoundFile.ToLower();
 		}
