@@ -12,6 +12,7 @@ using CullMode = EvteLor.Definitions.MadShaders.CullMode;
 
 namespace VexxAndSilence.Tests
 {
+    [Collection("Game")]
     public class RenderingTests
     {
         #region Device and content
