@@ -9,6 +9,7 @@ using Xunit;
 
 namespace VexxAndSilence.Tests
 {
+    [Collection("Game")]
     public class SoundTests
     {
         #region Test data
