@@ -244,7 +244,7 @@ namespace GameObjects.Text
                 {
                     TempWord.Add(Word[k]);
                 }
-                ExtendableArray<int> SwapWord = Word; Word = TempWord; TempWord = SwapWord;
+                Word.Clear(); Word.AddRange(TempWord);
 
                 line = Newline(line, Size, LetterSize);
             }

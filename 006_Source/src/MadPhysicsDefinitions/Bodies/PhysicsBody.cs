@@ -50,10 +50,11 @@ namespace MadPhysicsDefinitions.Bodies
         #region Serialization
 
         /// <summary>
-        /// Writes what the body is made of, as PhysicsBodyLoading.Read reads it back.
+        /// Writes the body's type (a byte, as GamePhysicsEntity.Write writes it) and what the body is made of, as PhysicsBodyLoading.Read reads it back.
         /// </summary>
         public void Write(BinaryWriter bwriter)
         {
+            bwriter.Write((byte)PhysicsBodyType);
             PhysicsBodyCreationInfo.Write(bwriter);
         }
 

@@ -4,7 +4,7 @@ using System.IO;
 namespace MadPhysicsDefinitions.Bodies
 {
     /// <summary>
-    /// What a body is made from. It is kept by the body, and written with it (its body type first).
+    /// What a body is made from. It is kept by the body, and written after the body's type (a byte; see PhysicsBody.Write).
     /// </summary>
     public abstract class PhysicsBodyCreationInfo
     {
@@ -12,7 +12,6 @@ namespace MadPhysicsDefinitions.Bodies
 
         public void Write(BinaryWriter bwriter)
         {
-            bwriter.Write((int)PhysicsBodyType);
             WriteInfo(bwriter);
         }
 
@@ -20,7 +19,7 @@ namespace MadPhysicsDefinitions.Bodies
 
         public static PhysicsBodyCreationInfo Read(BinaryReader breader)
         {
-            PhysicsBodyTypes Type = (PhysicsBodyTypes)breader.ReadInt32();
+            PhysicsBodyTypes Type = (PhysicsBodyTypes)breader.ReadByte();
             switch (Type)
             {
                 case PhysicsBodyTypes.Compound:

@@ -37,7 +37,7 @@ namespace MadPhysicsDefinitions.Bodies
         }
 
         /// <summary>
-        /// Reads a creation info written by PhysicsBodyCreationInfo.Write and loads its body.
+        /// Reads a body written by PhysicsBody.Write (its type, then its creation info) and loads it.
         /// </summary>
         public PhysicsBody Read(BinaryReader breader, RenderControllerInterface RenderController)
         {

@@ -88,7 +88,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         {
             float t = (StartTime - pre.EndTime) / (post.StartTime - pre.EndTime);
             MatrixUtilities.BlendMatrices(pre.RelativeTransform, post.RelativeTransform,
-                t, implied_transl);
+                1 - t, implied_transl);
             float diff = MatrixClass.Diff(implied_transl, RelativeTransform);
             if (diff < ImpliedTransformThreshold)
             {
