@@ -42,6 +42,29 @@ namespace ContentBuilder
             "Bag_Bump",
             // 005 GameTextManager: the textures of the fonts below
             "MojiFont", "HollywoodFont",
+            // 003 Controls_Component, HighScores_Component, SurvivalLevelSelectionMenu_Component, DeathMenu_Component
+            "sp_controls", "sp_MENU_HighScoresBG", "SP_level_locked", "final_death_screen",
+            // 003 Loading_Component's text background (GameTextManager.RenderText)
+            "WhiteParticle2",
+            // the menus below (004 GameMenu)
+            Menus.BackgroundTexture, Menus.CursorTexture,
+        };
+
+        // MadContent/MojiWorldContent/Collection/Menu/survivalpack1/NAME.mcl in the archive (004 BaseCollection.Create): the
+        // menus that 003's components build in Init, with the item names that they ask for
+        static readonly string[][] MenuItems = new string[][]
+        {
+            // StartMenu_Component (MainLoop takes every result but SurvivalPlay)
+            new string[] { "survivalpackstartmenu", "Play", "Massage", "HighScores", "Help", "Purchase", "AlertFriend", "Exit" },
+            // HelpAndOptionsMenu_Component
+            new string[] { "HelpAndOptionsMenu", "Resume", "Help", "Tips", "SoundOn", "SoundOff", "VibrateAll", "VibrateSome", "VibrateFew", "VibrateNone", "AlertFriend" },
+            // PauseMenu_Component
+            new string[] { "PauseMenu", "Resume", "Help", "Tips", "HighScores", "SoundOn", "SoundOff", "VibrateAll", "VibrateSome", "VibrateFew", "VibrateNone", "AlertFriend", "Quit" },
+            // DeathMenu_Component, ExitMenu_Component
+            new string[] { "DeathMenu", "Yes", "No" },
+            new string[] { "ExitMenu", "Yes", "No" },
+            // SurvivalLevelSelectionMenu_Component: one item per level, named by its number (GameMainLoop.Levels + 1)
+            new string[] { "SurvivalPack1LevelSelectionMenu", "1", "2", "3" },
         };
 
         // 003 BonusScreen_Component loads "BonusMode_" + each BonusModes member after None (004 BonusModes)
@@ -174,6 +197,13 @@ namespace ContentBuilder
                 MemoryStream Stream = new MemoryStream();
                 Font.Write(new BinaryWriter(Stream));
                 Archive.Add(Path.Combine("MadContent", "MojiWorldContent", "Font", Name + ".mof"), Stream.ToArray());
+            }
+
+            foreach (string[] Menu in MenuItems)
+            {
+                string[] Items = new string[Menu.Length - 1];
+                Array.Copy(Menu, 1, Items, 0, Items.Length);
+                Archive.Add(Path.Combine("MadContent", "MojiWorldContent", "Collection", "Menu", "survivalpack1", Menu[0] + ".mcl"), Menus.Menu(Items));
             }
 
             File.WriteAllBytes(Path.Combine(Content, "MadContent.moj"), Archive.ToArray());
