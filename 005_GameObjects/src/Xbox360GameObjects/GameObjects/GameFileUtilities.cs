@@ -113,6 +113,7 @@ namespace GameObjects
                 case GameItemTypes.Font:
                     return "mof";
                 case GameItemTypes.Collection:
+                case GameItemTypes.Character:
                     return "mcl";
                 case GameItemTypes.Sound:
                     return "wav";
