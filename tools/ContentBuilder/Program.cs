@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using EvteLor.Definitions.MadFont;
 using EvteLor.Definitions.MadShaders;
+using GameObjects;
 
 namespace ContentBuilder
 {
@@ -105,6 +106,20 @@ namespace ContentBuilder
         // effects that the renderer gives arrays of World matrices (StandardInstancedRender, for particle machines)
         static readonly string[] InstancedShaders = new string[] { "Particle_Snow", "Particle_Spark", "Particle_Water" };
 
+        // 004 SilenceController.LoadSilence: MojiWorldContent/Character/Character/Silence/NAME.mcl, one per weapon
+        static readonly string[] SilenceCharacters = new string[] { "Silence_HandGun", "Silence_ChainGun", "Silence_ShotGun", "Silence_Sniper" };
+
+        // 004 SilenceController: player 1's body (and, here, the body each character file names); the connections it asks for
+        static readonly EntityNameStruct SilenceBody = new EntityNameStruct("silencepumpkinhead", "Characters");
+        static readonly string[] SilenceConnections = new string[] { "Head" };
+
+        // 004 SilenceController.SetDefaultValues: the animations it names (PreLoadAnimations loads them); the sub paths as the code writes them
+        static readonly EntityNameStruct[] SilenceAnimations = new EntityNameStruct[]
+        {
+            new EntityNameStruct("Walk_Dead", "Silence\\General"), new EntityNameStruct("Gun_Run", "Silence\\HandGun"),
+            new EntityNameStruct("PullOutWeapon", "Silence\\General"), new EntityNameStruct("death_in_air", "Silence\\General"),
+        };
+
         #endregion
 
         static void Main(string[] args)
@@ -206,11 +221,35 @@ namespace ContentBuilder
                 Archive.Add(Path.Combine("MadContent", "MojiWorldContent", "Collection", "Menu", "survivalpack1", Menu[0] + ".mcl"), Menus.Menu(Items));
             }
 
+            // the player character (005 GameFileUtilities.GetItemFileName: MojiWorldContent/TYPE/SUBPATH/NAME.EXTENSION)
+            foreach (string Name in SilenceCharacters)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Character, new EntityNameStruct(Name, Path.Combine("Character", "Silence"))), Characters.Character(SilenceBody));
+            }
+            Archive.Add(ItemFile(GameItemTypes.AnimatedBody, SilenceBody), Characters.AnimatedBody(SilenceConnections));
+            foreach (EntityNameStruct Animation in SilenceAnimations)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Animation, Animation), Characters.Animation(Animation.Name));
+            }
+
             File.WriteAllBytes(Path.Combine(Content, "MadContent.moj"), Archive.ToArray());
 
             #endregion
 
             Console.WriteLine("wrote " + Content);
+        }
+
+        /// <summary>
+        /// The archive name of an item, as 005 GameFileUtilities.GetItemFileName makes it under the content root.
+        /// </summary>
+        static string ItemFile(GameItemTypes Type, EntityNameStruct Item)
+        {
+            string Directory = Path.Combine("MadContent", "MojiWorldContent", Type.ToString());
+            if (!string.IsNullOrEmpty(Item.SubPath))
+            {
+                Directory = Path.Combine(Directory, Item.SubPath);
+            }
+            return Path.Combine(Directory, Item.Name + "." + GameFileUtilities.GetItemExtension(Type));
         }
 
         /// <summary>
