@@ -120,6 +120,11 @@ namespace ContentBuilder
             new EntityNameStruct("PullOutWeapon", "Silence\\General"), new EntityNameStruct("death_in_air", "Silence\\General"),
         };
 
+        // 004 SilenceController: its guns under Collection/Gun/BODY (BODY: the character node's name), each firing one projectile
+        static readonly string[] SilenceGuns = new string[] { "DaGun", "ChainGun", "ShotGun", "SniperRifle" };
+        static readonly EntityNameStruct Projectile = new EntityNameStruct("Bullet", "ProjectileAttack");
+        static readonly EntityNameStruct ProjectileBody = new EntityNameStruct("Bullet", null);
+
         #endregion
 
         static void Main(string[] args)
@@ -231,6 +236,15 @@ namespace ContentBuilder
             {
                 Archive.Add(ItemFile(GameItemTypes.Animation, Animation), Characters.Animation(Animation.Name));
             }
+            foreach (string Gun in SilenceGuns)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Gun, Path.Combine("Gun", SilenceBody.Name))), Attacks.Gun(Projectile));
+            }
+            Archive.Add(ItemFile(GameItemTypes.Collection, Projectile), Attacks.Projectile(ProjectileBody));
+            Archive.Add(ItemFile(GameItemTypes.RigidBody, ProjectileBody), Attacks.RigidBody(0.1f));
+
+            // 008 MeshManager.GetFileName: ContentDirectory + "\\Meshes" + "\\" + NAME + ".mom", a name that keys the archive
+            Archive.Add("MadContent\\Meshes\\" + Attacks.Mesh + ".mom", Attacks.Triangle());
 
             File.WriteAllBytes(Path.Combine(Content, "MadContent.moj"), Archive.ToArray());
 

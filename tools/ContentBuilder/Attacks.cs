@@ -1,0 +1,189 @@
+using System;
+using System.IO;
+using Base3DWrappers;
+using EvteLor.Definitions.MadMesh;
+using EvteLor.Definitions.MadShaders;
+using GameObjectCollections;
+using GameObjects;
+using GameObjects.EntityStorage;
+using MadPhysicsDefinitions.Bodies;
+using Utilities;
+
+namespace ContentBuilder
+{
+    /// <summary>
+    /// The player's weapons as 004 SilenceController loads them, and the plain bodies they are made of: rigid bodies
+    /// (.rmi, 005 GameRigidBody), physics volumes (005 GameEmptyPhysicsVolume), projectiles (004 ProjectileAttack) and
+    /// guns (004 GunAttack). No sound, particle, flare, light or laser; bodies are shapeless and one blank triangle.
+    /// </summary>
+    static class Attacks
+    {
+        #region Pieces
+
+        /// <summary>
+        /// No sound: a SoundWrapper's name, empty (SoundWrapper.IsValid is false).
+        /// </summary>
+        public static void NoSound(BinaryWriter W)
+        {
+            new EntityNameStruct("", null).Write(W);
+        }
+
+        /// <summary>
+        /// GameObject (no inherited item) and GamePhysicsEntity (a shapeless body of the given size, the named connections).
+        /// </summary>
+        public static void PhysicsEntity(BinaryWriter W, float Size)
+        {
+            W.Write(false);
+            new Empty_CreationInfo(Vector3Class.Create(Size, Size, Size)).Write(W);
+            W.Write(0);
+        }
+
+        /// <summary>
+        /// GameVisiblePhysicsEntity and GameBody: no shadow, no damage spheres, mass 1, upright, no visible area.
+        /// </summary>
+        public static void Body(BinaryWriter W)
+        {
+            W.Write(false);
+            SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
+            W.Write(0);
+            W.Write(false);
+            W.Write(1f);
+            W.Write(false);
+            SerialUtilities.Write(W, Vector3Class.Create(0f, 1f, 0f));
+            W.Write("Concrete");
+            W.Write(false);
+        }
+
+        static void Container(BinaryWriter W, ConatinerTypes Type, EntityNameStruct Name, GameItemTypes ItemType)
+        {
+            W.Write((byte)Type);
+            Name.Write(W);
+            W.Write("");
+            W.Write((byte)ItemType);
+            SerialUtilities.Write(W, Vector3Class.Create());
+            SerialUtilities.Write(W, Vector3Class.Create());
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The mesh of every placeholder body: one blank triangle.
+        /// </summary>
+        public const string Mesh = "blank";
+
+        /// <summary>
+        /// A mesh file (.mom) as 008 MeshData3D reads it, written by MeshData.Write: one triangle.
+        /// </summary>
+        public static byte[] Triangle()
+        {
+            MeshData Mesh = new MeshData();
+            Mesh.name = Attacks.Mesh;
+            Mesh.indices = new short[] { 0, 1, 2 };
+            Mesh.vertices = new VertexData[3];
+            VertexData.InitializeRecycledVertexData();
+            for (int i = 0; i < 3; i++)
+            {
+                Mesh.vertices[i] = VertexData.RecycledVertexData.RemoveFromTail();
+                Mesh.vertices[i].position.SetValue(i == 1 ? 0.1f : 0f, i == 2 ? 0.1f : 0f, 0f);
+                Mesh.vertices[i].normal.SetValue(0f, 0f, 1f);
+                Mesh.vertices[i].texCoords.SetValue(i == 1 ? 1f : 0f, i == 2 ? 1f : 0f);
+            }
+
+            MemoryStream Stream = new MemoryStream();
+            Mesh.Write(new BinaryWriter(Stream));
+            return Stream.ToArray();
+        }
+
+        /// <summary>
+        /// A rigid body (.rmi): a shapeless body of the given size, the blank triangle without texture, not rotating.
+        /// </summary>
+        public static byte[] RigidBody(float Size)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter W = new BinaryWriter(Stream);
+            PhysicsEntity(W, Size);
+            Body(W);
+            ShaderInfo Shader = new ShaderInfo();
+            Shader.Effect = StandardShaders.Standard;
+            Shader.LightingOn = false;
+            Shader.MeshName = Mesh;
+            Shader.Write(W);
+            W.Write(false);
+            W.Write((byte)0);
+            return Stream.ToArray();
+        }
+
+        /// <summary>
+        /// A projectile (.mcl): its attack sphere (a physics volume, held by value) and its rigid body (by reference).
+        /// </summary>
+        public static byte[] Projectile(EntityNameStruct RigidBody)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter W = new BinaryWriter(Stream);
+            W.Write(false);
+
+            W.Write(2);
+            Container(W, ConatinerTypes.Value, new EntityNameStruct("", null), GameItemTypes.PhysicsVolume);
+            PhysicsEntity(W, 0.1f);
+            W.Write((int)PhysicsTypes.Attack);
+            Container(W, ConatinerTypes.Reference, RigidBody, GameItemTypes.RigidBody);
+
+            W.Write(10f);                               // speed
+            W.Write(false);                             // no gravity
+            SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
+            W.Write(-1);                                // no particle machine
+            W.Write(1);                                 // attack power
+            W.Write(-1);                                // no final explosion
+            W.Write(0f);                                // non-attack collision time
+            W.Write(false);                             // no vibration
+            W.Write(false);                             // no camera shake
+            W.Write(-1);                                // total energy
+            W.Write(false);                             // no flying sound
+            W.Write(false);                             // no final sound
+            W.Write(false);                             // does not penetrate zombies
+            return Stream.ToArray();
+        }
+
+        /// <summary>
+        /// A gun (.mcl): one projectile (by reference) fired one at a time from the body's own connection.
+        /// </summary>
+        public static byte[] Gun(EntityNameStruct Projectile)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter W = new BinaryWriter(Stream);
+            W.Write(false);
+
+            W.Write(1);
+            Container(W, ConatinerTypes.CollectionReference, Projectile, GameItemTypes.Collection);
+            W.Write((byte)CollectionTypes.ProjectileAttack);
+
+            W.Write(1);                                 // projectile cache size
+            W.Write(-1);                                // no accessory
+            W.Write(0);                                 // the projectile: node 0
+            W.Write("");                                // fired from the body's global connection
+            SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
+            W.Write(-1);                                // no particle machine
+            NoSound(W);                                 // fire sound
+            SerialUtilities.Write(W, Vector3Class.Create());
+            W.Write(0.2f);                              // auto fire rate, overheat time, cool down time, initial delay, initial rate
+            W.Write(0f);
+            W.Write(0f);
+            W.Write(0f);
+            W.Write(0.2f);
+            W.Write(-1);                                // no overheat particle machine
+            W.Write(false);
+            NoSound(W);                                 // background fire sound
+            NoSound(W);                                 // end sound
+            W.Write(1);                                 // simultaneous projectiles
+            W.Write(0f);
+            W.Write(1);                                 // semi-auto burst count
+            W.Write(0f);
+            W.Write(-1);                                // no flare
+            W.Write(false);                             // no vibration
+            W.Write(false);                             // no camera shake
+            W.Write(-1);                                // no fire light
+            W.Write(-1);                                // no laser sight
+            return Stream.ToArray();
+        }
+    }
+}
