@@ -64,6 +64,18 @@ namespace ContentBuilder
             SerialUtilities.Write(W, Vector3Class.Create());
         }
 
+        /// <summary>
+        /// The nodes of a projectile or bomb: its attack sphere (a physics volume, held by value) and its rigid body (by reference).
+        /// </summary>
+        static void AttackNodes(BinaryWriter W, EntityNameStruct RigidBody)
+        {
+            W.Write(2);
+            Container(W, ConatinerTypes.Value, new EntityNameStruct("", null), GameItemTypes.PhysicsVolume);
+            PhysicsEntity(W, 0.1f);
+            W.Write((int)PhysicsTypes.Attack);
+            Container(W, ConatinerTypes.Reference, RigidBody, GameItemTypes.RigidBody);
+        }
+
         #endregion
 
         /// <summary>
@@ -114,7 +126,7 @@ namespace ContentBuilder
         }
 
         /// <summary>
-        /// A projectile (.mcl): its attack sphere (a physics volume, held by value) and its rigid body (by reference).
+        /// A projectile (.mcl): its attack sphere and its rigid body.
         /// </summary>
         public static byte[] Projectile(EntityNameStruct RigidBody)
         {
@@ -122,11 +134,7 @@ namespace ContentBuilder
             BinaryWriter W = new BinaryWriter(Stream);
             W.Write(false);
 
-            W.Write(2);
-            Container(W, ConatinerTypes.Value, new EntityNameStruct("", null), GameItemTypes.PhysicsVolume);
-            PhysicsEntity(W, 0.1f);
-            W.Write((int)PhysicsTypes.Attack);
-            Container(W, ConatinerTypes.Reference, RigidBody, GameItemTypes.RigidBody);
+            AttackNodes(W, RigidBody);
 
             W.Write(10f);                               // speed
             W.Write(false);                             // no gravity
@@ -183,6 +191,36 @@ namespace ContentBuilder
             W.Write(false);                             // no camera shake
             W.Write(-1);                                // no fire light
             W.Write(-1);                                // no laser sight
+            return Stream.ToArray();
+        }
+    
+        /// <summary>
+        /// A bomb (.mcl, 004 BombAttack): its attack sphere and its rigid body; no particles, light or splatter.
+        /// </summary>
+        public static byte[] Bomb(EntityNameStruct RigidBody)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter W = new BinaryWriter(Stream);
+            W.Write(false);
+            AttackNodes(W, RigidBody);
+
+            W.Write(2f);                                // fuse time
+            W.Write(0.5f);                              // blast duration
+            SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
+            SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
+            SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
+            W.Write(1);                                 // attack power
+            NoSound(W);                                 // fuse sound
+            NoSound(W);                                 // blast sound
+            W.Write(-1);                                // no fuse particle machine
+            W.Write(-1);                                // no blast particle machine
+            W.Write(false);                             // no blast vibration
+            W.Write(false);                             // no blast camera shake
+            W.Write(-1);                                // no blast light
+            NoSound(W);                                 // ground collide sound
+            W.Write(false);                             // no ground collide vibration
+            W.Write(false);                             // no ground collide camera shake
+            W.Write(-1);                                // no splatter
             return Stream.ToArray();
         }
     }
