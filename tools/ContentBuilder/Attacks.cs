@@ -5,6 +5,7 @@ using EvteLor.Definitions.MadMesh;
 using EvteLor.Definitions.MadShaders;
 using GameObjectCollections;
 using GameObjects;
+using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.EntityStorage;
 using MadPhysicsDefinitions.Bodies;
 using Utilities;
@@ -221,6 +222,41 @@ namespace ContentBuilder
             W.Write(false);                             // no ground collide vibration
             W.Write(false);                             // no ground collide camera shake
             W.Write(-1);                                // no splatter
+            return Stream.ToArray();
+        }
+    
+        /// <summary>
+        /// A melee attack (.mcl, 004 MeleeAttack): its attack sphere, struck from the body's global connection with
+        /// no animation of its own; no particles, vibration, shake or sound.
+        /// </summary>
+        public static byte[] Melee()
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter W = new BinaryWriter(Stream);
+            W.Write(false);
+            W.Write(1);
+            Container(W, ConatinerTypes.Value, new EntityNameStruct("", null), GameItemTypes.PhysicsVolume);
+            PhysicsEntity(W, 0.5f);
+            W.Write((int)PhysicsTypes.Attack);
+
+            W.Write("");                                // connection
+            W.Write(1);                                 // attack power
+            W.Write(0f);                                // attack start, end; particles start, end
+            W.Write(0.2f);
+            W.Write(0f);
+            W.Write(0f);
+            AnimationInfo.Empty.Write(W);               // no attack animation
+            W.Write(-1);                                // no particle machine
+            for (int i = 0; i < 2; i++)
+            {
+                W.Write(0f);                            // event time; no vibration, shake or sound
+                W.Write(false);
+                W.Write(false);
+                W.Write(false);
+            }
+            W.Write(false);                             // impact: no vibration, shake or sound
+            W.Write(false);
+            W.Write(false);
             return Stream.ToArray();
         }
     }

@@ -125,6 +125,9 @@ namespace ContentBuilder
         static readonly EntityNameStruct Projectile = new EntityNameStruct("Bullet", "ProjectileAttack");
         static readonly EntityNameStruct ProjectileBody = new EntityNameStruct("Bullet", null);
 
+        // 004 SilenceController: its melee attacks under Collection/MeleeAttack/BODY
+        static readonly string[] SilenceMelees = new string[] { "HandGunMelee", "ShotGunMelee", "ChainGunMelee", "SniperMelee" };
+
         // 004 SilenceController.InitializeBombos
         static readonly EntityNameStruct Bomb = new EntityNameStruct("TestBomb", "BombAttack");
 
@@ -246,6 +249,10 @@ namespace ContentBuilder
             Archive.Add(ItemFile(GameItemTypes.Collection, Projectile), Attacks.Projectile(ProjectileBody));
             Archive.Add(ItemFile(GameItemTypes.RigidBody, ProjectileBody), Attacks.RigidBody(0.1f));
             Archive.Add(ItemFile(GameItemTypes.Collection, Bomb), Attacks.Bomb(ProjectileBody));
+            foreach (string Melee in SilenceMelees)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Melee, Path.Combine("MeleeAttack", SilenceBody.Name))), Attacks.Melee());
+            }
 
             // 008 MeshManager.GetFileName: ContentDirectory + "\\Meshes" + "\\" + NAME + ".mom", a name that keys the archive
             Archive.Add("MadContent\\Meshes\\" + Attacks.Mesh + ".mom", Attacks.Triangle());
