@@ -128,6 +128,18 @@ namespace ContentBuilder
         // 004 SilenceController: its melee attacks under Collection/MeleeAttack/BODY
         static readonly string[] SilenceMelees = new string[] { "HandGunMelee", "ShotGunMelee", "ChainGunMelee", "SniperMelee" };
 
+        // 004 SilenceController: its invincibility sphere and, in InitializeScoring, its combo speech bubbles
+        static readonly EntityNameStruct[] SilenceRigidBodies = new EntityNameStruct[]
+        {
+            new EntityNameStruct("SilenceInvincibilitySphere", null),
+            new EntityNameStruct("random_spch_001", "Combo_graphics"), new EntityNameStruct("random_spch_002", "Combo_graphics"),
+            new EntityNameStruct("random_spch_003", "Combo_graphics"), new EntityNameStruct("random_spch_004", "Combo_graphics"),
+            new EntityNameStruct("random_spch_005", "Combo_graphics"), new EntityNameStruct("random_spch_006", "Combo_graphics"),
+            new EntityNameStruct("random_spch_007", "Combo_graphics"), new EntityNameStruct("random_spch_008", "Combo_graphics"),
+            new EntityNameStruct("random_spch_009", "Combo_graphics"), new EntityNameStruct("random_spch_010", "Combo_graphics"),
+            new EntityNameStruct("random_spch_rage", "Combo_graphics"),
+        };
+
         // 004 SilenceController.InitializeBombos
         static readonly EntityNameStruct Bomb = new EntityNameStruct("TestBomb", "BombAttack");
 
@@ -249,6 +261,10 @@ namespace ContentBuilder
             Archive.Add(ItemFile(GameItemTypes.Collection, Projectile), Attacks.Projectile(ProjectileBody));
             Archive.Add(ItemFile(GameItemTypes.RigidBody, ProjectileBody), Attacks.RigidBody(0.1f));
             Archive.Add(ItemFile(GameItemTypes.Collection, Bomb), Attacks.Bomb(ProjectileBody));
+            foreach (EntityNameStruct Body in SilenceRigidBodies)
+            {
+                Archive.Add(ItemFile(GameItemTypes.RigidBody, Body), Attacks.RigidBody(1f));
+            }
             foreach (string Melee in SilenceMelees)
             {
                 Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Melee, Path.Combine("MeleeAttack", SilenceBody.Name))), Attacks.Melee());
