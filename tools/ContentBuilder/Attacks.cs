@@ -259,5 +259,19 @@ namespace ContentBuilder
             W.Write(false);
             return Stream.ToArray();
         }
+    
+        /// <summary>
+        /// A particle machine (.pmi, 005 GameParticleMachine): a shapeless body with no emitters.
+        /// </summary>
+        public static byte[] ParticleMachine()
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter W = new BinaryWriter(Stream);
+            PhysicsEntity(W, 1f);
+            W.Write(false);
+            SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
+            W.Write(0);
+            return Stream.ToArray();
+        }
     }
 }

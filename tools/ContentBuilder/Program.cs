@@ -140,6 +140,9 @@ namespace ContentBuilder
             new EntityNameStruct("random_spch_rage", "Combo_graphics"),
         };
 
+        // 004 SilenceController.InitRage
+        static readonly EntityNameStruct RageParticles = new EntityNameStruct("rage", null);
+
         // 004 SilenceController.InitializeBombos
         static readonly EntityNameStruct Bomb = new EntityNameStruct("TestBomb", "BombAttack");
 
@@ -261,6 +264,7 @@ namespace ContentBuilder
             Archive.Add(ItemFile(GameItemTypes.Collection, Projectile), Attacks.Projectile(ProjectileBody));
             Archive.Add(ItemFile(GameItemTypes.RigidBody, ProjectileBody), Attacks.RigidBody(0.1f));
             Archive.Add(ItemFile(GameItemTypes.Collection, Bomb), Attacks.Bomb(ProjectileBody));
+            Archive.Add(ItemFile(GameItemTypes.ParticleMachine, RageParticles), Attacks.ParticleMachine());
             foreach (EntityNameStruct Body in SilenceRigidBodies)
             {
                 Archive.Add(ItemFile(GameItemTypes.RigidBody, Body), Attacks.RigidBody(1f));
