@@ -30,7 +30,7 @@ namespace ContentBuilder
         }
 
         /// <summary>
-        /// GameObject (no inherited item) and GamePhysicsEntity (a shapeless body of the given size, the named connections).
+        /// GameObject (no inherited item) and GamePhysicsEntity (a shapeless body of the given size, no connections).
         /// </summary>
         public static void PhysicsEntity(BinaryWriter W, float Size)
         {
