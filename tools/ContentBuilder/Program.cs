@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using EvteLor.Definitions.MadFont;
 using EvteLor.Definitions.MadShaders;
+using GameObjects;
 
 namespace ContentBuilder
 {
@@ -42,6 +43,29 @@ namespace ContentBuilder
             "Bag_Bump",
             // 005 GameTextManager: the textures of the fonts below
             "MojiFont", "HollywoodFont",
+            // 003 Controls_Component, HighScores_Component, SurvivalLevelSelectionMenu_Component, DeathMenu_Component
+            "sp_controls", "sp_MENU_HighScoresBG", "SP_level_locked", "final_death_screen",
+            // 003 Loading_Component's text background (GameTextManager.RenderText)
+            "WhiteParticle2",
+            // the menus below (004 GameMenu)
+            Menus.BackgroundTexture, Menus.CursorTexture,
+        };
+
+        // MadContent/MojiWorldContent/Collection/Menu/survivalpack1/NAME.mcl in the archive (004 BaseCollection.Create): the
+        // menus that 003's components build in Init, with the item names that they ask for
+        static readonly string[][] MenuItems = new string[][]
+        {
+            // StartMenu_Component (MainLoop takes every result but SurvivalPlay)
+            new string[] { "survivalpackstartmenu", "Play", "Massage", "HighScores", "Help", "Purchase", "AlertFriend", "Exit" },
+            // HelpAndOptionsMenu_Component
+            new string[] { "HelpAndOptionsMenu", "Resume", "Help", "Tips", "SoundOn", "SoundOff", "VibrateAll", "VibrateSome", "VibrateFew", "VibrateNone", "AlertFriend" },
+            // PauseMenu_Component
+            new string[] { "PauseMenu", "Resume", "Help", "Tips", "HighScores", "SoundOn", "SoundOff", "VibrateAll", "VibrateSome", "VibrateFew", "VibrateNone", "AlertFriend", "Quit" },
+            // DeathMenu_Component, ExitMenu_Component
+            new string[] { "DeathMenu", "Yes", "No" },
+            new string[] { "ExitMenu", "Yes", "No" },
+            // SurvivalLevelSelectionMenu_Component: one item per level, named by its number (GameMainLoop.Levels + 1)
+            new string[] { "SurvivalPack1LevelSelectionMenu", "1", "2", "3" },
         };
 
         // 003 BonusScreen_Component loads "BonusMode_" + each BonusModes member after None (004 BonusModes)
@@ -81,6 +105,46 @@ namespace ContentBuilder
 
         // effects that the renderer gives arrays of World matrices (StandardInstancedRender, for particle machines)
         static readonly string[] InstancedShaders = new string[] { "Particle_Snow", "Particle_Spark", "Particle_Water" };
+
+        // 004 SilenceController.LoadSilence: MojiWorldContent/Character/Character/Silence/NAME.mcl, one per weapon
+        static readonly string[] SilenceCharacters = new string[] { "Silence_HandGun", "Silence_ChainGun", "Silence_ShotGun", "Silence_Sniper" };
+
+        // 004 SilenceController: player 1's body (and, here, the body each character file names); the connections it asks for
+        static readonly EntityNameStruct SilenceBody = new EntityNameStruct("silencepumpkinhead", "Characters");
+        static readonly string[] SilenceConnections = new string[] { "Head" };
+
+        // 004 SilenceController.SetDefaultValues: the animations it names (PreLoadAnimations loads them); the sub paths as the code writes them
+        static readonly EntityNameStruct[] SilenceAnimations = new EntityNameStruct[]
+        {
+            new EntityNameStruct("Walk_Dead", "Silence\\General"), new EntityNameStruct("Gun_Run", "Silence\\HandGun"),
+            new EntityNameStruct("PullOutWeapon", "Silence\\General"), new EntityNameStruct("death_in_air", "Silence\\General"),
+        };
+
+        // 004 SilenceController: its guns under Collection/Gun/BODY (BODY: the character node's name), each firing one projectile
+        static readonly string[] SilenceGuns = new string[] { "DaGun", "ChainGun", "ShotGun", "SniperRifle" };
+        static readonly EntityNameStruct Projectile = new EntityNameStruct("Bullet", "ProjectileAttack");
+        static readonly EntityNameStruct ProjectileBody = new EntityNameStruct("Bullet", null);
+
+        // 004 SilenceController: its melee attacks under Collection/MeleeAttack/BODY
+        static readonly string[] SilenceMelees = new string[] { "HandGunMelee", "ShotGunMelee", "ChainGunMelee", "SniperMelee" };
+
+        // 004 SilenceController: its invincibility sphere and, in InitializeScoring, its combo speech bubbles
+        static readonly EntityNameStruct[] SilenceRigidBodies = new EntityNameStruct[]
+        {
+            new EntityNameStruct("SilenceInvincibilitySphere", null),
+            new EntityNameStruct("random_spch_001", "Combo_graphics"), new EntityNameStruct("random_spch_002", "Combo_graphics"),
+            new EntityNameStruct("random_spch_003", "Combo_graphics"), new EntityNameStruct("random_spch_004", "Combo_graphics"),
+            new EntityNameStruct("random_spch_005", "Combo_graphics"), new EntityNameStruct("random_spch_006", "Combo_graphics"),
+            new EntityNameStruct("random_spch_007", "Combo_graphics"), new EntityNameStruct("random_spch_008", "Combo_graphics"),
+            new EntityNameStruct("random_spch_009", "Combo_graphics"), new EntityNameStruct("random_spch_010", "Combo_graphics"),
+            new EntityNameStruct("random_spch_rage", "Combo_graphics"),
+        };
+
+        // 004 SilenceController.InitRage
+        static readonly EntityNameStruct RageParticles = new EntityNameStruct("rage", null);
+
+        // 004 SilenceController.InitializeBombos
+        static readonly EntityNameStruct Bomb = new EntityNameStruct("TestBomb", "BombAttack");
 
         #endregion
 
@@ -176,11 +240,61 @@ namespace ContentBuilder
                 Archive.Add(Path.Combine("MadContent", "MojiWorldContent", "Font", Name + ".mof"), Stream.ToArray());
             }
 
+            foreach (string[] Menu in MenuItems)
+            {
+                string[] Items = new string[Menu.Length - 1];
+                Array.Copy(Menu, 1, Items, 0, Items.Length);
+                Archive.Add(Path.Combine("MadContent", "MojiWorldContent", "Collection", "Menu", "survivalpack1", Menu[0] + ".mcl"), Menus.Menu(Items));
+            }
+
+            // the player character (005 GameFileUtilities.GetItemFileName: MojiWorldContent/TYPE/SUBPATH/NAME.EXTENSION)
+            foreach (string Name in SilenceCharacters)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Character, new EntityNameStruct(Name, Path.Combine("Character", "Silence"))), Characters.Character(SilenceBody));
+            }
+            Archive.Add(ItemFile(GameItemTypes.AnimatedBody, SilenceBody), Characters.AnimatedBody(SilenceConnections));
+            foreach (EntityNameStruct Animation in SilenceAnimations)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Animation, Animation), Characters.Animation(Animation.Name));
+            }
+            foreach (string Gun in SilenceGuns)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Gun, Path.Combine("Gun", SilenceBody.Name))), Attacks.Gun(Projectile));
+            }
+            Archive.Add(ItemFile(GameItemTypes.Collection, Projectile), Attacks.Projectile(ProjectileBody));
+            Archive.Add(ItemFile(GameItemTypes.RigidBody, ProjectileBody), Attacks.RigidBody(0.1f));
+            Archive.Add(ItemFile(GameItemTypes.Collection, Bomb), Attacks.Bomb(ProjectileBody));
+            Archive.Add(ItemFile(GameItemTypes.ParticleMachine, RageParticles), Attacks.ParticleMachine());
+            foreach (EntityNameStruct Body in SilenceRigidBodies)
+            {
+                Archive.Add(ItemFile(GameItemTypes.RigidBody, Body), Attacks.RigidBody(1f));
+            }
+            foreach (string Melee in SilenceMelees)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Melee, Path.Combine("MeleeAttack", SilenceBody.Name))), Attacks.Melee());
+            }
+
+            // 008 MeshManager.GetFileName: ContentDirectory + "\\Meshes" + "\\" + NAME + ".mom", a name that keys the archive
+            Archive.Add("MadContent\\Meshes\\" + Attacks.Mesh + ".mom", Attacks.Triangle());
+
             File.WriteAllBytes(Path.Combine(Content, "MadContent.moj"), Archive.ToArray());
 
             #endregion
 
             Console.WriteLine("wrote " + Content);
+        }
+
+        /// <summary>
+        /// The archive name of an item, as 005 GameFileUtilities.GetItemFileName makes it under the content root.
+        /// </summary>
+        static string ItemFile(GameItemTypes Type, EntityNameStruct Item)
+        {
+            string Directory = Path.Combine("MadContent", "MojiWorldContent", Type.ToString());
+            if (!string.IsNullOrEmpty(Item.SubPath))
+            {
+                Directory = Path.Combine(Directory, Item.SubPath);
+            }
+            return Path.Combine(Directory, Item.Name + "." + GameFileUtilities.GetItemExtension(Type));
         }
 
         /// <summary>
