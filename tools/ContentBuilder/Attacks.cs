@@ -35,6 +35,7 @@ namespace ContentBuilder
         public static void PhysicsEntity(BinaryWriter W, float Size)
         {
             W.Write(false);
+            W.Write((byte)PhysicsBodyTypes.Orphan);
             new Empty_CreationInfo(Vector3Class.Create(Size, Size, Size)).Write(W);
             W.Write(0);
         }

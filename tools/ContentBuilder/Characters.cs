@@ -87,6 +87,7 @@ namespace ContentBuilder
             W.Write(false);
 
             // GamePhysicsEntity: the body (PhysicsBodyStorage.Read), the connection spheres
+            W.Write((byte)PhysicsBodyTypes.Orphan);
             new Empty_CreationInfo(Vector3Class.Create(1f, 2f, 1f)).Write(W);
             W.Write(Connections.Length);
             foreach (string Name in Connections)
