@@ -31,6 +31,6 @@ namespace GameObjects
         ForceObject,
         NoForceImmovable,
         PlayerWeapon,
-        Sim,
+        Sim = Attack,
     }
 }
