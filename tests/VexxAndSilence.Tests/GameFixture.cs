@@ -34,9 +34,20 @@ namespace VexxAndSilence.Tests
             get { return Field<Exception>("GameException"); }
         }
 
+        // Game.Run runs, after each frame, the graphics work that other threads hand to the window's thread
+        // (load threads load textures and meshes); RunOneFrame does not
+        private static readonly MethodInfo RunWindowThreadWork = typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+            .GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+
         public void Frame()
         {
             Game.RunOneFrame();
+            WindowThreadWork();
+        }
+
+        public void WindowThreadWork()
+        {
+            RunWindowThreadWork.Invoke(null, null);
         }
 
         public void Dispose()

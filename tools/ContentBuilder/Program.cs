@@ -146,6 +146,9 @@ namespace ContentBuilder
         // 004 SilenceController.InitializeBombos
         static readonly EntityNameStruct Bomb = new EntityNameStruct("TestBomb", "BombAttack");
 
+        // 003 Loading_Component: the level that the level selection chooses, the demo's (GameLevel.LoadLevel)
+        static readonly EntityNameStruct Level = new EntityNameStruct("sp_001_lvl_001", "Level\\Survival_Pack_One");
+
         #endregion
 
         static void Main(string[] args)
@@ -246,6 +249,8 @@ namespace ContentBuilder
                 Array.Copy(Menu, 1, Items, 0, Items.Length);
                 Archive.Add(Path.Combine("MadContent", "MojiWorldContent", "Collection", "Menu", "survivalpack1", Menu[0] + ".mcl"), Menus.Menu(Items));
             }
+
+            Archive.Add(ItemFile(GameItemTypes.Level, Level), Levels.Level());
 
             // the player character (005 GameFileUtilities.GetItemFileName: MojiWorldContent/TYPE/SUBPATH/NAME.EXTENSION)
             foreach (string Name in SilenceCharacters)

@@ -114,6 +114,7 @@ namespace GameObjects
                     return "mof";
                 case GameItemTypes.Collection:
                 case GameItemTypes.Character:
+                case GameItemTypes.Level:
                     return "mcl";
                 case GameItemTypes.Sound:
                     return "wav";

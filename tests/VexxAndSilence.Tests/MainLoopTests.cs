@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using GameMainLoop;
+using GameObjectCollections.Menu;
+using Xunit;
+
+namespace VexxAndSilence.Tests
+{
+    /// <summary>
+    /// Issue 8 (003_survivalpack1galdalin): GameMainLoop.MainLoop and its screens as the real Game1 runs them: its
+    /// update thread animates MainLoop, its window thread (here the test's) draws it, and buttons go in as Game1's
+    /// ReleaseEvents hands them over (MainLoop.ButtonDown/ButtonUp with GameMainLoop.MadButtons). Every test starts and
+    /// ends at the start menu, so the tests run in any order.
+    /// </summary>
+    [Collection("Game")]
+    public class MainLoopTests
+    {
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        private readonly GameFixture Fixture;
+
+        public MainLoopTests(GameFixture Fixture)
+        {
+            this.Fixture = Fixture;
+        }
+
+        #region helpers
+
+        private MainLoop MainLoop
+        {
+            get { return Fixture.Field<MainLoop>("MainLoop"); }
+        }
+
+        private static T Get<T>(object Owner, string Name)
+        {
+            return (T)Owner.GetType().GetField(Name, Fields).GetValue(Owner);
+        }
+
+        private MainLoopComponent Current
+        {
+            get { return Get<MainLoopComponent>(MainLoop, "CurrentComponent"); }
+        }
+
+        /// <summary>
+        /// Runs frames (Game1.Update and Draw, the window thread's queued graphics work) until the condition holds.
+        /// </summary>
+        private void StepUntil(Func<bool> Condition, double Seconds = 30)
+        {
+            Stopwatch Clock = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                Assert.True(Clock.Elapsed.TotalSeconds < Seconds, "timed out at " + Current.GetType().Name);
+                Fixture.Frame();
+                Assert.Null(Fixture.GameException);
+            }
+        }
+
+        private void StepUntilAt<T>() where T : MainLoopComponent
+        {
+            StepUntil(() => Current is T);
+        }
+
+        /// <summary>
+        /// A press on controller 0 as Game1.ReleaseEvents passes it; it holds MainLoop's RenderLock so that it falls
+        /// between two of the update thread's steps (which pass the buttons themselves in the game), as it would there.
+        /// </summary>
+        private void Press(MadButtons Button)
+        {
+            object RenderLock = Get<object>(MainLoop, "RenderLock");
+            while (!Monitor.TryEnter(RenderLock, 10))
+            {
+                Fixture.WindowThreadWork();
+            }
+            try
+            {
+                MainLoop.ButtonDown(0, Button);
+                MainLoop.ButtonUp(0, Button);
+            }
+            finally
+            {
+                Monitor.Exit(RenderLock);
+            }
+        }
+
+        /// <summary>
+        /// Moves a menu's cursor with the pad's DPadDown until the item is under it, then presses A.
+        /// </summary>
+        private void Choose(string MenuField, string Item)
+        {
+            GameMenu Menu = Get<GameMenu>(Current, MenuField);
+            for (int i = 0; (i < 20) && (Menu.SelectedItemName != Item); i++)
+            {
+                Press(MadButtons.DPadDown);
+            }
+            Assert.Equal(Item, Menu.SelectedItemName);
+            Press(MadButtons.A);
+        }
+
+        /// <summary>
+        /// From the intro (the first test to come here) or the start menu (every other).
+        /// </summary>
+        private void ReachStartMenu()
+        {
+            Intro_Component Intro = Get<Intro_Component>(MainLoop, "Intro_Component");
+            if (Intro != null)
+            {
+                ThroughTheIntro(Intro);
+            }
+            Assert.IsType<StartMenu_Component>(Current);
+        }
+
+        #endregion
+
+        #region intro
+
+        private bool BuyMeShown;
+
+        /// <summary>
+        /// The intro's screens run on the window thread's clock: in trial mode (the stand-in Guide's default) its
+        /// buy-me screens come before the last screen, which waits for the game to be initialized.
+        /// </summary>
+        private void ThroughTheIntro(Intro_Component Intro)
+        {
+            StepUntil(() =>
+            {
+                BuyMeShown = BuyMeShown || Get<bool>(Intro, "BuyMe_Component_Active");
+                return Get<int>(Intro, "IntroCurrent") == 4;
+            }, 60);
+            Assert.True(BuyMeShown);
+
+            // the last screen: A is taken, but the intro holds until Game1 has its storage device
+            Press(MadButtons.A);
+            for (int i = 0; i < 10; i++)
+            {
+                Fixture.Frame();
+            }
+            Assert.Same(Intro, Current);
+
+            // Game1.UpdateSignIn on Start: the storage device selector, then MainLoop.Initialized
+            typeof(Game1).GetMethod("GetStorageDevice", Fields).Invoke(Fixture.Game, new object[] { 0 });
+            StepUntilAt<StartMenu_Component>();
+            Assert.Equal(2, MainLoopComponent.Running_Players.Length);
+        }
+
+        [Fact]
+        public void IntroShowsTheBuyMeScreenInTrialAndGivesWayToTheStartMenuOnceTheGameIsInitialized()
+        {
+            ReachStartMenu();
+            Assert.True(((InitializationInterface)Fixture.Game).Initialized);
+        }
+
+        #endregion
+    }
+}
