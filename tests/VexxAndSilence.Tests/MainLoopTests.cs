@@ -151,5 +151,58 @@ namespace VexxAndSilence.Tests
         }
 
         #endregion
+
+        #region menus
+
+        [Fact]
+        public void StartMenuLeadsToHighScoresHelpControlsTipsAndTheMassageAndEachLeadsBack()
+        {
+            ReachStartMenu();
+
+            // high scores: buttons wait until the scores have slid on; then back where it came from
+            Choose("StartMenu", "HighScores");
+            StepUntilAt<HighScores_Component>();
+            HighScores_Component HighScores = (HighScores_Component)Current;
+            Press(MadButtons.B);
+            Fixture.Frame();
+            Assert.Same(HighScores, Current);
+            StepUntil(() => Get<int>(HighScores, "CurrentSlideOn") < 0);
+            Press(MadButtons.B);
+            StepUntilAt<StartMenu_Component>();
+
+            // help and options: the controls and the tips each go back to it on B, B goes back to the start menu
+            Choose("StartMenu", "Help");
+            StepUntilAt<HelpAndOptionsMenu_Component>();
+            Choose("HelpAndOptionsMenu", "Help");
+            StepUntilAt<Controls_Component>();
+            Press(MadButtons.B);
+            StepUntilAt<HelpAndOptionsMenu_Component>();
+            Choose("HelpAndOptionsMenu", "Tips");
+            StepUntilAt<Tips_Component>();
+            Press(MadButtons.B);
+            StepUntilAt<HelpAndOptionsMenu_Component>();
+            Press(MadButtons.B);
+            StepUntilAt<StartMenu_Component>();
+
+            // while Animate holds RenderLock to switch screens (one whose Begin loads textures, which DesktopGL makes
+            // on the window thread after the frame), the window thread draws a blank frame instead of waiting
+            object RenderLock = Get<object>(MainLoop, "RenderLock");
+            Thread Switching = new Thread(() => { lock (RenderLock) { Thread.Sleep(3000); } });
+            Switching.Start();
+            Thread.Sleep(100);
+            Stopwatch Clock = Stopwatch.StartNew();
+            Fixture.Frame();
+            Assert.True(Clock.ElapsedMilliseconds < 2000);
+            Switching.Join();
+
+            // the massage (its screen loads its textures as it begins) until B
+            Choose("StartMenu", "Massage");
+            StepUntilAt<SilentMassage_Component>();
+            Press(MadButtons.A);
+            Press(MadButtons.B);
+            StepUntilAt<StartMenu_Component>();
+        }
+
+        #endregion
     }
 }

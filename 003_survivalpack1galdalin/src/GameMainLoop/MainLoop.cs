@@ -1200,16 +1200,22 @@ namespace GameMainLoop
 
             #region Initial Render
 
-            if (!InitialRoarDone)
+            // a blank frame too while Animate switches components under RenderLock: the textures that a Begin loads are
+            // made on this (the window's) thread after the frame on MonoGame DesktopGL, so waiting here would never end
+            if (!InitialRoarDone || !System.Threading.Monitor.TryEnter(RenderLock))
             {
                 GameInstance.RenderController.BeginRender_0_LinearDepth(BlackColor);
                 GameInstance.RenderController.BeginRender_3_AlphaBlend();
             }
             else
             {
-                lock (RenderLock)
+                try
                 {
                     CurrentComponent.Render(SecondsElapsed);
+                }
+                finally
+                {
+                    System.Threading.Monitor.Exit(RenderLock);
                 }
             }
 
