@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using GameMainLoop;
 using GameObjectCollections.Menu;
+using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
 namespace VexxAndSilence.Tests
@@ -62,10 +63,10 @@ namespace VexxAndSilence.Tests
         }
 
         /// <summary>
-        /// A press on controller 0 as Game1.ReleaseEvents passes it; it holds MainLoop's RenderLock so that it falls
-        /// between two of the update thread's steps (which pass the buttons themselves in the game), as it would there.
+        /// Runs the action between two of the update thread's steps, as the game's own calls from that thread fall:
+        /// it holds MainLoop's RenderLock, which Animate holds while it switches screens.
         /// </summary>
-        private void Press(MadButtons Button)
+        private void BetweenSteps(Action Action)
         {
             object RenderLock = Get<object>(MainLoop, "RenderLock");
             while (!Monitor.TryEnter(RenderLock, 10))
@@ -74,13 +75,24 @@ namespace VexxAndSilence.Tests
             }
             try
             {
-                MainLoop.ButtonDown(0, Button);
-                MainLoop.ButtonUp(0, Button);
+                Action();
             }
             finally
             {
                 Monitor.Exit(RenderLock);
             }
+        }
+
+        /// <summary>
+        /// A press on controller 0 as Game1.ReleaseEvents passes it.
+        /// </summary>
+        private void Press(MadButtons Button)
+        {
+            BetweenSteps(() =>
+            {
+                MainLoop.ButtonDown(0, Button);
+                MainLoop.ButtonUp(0, Button);
+            });
         }
 
         /// <summary>
@@ -200,6 +212,75 @@ namespace VexxAndSilence.Tests
             StepUntilAt<SilentMassage_Component>();
             Press(MadButtons.A);
             Press(MadButtons.B);
+            StepUntilAt<StartMenu_Component>();
+        }
+
+        #endregion
+
+        #region levels
+
+        [Fact]
+        public void LevelSelectionUnlocksThePacksLevelsOnlyWhenBoughtAndBLeadsBack()
+        {
+            ReachStartMenu();
+            Guide.TrialMode = false;
+            try
+            {
+                StepUntil(() => !MainLoopComponent.DemoVersion);
+                Choose("StartMenu", "Play");
+                StepUntilAt<SurvivalLevelSelectionMenu_Component>();
+                Press(MadButtons.DPadDown);
+                Assert.Equal("2", Get<GameMenu>(Current, "LevelSelectionMenu").SelectedItemName);
+                Press(MadButtons.B);
+                StepUntilAt<StartMenu_Component>();
+            }
+            finally
+            {
+                Guide.TrialMode = true;
+            }
+            StepUntil(() => MainLoopComponent.DemoVersion);
+        }
+
+        [Fact]
+        public void TrialPlaysTheDemosLevelWhereStartPausesBResumesAndLosingTheLastLifeOpensTheDeathMenu()
+        {
+            ReachStartMenu();
+
+            // trial: the demo's level selection takes no other level
+            Choose("StartMenu", "Play");
+            StepUntilAt<DemoLevelSelectScreen_Component>();
+            Press(MadButtons.DPadDown);
+            Press(MadButtons.A);
+            StepUntilAt<Loading_Component>();
+            Assert.Equal(Levels.sp_001_lvl_001, Get<Levels>(MainLoop, "CurrentLevelIndex"));
+
+            // the level loads on its own thread; Start joins controller 0 as player 1; the start screen runs out
+            StepUntil(() => Get<bool>(Current, "LoadingFinished"));
+            Press(MadButtons.Start);
+            StepUntilAt<LevelStartScreen_Component>();
+            StepUntilAt<SurvivalLevel>();
+            Assert.Equal(0, MainLoopComponent.ControllerPlayerMap[0]);
+            Assert.True(MainLoopComponent.Running_Players[0].Enabled);
+
+            Press(MadButtons.Start);
+            StepUntilAt<PauseMenu_Component>();
+            Press(MadButtons.B);
+            StepUntilAt<SurvivalLevel>();
+
+            // on the last life the character's death takes it: lives run out, the death menu opens
+            int Lives = MainLoopComponent.PlayerLives[0];
+            Assert.Equal(MainLoopComponent.PlayerInitialLives, Lives);
+            MainLoopComponent.PlayerLives[0] = 0;
+            BetweenSteps(() => MainLoopComponent.Running_Players[0].DeathTest(false, false));
+            StepUntilAt<DeathMenu_Component>();
+            Assert.False(MainLoopComponent.Running_Players[0].Enabled);
+
+            // the menu takes buttons once the final death screen has shown; No leads to the start menu
+            DeathMenu_Component Death = (DeathMenu_Component)Current;
+            Press(MadButtons.DPadDown);
+            Assert.Equal("Yes", Get<GameMenu>(Death, "DeathMenu").SelectedItemName);
+            StepUntil(() => Get<float>(Death, "PreMenuTimer") <= 0);
+            Choose("DeathMenu", "No");
             StepUntilAt<StartMenu_Component>();
         }
 

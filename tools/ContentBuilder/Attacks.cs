@@ -157,18 +157,20 @@ namespace ContentBuilder
         /// <summary>
         /// A gun (.mcl): one projectile (by reference) fired one at a time from the body's own connection.
         /// </summary>
-        public static byte[] Gun(EntityNameStruct Projectile)
+        public static byte[] Gun(EntityNameStruct Projectile, EntityNameStruct Accessory)
         {
             MemoryStream Stream = new MemoryStream();
             BinaryWriter W = new BinaryWriter(Stream);
             W.Write(false);
 
-            W.Write(1);
+            W.Write(2);
             Container(W, ConatinerTypes.CollectionReference, Projectile, GameItemTypes.Collection);
             W.Write((byte)CollectionTypes.ProjectileAttack);
+            Container(W, ConatinerTypes.CollectionReference, Accessory, GameItemTypes.Collection);
+            W.Write((byte)CollectionTypes.Accessory);
 
             W.Write(1);                                 // projectile cache size
-            W.Write(-1);                                // no accessory
+            W.Write(1);                                 // the gun the character holds (SilenceController draws it): node 1
             W.Write(0);                                 // the projectile: node 0
             W.Write("");                                // fired from the body's global connection
             SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
@@ -196,6 +198,24 @@ namespace ContentBuilder
             return Stream.ToArray();
         }
     
+        /// <summary>
+        /// A gun's accessory (.mcl, 004 GameAccessory): its rigid body on the named connection of the character's body, no textures.
+        /// </summary>
+        public static byte[] Accessory(EntityNameStruct RigidBody, string Connection)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter W = new BinaryWriter(Stream);
+            W.Write(false);
+            W.Write(1);
+            Container(W, ConatinerTypes.Reference, RigidBody, GameItemTypes.RigidBody);
+            W.Write(Connection);
+            SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
+            W.Write(false);
+            W.Write(false);
+            W.Write(false);
+            return Stream.ToArray();
+        }
+
         /// <summary>
         /// A bomb (.mcl, 004 BombAttack): its attack sphere and its rigid body; no particles, light or splatter.
         /// </summary>

@@ -13,7 +13,8 @@ namespace ContentBuilder
 {
     /// <summary>
     /// A level (.mcl, a collection) as 004 GameLevel.LoadLevel reads it, written by GameLevel.WriteLevel: no loading screens, nothing
-    /// to preload, no nodes, the default light, the character's start at the origin.
+    /// to preload, no nodes, the default light, the character's start. Its count of loaded items is 1, not 0: 003 Loading_Component
+    /// divides by it for the progress it shows.
     /// </summary>
     class Levels : GameLevel
     {
@@ -44,6 +45,7 @@ namespace ContentBuilder
             Stats.VisibleWorldAABBMax = Vector3Class.Create(50, 50, 50);
             Stats.PhysicsWorldCenter = Vector3Class.Create(0, 0, 0);
             Stats.PhysicsWorldDimensions = Vector3Class.Create(100, 100, 100);
+            Stats.LoadedItemCount = 1;
             Stats.LoadedCollectionsInfo = new LoadedCollectionsInfo();
 
             MemoryStream Stream = new MemoryStream();

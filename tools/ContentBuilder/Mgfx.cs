@@ -36,7 +36,10 @@ namespace ContentBuilder
             "ViewableWorldMax", "ViewableWorldMin", "EyePos", "GlobalPosition",
         };
         static readonly string[] Colors = { "Light_Ambient", "Light_DiffuseSpecular", "MtrlAmbient", "MtrlDiffuse" };
-        static readonly string[] Textures = { "BaseTexture", "MergeTexture", "PositionTexture", "PositionTexture2", "SplatterTexture" };
+        static readonly string[] Textures =
+        {
+            "BaseTexture", "MergeTexture", "PositionTexture", "PositionTexture2", "SplatterTexture", "ShadowTexture", "InitialTexture", "NormalTexture",
+        };
 
         const string VertexShader =
             "uniform vec4 vs_uniforms_vec4[4];\n" +

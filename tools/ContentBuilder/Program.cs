@@ -86,7 +86,7 @@ namespace ContentBuilder
         // the names are those that 003-005 hand to SoundWrapper
         static readonly string[] Cues = new string[]
         {
-            "Main_theme", "laugh", "zombie_pain", "bonus_warning", "extralife", "Halloween_Intro", "Halloween_Loop1", "Halloween_Loop2",
+            "Main_theme", "laugh", "Level_Pause", "zombie_pain", "bonus_warning", "extralife", "Halloween_Intro", "Halloween_Loop1", "Halloween_Loop2",
             "kids_scream_001", "Level_select_music", "silent_massage_music", "cash_register", "final_death_sound", "sniper_lock",
             "WeaponChange", "Heartbeat", "Hit_Metal_Heavy", "Explosion Medium", "Explosion_Big", "BigBot_Active", "BigBot_Death", "BigBot_Hit",
             "Silence_Laugh_1", "Silence_Laugh_2", "Silence_Laugh_3", "Silence_Laugh_4", "Silence_Laugh_5", "Silence_Laugh_6", "Silence_Laugh_7",
@@ -124,6 +124,9 @@ namespace ContentBuilder
         static readonly string[] SilenceGuns = new string[] { "DaGun", "ChainGun", "ShotGun", "SniperRifle" };
         static readonly EntityNameStruct Projectile = new EntityNameStruct("Bullet", "ProjectileAttack");
         static readonly EntityNameStruct ProjectileBody = new EntityNameStruct("Bullet", null);
+
+        // the gun Silence holds (its body here the projectile's), on the body's one connection
+        static readonly EntityNameStruct GunAccessory = new EntityNameStruct("Gun", "Accessory");
 
         // 004 SilenceController: its melee attacks under Collection/MeleeAttack/BODY
         static readonly string[] SilenceMelees = new string[] { "HandGunMelee", "ShotGunMelee", "ChainGunMelee", "SniperMelee" };
@@ -264,8 +267,9 @@ namespace ContentBuilder
             }
             foreach (string Gun in SilenceGuns)
             {
-                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Gun, Path.Combine("Gun", SilenceBody.Name))), Attacks.Gun(Projectile));
+                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Gun, Path.Combine("Gun", SilenceBody.Name))), Attacks.Gun(Projectile, GunAccessory));
             }
+            Archive.Add(ItemFile(GameItemTypes.Collection, GunAccessory), Attacks.Accessory(ProjectileBody, SilenceConnections[0]));
             Archive.Add(ItemFile(GameItemTypes.Collection, Projectile), Attacks.Projectile(ProjectileBody));
             Archive.Add(ItemFile(GameItemTypes.RigidBody, ProjectileBody), Attacks.RigidBody(0.1f));
             Archive.Add(ItemFile(GameItemTypes.Collection, Bomb), Attacks.Bomb(ProjectileBody));
