@@ -1,0 +1,289 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using GameMainLoop;
+using GameObjectCollections.Menu;
+using Microsoft.Xna.Framework.GamerServices;
+using Xunit;
+
+namespace VexxAndSilence.Tests
+{
+    /// <summary>
+    /// Issue 8 (003_survivalpack1galdalin): GameMainLoop.MainLoop and its screens as the real Game1 runs them: its
+    /// update thread animates MainLoop, its window thread (here the test's) draws it, and buttons go in as Game1's
+    /// ReleaseEvents hands them over (MainLoop.ButtonDown/ButtonUp with GameMainLoop.MadButtons). Every test starts and
+    /// ends at the start menu, so the tests run in any order.
+    /// </summary>
+    [Collection("Game")]
+    public class MainLoopTests
+    {
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        private readonly GameFixture Fixture;
+
+        public MainLoopTests(GameFixture Fixture)
+        {
+            this.Fixture = Fixture;
+        }
+
+        #region helpers
+
+        private MainLoop MainLoop
+        {
+            get { return Fixture.Field<MainLoop>("MainLoop"); }
+        }
+
+        private static T Get<T>(object Owner, string Name)
+        {
+            return (T)Owner.GetType().GetField(Name, Fields).GetValue(Owner);
+        }
+
+        private MainLoopComponent Current
+        {
+            get { return Get<MainLoopComponent>(MainLoop, "CurrentComponent"); }
+        }
+
+        /// <summary>
+        /// Runs frames (Game1.Update and Draw, the window thread's queued graphics work) until the condition holds.
+        /// </summary>
+        private void StepUntil(Func<bool> Condition, double Seconds = 30)
+        {
+            Stopwatch Clock = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                Assert.True(Clock.Elapsed.TotalSeconds < Seconds, "timed out at " + Current.GetType().Name);
+                Fixture.Frame();
+                Assert.Null(Fixture.GameException);
+            }
+        }
+
+        private void StepUntilAt<T>() where T : MainLoopComponent
+        {
+            StepUntil(() => Current is T);
+        }
+
+        /// <summary>
+        /// Runs the action between two of the update thread's steps, as the game's own calls from that thread fall:
+        /// it holds MainLoop's RenderLock, which Animate holds while it switches screens.
+        /// </summary>
+        private void BetweenSteps(Action Action)
+        {
+            object RenderLock = Get<object>(MainLoop, "RenderLock");
+            while (!Monitor.TryEnter(RenderLock, 10))
+            {
+                Fixture.WindowThreadWork();
+            }
+            try
+            {
+                Action();
+            }
+            finally
+            {
+                Monitor.Exit(RenderLock);
+            }
+        }
+
+        /// <summary>
+        /// A press on controller 0 as Game1.ReleaseEvents passes it.
+        /// </summary>
+        private void Press(MadButtons Button)
+        {
+            BetweenSteps(() =>
+            {
+                MainLoop.ButtonDown(0, Button);
+                MainLoop.ButtonUp(0, Button);
+            });
+        }
+
+        /// <summary>
+        /// Moves a menu's cursor with the pad's DPadDown until the item is under it, then presses A.
+        /// </summary>
+        private void Choose(string MenuField, string Item)
+        {
+            GameMenu Menu = Get<GameMenu>(Current, MenuField);
+            for (int i = 0; (i < 20) && (Menu.SelectedItemName != Item); i++)
+            {
+                Press(MadButtons.DPadDown);
+            }
+            Assert.Equal(Item, Menu.SelectedItemName);
+            Press(MadButtons.A);
+        }
+
+        /// <summary>
+        /// From the intro (the first test to come here) or the start menu (every other).
+        /// </summary>
+        private void ReachStartMenu()
+        {
+            Intro_Component Intro = Get<Intro_Component>(MainLoop, "Intro_Component");
+            if (Intro != null)
+            {
+                ThroughTheIntro(Intro);
+            }
+            Assert.IsType<StartMenu_Component>(Current);
+        }
+
+        #endregion
+
+        #region intro
+
+        private bool BuyMeShown;
+
+        /// <summary>
+        /// The intro's screens run on the window thread's clock: in trial mode (the stand-in Guide's default) its
+        /// buy-me screens come before the last screen, which waits for the game to be initialized.
+        /// </summary>
+        private void ThroughTheIntro(Intro_Component Intro)
+        {
+            StepUntil(() =>
+            {
+                BuyMeShown = BuyMeShown || Get<bool>(Intro, "BuyMe_Component_Active");
+                return Get<int>(Intro, "IntroCurrent") == 4;
+            }, 60);
+            Assert.True(BuyMeShown);
+
+            // the last screen: A is taken, but the intro holds until Game1 has its storage device
+            Press(MadButtons.A);
+            for (int i = 0; i < 10; i++)
+            {
+                Fixture.Frame();
+            }
+            Assert.Same(Intro, Current);
+
+            // Game1.UpdateSignIn on Start: the storage device selector, then MainLoop.Initialized
+            typeof(Game1).GetMethod("GetStorageDevice", Fields).Invoke(Fixture.Game, new object[] { 0 });
+            StepUntilAt<StartMenu_Component>();
+            Assert.Equal(2, MainLoopComponent.Running_Players.Length);
+        }
+
+        [Fact]
+        public void IntroShowsTheBuyMeScreenInTrialAndGivesWayToTheStartMenuOnceTheGameIsInitialized()
+        {
+            ReachStartMenu();
+            Assert.True(((InitializationInterface)Fixture.Game).Initialized);
+        }
+
+        #endregion
+
+        #region menus
+
+        [Fact]
+        public void StartMenuLeadsToHighScoresHelpControlsTipsAndTheMassageAndEachLeadsBack()
+        {
+            ReachStartMenu();
+
+            // high scores: buttons wait until the scores have slid on; then back where it came from
+            Choose("StartMenu", "HighScores");
+            StepUntilAt<HighScores_Component>();
+            HighScores_Component HighScores = (HighScores_Component)Current;
+            Press(MadButtons.B);
+            Fixture.Frame();
+            Assert.Same(HighScores, Current);
+            StepUntil(() => Get<int>(HighScores, "CurrentSlideOn") < 0);
+            Press(MadButtons.B);
+            StepUntilAt<StartMenu_Component>();
+
+            // help and options: the controls and the tips each go back to it on B, B goes back to the start menu
+            Choose("StartMenu", "Help");
+            StepUntilAt<HelpAndOptionsMenu_Component>();
+            Choose("HelpAndOptionsMenu", "Help");
+            StepUntilAt<Controls_Component>();
+            Press(MadButtons.B);
+            StepUntilAt<HelpAndOptionsMenu_Component>();
+            Choose("HelpAndOptionsMenu", "Tips");
+            StepUntilAt<Tips_Component>();
+            Press(MadButtons.B);
+            StepUntilAt<HelpAndOptionsMenu_Component>();
+            Press(MadButtons.B);
+            StepUntilAt<StartMenu_Component>();
+
+            // while Animate holds RenderLock to switch screens (one whose Begin loads textures, which DesktopGL makes
+            // on the window thread after the frame), the window thread draws a blank frame instead of waiting
+            object RenderLock = Get<object>(MainLoop, "RenderLock");
+            Thread Switching = new Thread(() => { lock (RenderLock) { Thread.Sleep(3000); } });
+            Switching.Start();
+            Thread.Sleep(100);
+            Stopwatch Clock = Stopwatch.StartNew();
+            Fixture.Frame();
+            Assert.True(Clock.ElapsedMilliseconds < 2000);
+            Switching.Join();
+
+            // the massage (its screen loads its textures as it begins) until B
+            Choose("StartMenu", "Massage");
+            StepUntilAt<SilentMassage_Component>();
+            Press(MadButtons.A);
+            Press(MadButtons.B);
+            StepUntilAt<StartMenu_Component>();
+        }
+
+        #endregion
+
+        #region levels
+
+        [Fact]
+        public void LevelSelectionUnlocksThePacksLevelsOnlyWhenBoughtAndBLeadsBack()
+        {
+            ReachStartMenu();
+            Guide.TrialMode = false;
+            try
+            {
+                StepUntil(() => !MainLoopComponent.DemoVersion);
+                Choose("StartMenu", "Play");
+                StepUntilAt<SurvivalLevelSelectionMenu_Component>();
+                Press(MadButtons.DPadDown);
+                Assert.Equal("2", Get<GameMenu>(Current, "LevelSelectionMenu").SelectedItemName);
+                Press(MadButtons.B);
+                StepUntilAt<StartMenu_Component>();
+            }
+            finally
+            {
+                Guide.TrialMode = true;
+            }
+            StepUntil(() => MainLoopComponent.DemoVersion);
+        }
+
+        [Fact]
+        public void TrialPlaysTheDemosLevelWhereStartPausesBResumesAndLosingTheLastLifeOpensTheDeathMenu()
+        {
+            ReachStartMenu();
+
+            // trial: the demo's level selection takes no other level
+            Choose("StartMenu", "Play");
+            StepUntilAt<DemoLevelSelectScreen_Component>();
+            Press(MadButtons.DPadDown);
+            Press(MadButtons.A);
+            StepUntilAt<Loading_Component>();
+            Assert.Equal(Levels.sp_001_lvl_001, Get<Levels>(MainLoop, "CurrentLevelIndex"));
+
+            // the level loads on its own thread; Start joins controller 0 as player 1; the start screen runs out
+            StepUntil(() => Get<bool>(Current, "LoadingFinished"));
+            Press(MadButtons.Start);
+            StepUntilAt<LevelStartScreen_Component>();
+            StepUntilAt<SurvivalLevel>();
+            Assert.Equal(0, MainLoopComponent.ControllerPlayerMap[0]);
+            Assert.True(MainLoopComponent.Running_Players[0].Enabled);
+
+            Press(MadButtons.Start);
+            StepUntilAt<PauseMenu_Component>();
+            Press(MadButtons.B);
+            StepUntilAt<SurvivalLevel>();
+
+            // on the last life the character's death takes it: lives run out, the death menu opens
+            int Lives = MainLoopComponent.PlayerLives[0];
+            Assert.Equal(MainLoopComponent.PlayerInitialLives, Lives);
+            MainLoopComponent.PlayerLives[0] = 0;
+            BetweenSteps(() => MainLoopComponent.Running_Players[0].DeathTest(false, false));
+            StepUntilAt<DeathMenu_Component>();
+            Assert.False(MainLoopComponent.Running_Players[0].Enabled);
+
+            // the menu takes buttons once the final death screen has shown; No leads to the start menu
+            DeathMenu_Component Death = (DeathMenu_Component)Current;
+            Press(MadButtons.DPadDown);
+            Assert.Equal("Yes", Get<GameMenu>(Death, "DeathMenu").SelectedItemName);
+            StepUntil(() => Get<float>(Death, "PreMenuTimer") <= 0);
+            Choose("DeathMenu", "No");
+            StepUntilAt<StartMenu_Component>();
+        }
+
+        #endregion
+    }
+}
