@@ -5,8 +5,8 @@ using System.Text;
 namespace ContentBuilder
 {
     /// <summary>
-    /// XACT files as MonoGame's AudioEngine, SoundBank and WaveBank read them (byte layout of the sound tests' bank,
-    /// tests/VexxAndSilence.Tests/SoundTests.cs, with one simple cue per name, all playing track 0).
+    /// XACT files as MonoGame's AudioEngine, SoundBank and WaveBank read them, with one simple cue per name, all
+    /// playing track 0.
     /// </summary>
     static class Xact
     {
