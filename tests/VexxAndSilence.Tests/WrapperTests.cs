@@ -110,7 +110,7 @@ namespace VexxAndSilence.Tests
         }
 
         [Fact]
-        public void PlaneDistanceClosestPointAndBoxSide()
+        public void PlaneDistanceClosestPointMirrorAndBoxSide()
         {
             PlaneClass plane = new PlaneClass();
             plane.SetFromPointNormal(Vector3Class.Create(0, 2, 0), Vector3Class.Create(0, 1, 0));
@@ -120,6 +120,13 @@ namespace VexxAndSilence.Tests
             Vector3Class closest = Vector3Class.Create();
             plane.ClosestPoint(point, closest);
             AssertVector(3, 2, 1, closest);
+
+            // the mirror of a reflection plane, as the camera's Reflect takes it
+            MatrixClass mirror = MatrixClass.Create();
+            mirror.SetAs_Reflection(plane);
+            Vector3Class reflected = Vector3Class.Create(3, 5, 1);
+            reflected.TransformCoordinate(mirror);
+            AssertVector(3, -1, 1, reflected);
 
             // a box is "inside" unless it lies wholly on the normal's side
             Assert.False(plane.BoundingBoxInside(Vector3Class.Create(0, 3, 0), Vector3Class.Create(1, 4, 1)));
