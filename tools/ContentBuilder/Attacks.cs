@@ -34,29 +34,45 @@ namespace ContentBuilder
         /// </summary>
         public static void PhysicsEntity(BinaryWriter W, float Size)
         {
+            PhysicsEntity(W, new Empty_CreationInfo(Vector3Class.Create(Size, Size, Size)));
+        }
+
+        /// <summary>
+        /// GameObject (no inherited item) and GamePhysicsEntity (the body, no connections).
+        /// </summary>
+        public static void PhysicsEntity(BinaryWriter W, PhysicsBodyCreationInfo Info)
+        {
             W.Write(false);
-            W.Write((byte)PhysicsBodyTypes.Orphan);
-            new Empty_CreationInfo(Vector3Class.Create(Size, Size, Size)).Write(W);
+            W.Write((byte)Info.PhysicsBodyType);
+            Info.Write(W);
             W.Write(0);
         }
 
         /// <summary>
-        /// GameVisiblePhysicsEntity and GameBody: no shadow, no damage spheres, mass 1, upright, no visible area.
+        /// A body of one sphere, in the physics world.
         /// </summary>
-        public static void Body(BinaryWriter W)
+        public static PhysicsBodyCreationInfo Sphere(float Radius)
+        {
+            return new Compound_CreationInfo(new MadPhysicsDefinitions.Primitives.Sphere(Radius));
+        }
+
+        /// <summary>
+        /// GameVisiblePhysicsEntity and GameBody: no shadow, no damage spheres, the mass, upright, no visible area.
+        /// </summary>
+        public static void Body(BinaryWriter W, float Mass)
         {
             W.Write(false);
             SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
             W.Write(0);
             W.Write(false);
-            W.Write(1f);
+            W.Write(Mass);
             W.Write(false);
             SerialUtilities.Write(W, Vector3Class.Create(0f, 1f, 0f));
             W.Write("Concrete");
             W.Write(false);
         }
 
-        static void Container(BinaryWriter W, ConatinerTypes Type, EntityNameStruct Name, GameItemTypes ItemType)
+        public static void Container(BinaryWriter W, ConatinerTypes Type, EntityNameStruct Name, GameItemTypes ItemType)
         {
             W.Write((byte)Type);
             Name.Write(W);
@@ -69,11 +85,11 @@ namespace ContentBuilder
         /// <summary>
         /// The nodes of a projectile or bomb: its attack sphere (a physics volume, held by value) and its rigid body (by reference).
         /// </summary>
-        static void AttackNodes(BinaryWriter W, EntityNameStruct RigidBody)
+        static void AttackNodes(BinaryWriter W, EntityNameStruct RigidBody, float Radius)
         {
             W.Write(2);
             Container(W, ConatinerTypes.Value, new EntityNameStruct("", null), GameItemTypes.PhysicsVolume);
-            PhysicsEntity(W, 0.1f);
+            PhysicsEntity(W, Sphere(Radius));
             W.Write((int)PhysicsTypes.Attack);
             Container(W, ConatinerTypes.Reference, RigidBody, GameItemTypes.RigidBody);
         }
@@ -113,10 +129,18 @@ namespace ContentBuilder
         /// </summary>
         public static byte[] RigidBody(float Size)
         {
+            return RigidBody(new Empty_CreationInfo(Vector3Class.Create(Size, Size, Size)), 1f);
+        }
+
+        /// <summary>
+        /// A rigid body (.rmi): the body with its mass (none: static), the blank triangle without texture, not rotating.
+        /// </summary>
+        public static byte[] RigidBody(PhysicsBodyCreationInfo Info, float Mass)
+        {
             MemoryStream Stream = new MemoryStream();
             BinaryWriter W = new BinaryWriter(Stream);
-            PhysicsEntity(W, Size);
-            Body(W);
+            PhysicsEntity(W, Info);
+            Body(W, Mass);
             ShaderInfo Shader = new ShaderInfo();
             Shader.Effect = StandardShaders.Standard;
             Shader.LightingOn = false;
@@ -136,7 +160,7 @@ namespace ContentBuilder
             BinaryWriter W = new BinaryWriter(Stream);
             W.Write(false);
 
-            AttackNodes(W, RigidBody);
+            AttackNodes(W, RigidBody, 0.2f);
 
             W.Write(10f);                               // speed
             W.Write(false);                             // no gravity
@@ -155,9 +179,9 @@ namespace ContentBuilder
         }
 
         /// <summary>
-        /// A gun (.mcl): one projectile (by reference) fired one at a time from the body's own connection.
+        /// A gun (.mcl): one projectile (by reference) fired one at a time from the body's connection.
         /// </summary>
-        public static byte[] Gun(EntityNameStruct Projectile, EntityNameStruct Accessory)
+        public static byte[] Gun(EntityNameStruct Projectile, EntityNameStruct Accessory, string Connection)
         {
             MemoryStream Stream = new MemoryStream();
             BinaryWriter W = new BinaryWriter(Stream);
@@ -169,10 +193,10 @@ namespace ContentBuilder
             Container(W, ConatinerTypes.CollectionReference, Accessory, GameItemTypes.Collection);
             W.Write((byte)CollectionTypes.Accessory);
 
-            W.Write(1);                                 // projectile cache size
+            W.Write(5);                                 // projectile cache size
             W.Write(1);                                 // the gun the character holds (SilenceController draws it): node 1
             W.Write(0);                                 // the projectile: node 0
-            W.Write("");                                // fired from the body's global connection
+            W.Write(Connection);                        // fired from the body's connection
             SerialUtilities.Write(W, MatrixClass.CreateFromIdentity());
             W.Write(-1);                                // no particle machine
             NoSound(W);                                 // fire sound
@@ -224,7 +248,7 @@ namespace ContentBuilder
             MemoryStream Stream = new MemoryStream();
             BinaryWriter W = new BinaryWriter(Stream);
             W.Write(false);
-            AttackNodes(W, RigidBody);
+            AttackNodes(W, RigidBody, 2f);
 
             W.Write(2f);                                // fuse time
             W.Write(0.5f);                              // blast duration
@@ -247,26 +271,26 @@ namespace ContentBuilder
         }
     
         /// <summary>
-        /// A melee attack (.mcl, 004 MeleeAttack): its attack sphere, struck from the body's global connection with
-        /// no animation of its own; no particles, vibration, shake or sound.
+        /// A melee attack (.mcl, 004 MeleeAttack): its attack sphere, struck from the body's connection while the
+        /// attack's animation plays; no particles, vibration, shake or sound.
         /// </summary>
-        public static byte[] Melee()
+        public static byte[] Melee(string Connection, EntityNameStruct Animation)
         {
             MemoryStream Stream = new MemoryStream();
             BinaryWriter W = new BinaryWriter(Stream);
             W.Write(false);
             W.Write(1);
             Container(W, ConatinerTypes.Value, new EntityNameStruct("", null), GameItemTypes.PhysicsVolume);
-            PhysicsEntity(W, 0.5f);
+            PhysicsEntity(W, Sphere(0.5f));
             W.Write((int)PhysicsTypes.Attack);
 
-            W.Write("");                                // connection
+            W.Write(Connection);
             W.Write(1);                                 // attack power
-            W.Write(0f);                                // attack start, end; particles start, end
-            W.Write(0.2f);
+            W.Write(0.1f);                              // attack start, end; particles start, end
+            W.Write(0.3f);
             W.Write(0f);
             W.Write(0f);
-            AnimationInfo.Empty.Write(W);               // no attack animation
+            new AnimationInfo(Animation, 0f, 0f, 1f).Write(W);
             W.Write(-1);                                // no particle machine
             for (int i = 0; i < 2; i++)
             {

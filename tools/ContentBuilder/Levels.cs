@@ -1,38 +1,39 @@
-using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Base3DWrappers;
 using EvteLor.Definitions.MadLights;
 using GameObjectCollections.Level;
 using GameObjectCollections.Level.LoadingScreens;
 using GameObjects;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Structure;
+using GameObjects.EntityStorage;
+using MadPhysicsDefinitions.Bodies;
+using MadPhysicsDefinitions.Primitives;
+using Utilities;
 
 namespace ContentBuilder
 {
     /// <summary>
-    /// A level (.mcl, a collection) as 004 GameLevel.LoadLevel reads it, written by GameLevel.WriteLevel: no loading screens, nothing
-    /// to preload, no nodes, the default light, the character's start. Its count of loaded items is 1, not 0: 003 Loading_Component
+    /// A level (.mcl, a collection) as 004 GameLevel.LoadLevel reads it, in the order of GameLevel.WriteLevel, whose collection
+    /// writer has no container for a rigid body (GameObjectContainer.GetDefaultContainer): no loading screens, nothing to preload,
+    /// its nodes, the default light, the character's start. Its count of loaded items is 1, not 0: 003 Loading_Component
     /// divides by it for the progress it shows.
     /// </summary>
-    class Levels : GameLevel
+    static class Levels
     {
-        // GameObject's constructors need a running GameInstance; the writer needs only the fields that WriteLevel reads
-        private Levels() : base((GameInstance)null)
+        /// <summary>
+        /// The floor the character stands on: a static box whose top is the plane y = 0.
+        /// </summary>
+        public static readonly EntityNameStruct Floor = new EntityNameStruct("Floor", "Level");
+
+        public static byte[] FloorBody()
         {
+            Box Box = new Box(100f, 1f, 100f);
+            Box.Transform.SetAs_Translation(0f, -0.5f, 0f);
+            return Attacks.RigidBody(new Compound_CreationInfo(Box), 0f);
         }
 
         public static byte[] Level()
         {
-            Levels Level = (Levels)RuntimeHelpers.GetUninitializedObject(typeof(Levels));
-            Level.inheritedItemName = new EntityNameStruct();
-            Level.CollectionNodes = new GameObjects.Entity.GameObject[0];
-            Level.PrimaryLighting = LightClass.DefaultLight;
-            Level.CharacterStartPosition = Vector3Class.Create(0, 1, 0);
-            Level.InitialAnimations = new Dictionary<string, AnimationInfo>();
-            Level.SpawnPointMappings = new Dictionary<string, string>();
-
             GameLevelStats Stats = new GameLevelStats();
             Stats.MeshNames = new string[0];
             Stats.TextureNames = new string[0];
@@ -49,7 +50,20 @@ namespace ContentBuilder
             Stats.LoadedCollectionsInfo = new LoadedCollectionsInfo();
 
             MemoryStream Stream = new MemoryStream();
-            GameLevel.WriteLevel(Level, Stats, new LoadingScreenManager(null), new BinaryWriter(Stream));
+            BinaryWriter W = new BinaryWriter(Stream);
+            new LoadingScreenManager(null).Write(W);
+            Stats.Write(W);
+
+            // GameObject (no inherited item), GameObjectCollection (the nodes)
+            W.Write(false);
+            W.Write(1);
+            Attacks.Container(W, ConatinerTypes.Reference, Floor, GameItemTypes.RigidBody);
+
+            // GameLevel: the light, the character's start, no initial animations, no spawn point mappings
+            LightClass.DefaultLight.Write(W);
+            SerialUtilities.Write(W, Vector3Class.Create(0, 1, 0));
+            W.Write(0);
+            W.Write(0);
             return Stream.ToArray();
         }
     }

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Base3DWrappers;
 using EvteLor.Definitions.MadFont;
 using EvteLor.Definitions.MadShaders;
+using GameObjectCollections.CharacterController.StateMachine;
+using GameObjectCollections.CharacterController.StateMachine.States;
 using GameObjects;
 
 namespace ContentBuilder
@@ -109,15 +112,29 @@ namespace ContentBuilder
         // 004 SilenceController.LoadSilence: MojiWorldContent/Character/Character/Silence/NAME.mcl, one per weapon
         static readonly string[] SilenceCharacters = new string[] { "Silence_HandGun", "Silence_ChainGun", "Silence_ShotGun", "Silence_Sniper" };
 
-        // 004 SilenceController: player 1's body (and, here, the body each character file names); the connections it asks for
+        // 004 SilenceController: player 1's body (and, here, the body each character file names); the connections it and
+        // its attacks ask for (LaunchBomb, the melee attacks below, the gun accessory); its damage sphere
         static readonly EntityNameStruct SilenceBody = new EntityNameStruct("silencepumpkinhead", "Characters");
-        static readonly string[] SilenceConnections = new string[] { "Head" };
+        static readonly string[] SilenceConnections = new string[] { "Head", "WeaponR" };
 
-        // 004 SilenceController.SetDefaultValues: the animations it names (PreLoadAnimations loads them); the sub paths as the code writes them
-        static readonly EntityNameStruct[] SilenceAnimations = new EntityNameStruct[]
+        // the animations that 004 SilenceController.SetDefaultValues names (the sub paths as the code writes them) and those
+        // its states and melee attacks play, with their lengths
+        static readonly EntityNameStruct WalkDead = new EntityNameStruct("Walk_Dead", "Silence\\General");
+        static readonly EntityNameStruct GunRun = new EntityNameStruct("Gun_Run", "Silence\\HandGun");
+        static readonly EntityNameStruct PullOutWeapon = new EntityNameStruct("PullOutWeapon", "Silence\\General");
+        static readonly EntityNameStruct DeathInAir = new EntityNameStruct("death_in_air", "Silence\\General");
+        static readonly EntityNameStruct GunFire = new EntityNameStruct("Gun_Fire", "Silence\\HandGun");
+        static readonly EntityNameStruct GunStill = new EntityNameStruct("Gun_Still", "Silence\\HandGun");
+        static readonly EntityNameStruct Jump = new EntityNameStruct("Jump", "Silence\\General");
+        static readonly EntityNameStruct InAir = new EntityNameStruct("InAir", "Silence\\General");
+        static readonly EntityNameStruct Throw = new EntityNameStruct("Throw", "Silence\\General");
+        static readonly EntityNameStruct TurnAround = new EntityNameStruct("TurnAround", "Silence\\General");
+        static readonly EntityNameStruct Melee = new EntityNameStruct("Melee", "Silence\\General");
+        static readonly Dictionary<EntityNameStruct, float> SilenceAnimations = new Dictionary<EntityNameStruct, float>
         {
-            new EntityNameStruct("Walk_Dead", "Silence\\General"), new EntityNameStruct("Gun_Run", "Silence\\HandGun"),
-            new EntityNameStruct("PullOutWeapon", "Silence\\General"), new EntityNameStruct("death_in_air", "Silence\\General"),
+            // DeathLoopAni plays Walk_Dead from 6 seconds on; Jump outlasts a jump
+            { WalkDead, 8f }, { GunRun, 1f }, { PullOutWeapon, 0.3f }, { DeathInAir, 1f }, { GunFire, 0.25f }, { GunStill, 1f },
+            { Jump, 1.6f }, { InAir, 1f }, { Throw, 0.5f }, { TurnAround, 0.2f }, { Melee, 0.5f },
         };
 
         // 004 SilenceController: its guns under Collection/Gun/BODY (BODY: the character node's name), each firing one projectile
@@ -125,8 +142,9 @@ namespace ContentBuilder
         static readonly EntityNameStruct Projectile = new EntityNameStruct("Bullet", "ProjectileAttack");
         static readonly EntityNameStruct ProjectileBody = new EntityNameStruct("Bullet", null);
 
-        // the gun Silence holds (its body here the projectile's), on the body's one connection
+        // the gun Silence holds, on her hand's connection
         static readonly EntityNameStruct GunAccessory = new EntityNameStruct("Gun", "Accessory");
+        static readonly EntityNameStruct GunBody = new EntityNameStruct("Gun", null);
 
         // 004 SilenceController: its melee attacks under Collection/MeleeAttack/BODY
         static readonly string[] SilenceMelees = new string[] { "HandGunMelee", "ShotGunMelee", "ChainGunMelee", "SniperMelee" };
@@ -149,8 +167,8 @@ namespace ContentBuilder
         // 004 SilenceController.InitializeBombos
         static readonly EntityNameStruct Bomb = new EntityNameStruct("TestBomb", "BombAttack");
 
-        // 003 Loading_Component: the level that the level selection chooses, the demo's (GameLevel.LoadLevel)
-        static readonly EntityNameStruct Level = new EntityNameStruct("sp_001_lvl_001", "Level\\Survival_Pack_One");
+        // 003 Loading_Component: the levels that the level selection chooses, the first the demo's (GameLevel.LoadLevel)
+        static readonly string[] Levels = new string[] { "sp_001_lvl_001", "sp_001_lvl_002", "sp_001_lvl_003" };
 
         #endregion
 
@@ -253,34 +271,40 @@ namespace ContentBuilder
                 Archive.Add(Path.Combine("MadContent", "MojiWorldContent", "Collection", "Menu", "survivalpack1", Menu[0] + ".mcl"), Menus.Menu(Items));
             }
 
-            Archive.Add(ItemFile(GameItemTypes.Level, Level), Levels.Level());
+            foreach (string Name in Levels)
+            {
+                Archive.Add(ItemFile(GameItemTypes.Level, new EntityNameStruct(Name, "Level\\Survival_Pack_One")), ContentBuilder.Levels.Level());
+            }
+            Archive.Add(ItemFile(GameItemTypes.RigidBody, ContentBuilder.Levels.Floor), ContentBuilder.Levels.FloorBody());
 
             // the player character (005 GameFileUtilities.GetItemFileName: MojiWorldContent/TYPE/SUBPATH/NAME.EXTENSION)
             foreach (string Name in SilenceCharacters)
             {
-                Archive.Add(ItemFile(GameItemTypes.Character, new EntityNameStruct(Name, Path.Combine("Character", "Silence"))), Characters.Character(SilenceBody));
+                Archive.Add(ItemFile(GameItemTypes.Character, new EntityNameStruct(Name, Path.Combine("Character", "Silence"))),
+                    Characters.Character(SilenceBody, SilenceStateMachine(Name == "Silence_ChainGun")));
             }
-            Archive.Add(ItemFile(GameItemTypes.AnimatedBody, SilenceBody), Characters.AnimatedBody(SilenceConnections));
-            foreach (EntityNameStruct Animation in SilenceAnimations)
+            Archive.Add(ItemFile(GameItemTypes.AnimatedBody, SilenceBody), Characters.AnimatedBody(Vector3Class.Create(0.6f, 1.8f, 0.6f), "Body", SilenceConnections));
+            foreach (EntityNameStruct Animation in SilenceAnimations.Keys)
             {
-                Archive.Add(ItemFile(GameItemTypes.Animation, Animation), Characters.Animation(Animation.Name));
+                Archive.Add(ItemFile(GameItemTypes.Animation, Animation), Characters.Animation(Animation.Name, SilenceAnimations[Animation]));
             }
             foreach (string Gun in SilenceGuns)
             {
-                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Gun, Path.Combine("Gun", SilenceBody.Name))), Attacks.Gun(Projectile, GunAccessory));
+                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Gun, Path.Combine("Gun", SilenceBody.Name))), Attacks.Gun(Projectile, GunAccessory, SilenceConnections[1]));
             }
-            Archive.Add(ItemFile(GameItemTypes.Collection, GunAccessory), Attacks.Accessory(ProjectileBody, SilenceConnections[0]));
+            Archive.Add(ItemFile(GameItemTypes.Collection, GunAccessory), Attacks.Accessory(GunBody, SilenceConnections[1]));
+            Archive.Add(ItemFile(GameItemTypes.RigidBody, GunBody), Attacks.RigidBody(0.1f));
             Archive.Add(ItemFile(GameItemTypes.Collection, Projectile), Attacks.Projectile(ProjectileBody));
-            Archive.Add(ItemFile(GameItemTypes.RigidBody, ProjectileBody), Attacks.RigidBody(0.1f));
+            Archive.Add(ItemFile(GameItemTypes.RigidBody, ProjectileBody), Attacks.RigidBody(Attacks.Sphere(0.1f), 0.1f));
             Archive.Add(ItemFile(GameItemTypes.Collection, Bomb), Attacks.Bomb(ProjectileBody));
             Archive.Add(ItemFile(GameItemTypes.ParticleMachine, RageParticles), Attacks.ParticleMachine());
             foreach (EntityNameStruct Body in SilenceRigidBodies)
             {
                 Archive.Add(ItemFile(GameItemTypes.RigidBody, Body), Attacks.RigidBody(1f));
             }
-            foreach (string Melee in SilenceMelees)
+            foreach (string MeleeAttack in SilenceMelees)
             {
-                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(Melee, Path.Combine("MeleeAttack", SilenceBody.Name))), Attacks.Melee());
+                Archive.Add(ItemFile(GameItemTypes.Collection, new EntityNameStruct(MeleeAttack, Path.Combine("MeleeAttack", SilenceBody.Name))), Attacks.Melee(SilenceConnections[1], Program.Melee));
             }
 
             // 008 MeshManager.GetFileName: ContentDirectory + "\\Meshes" + "\\" + NAME + ".mom", a name that keys the archive
@@ -291,6 +315,48 @@ namespace ContentBuilder
             #endregion
 
             Console.WriteLine("wrote " + Content);
+        }
+
+        /// <summary>
+        /// One of Silence's four state machines (a gun each, 004 SilenceController), of the game's Silence states: she walks
+        /// and fires on X, aims standing on RB, fires on RT (the chain gun for as long as it is held), turns and fires back
+        /// on B, jumps on A, throws a grenade on Y, and strikes in melee when X is pressed with an enemy close in front
+        /// (GameCharacter.AttackIsUrgentCheck).
+        /// </summary>
+        static CharacterStateMachine SilenceStateMachine(bool AutoFire)
+        {
+            CharacterState Fire = AutoFire
+                ? Characters.State<SilenceAutoFireState>("Fire").Plays("LoopFireAnimation", GunFire).Plays("OverHeatAnimation", GunStill)
+                    .On(TransitionEventTypes.LockOnButtonRelease, "Walk")
+                : Characters.State<SilenceSingleFireState>("Fire").On(TransitionEventTypes.StateFinished, "Walk");
+            Fire.Plays("SingleAnimation", GunFire).Set("FireTime", 0.05f).Set("StraightFire", true);
+
+            List<CharacterState> States = new List<CharacterState>
+            {
+                Characters.State<SilenceSmoothWalkState>("Walk").Plays("WalkAnimation", GunRun).Plays("FireAnimation", GunFire)
+                    .Set("MaxMoveSpeed", 4f)
+                    .On(TransitionEventTypes.JumpButtonPress, "Jump").On(TransitionEventTypes.GrenadeButtonPress, "Grenade")
+                    .On(TransitionEventTypes.AttackButtonPress_Urgent, "Melee").On(TransitionEventTypes.ReverseAttackButtonPress, "ReverseFire")
+                    .On(TransitionEventTypes.HoldButtonPress, "Aim").On(TransitionEventTypes.LockOnButtonPress, "Fire"),
+                Characters.State<SilenceSmoothStillFireState>("Aim").Plays("StillAnimation", GunStill).Plays("FireAnimation", GunFire)
+                    .Plays("OverHeatAnimation", GunStill).Set("AutoFire", AutoFire)
+                    .On(TransitionEventTypes.HoldButtonRelease, "Walk").On(TransitionEventTypes.JumpButtonPress, "Jump")
+                    .On(TransitionEventTypes.GrenadeButtonPress, "Grenade"),
+                Fire,
+                // the jump's impulse up comes 0.05 s in; it lasts till she lands (after 0.5 s of falling GameCharacter
+                // reports leaving the ground, then the contact's begin) or its animation ends
+                Characters.State<SilenceJumpState>("Jump").Plays("SingleAnimation", Jump).Plays("LoopAnimation", InAir)
+                    .Set("VelocityTime", 0.05f).Set("VelocityIncreaseY", 7f).Set("AnalogueResponseSpeed", 4f)
+                    .On(TransitionEventTypes.ContactGroundBegin, "Walk").On(TransitionEventTypes.StateFinished, "Walk"),
+                Characters.State<SilenceThrowGrenadeState>("Grenade").Plays("SingleAnimation", Throw).Set("ThrowTime", 0.2f)
+                    .On(TransitionEventTypes.StateFinished, "Walk"),
+                Characters.State<SilenceMeleeState>("Melee").On(TransitionEventTypes.StateFinished, "Walk"),
+                Characters.State<SilenceReverseFireWalkState>("ReverseFire").Plays("WalkAnimation", GunRun).Plays("FireAnimation", GunFire)
+                    .Plays("TurnInAnimation", TurnAround).Set("MaxMoveSpeed", 3f)
+                    .On(TransitionEventTypes.AttackButtonPress, "Walk").On(TransitionEventTypes.JumpButtonPress, "Jump")
+                    .On(TransitionEventTypes.GrenadeButtonPress, "Grenade"),
+            };
+            return new CharacterStateMachine(null, null, States, "Walk");
         }
 
         /// <summary>

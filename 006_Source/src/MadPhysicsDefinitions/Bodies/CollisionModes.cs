@@ -47,16 +47,17 @@ namespace MadPhysicsDefinitions.Bodies
         /// </summary>
         CCollideWithContinuousCollideObjectItStoppedOn = 0x100,
 
-        // the game's names
+        // the game's names; a volume that its owner moves and that only reports (a damage sphere, a laser sight,
+        // an exploding object's attack sphere) is tested though it has no mass
         NoCollisions = Active,
-        NotCollidable = Active,
+        NotCollidable = ForceCollideContinuous,
         FlagDetection = none,
         DispatchOnly = none,
-        NotifyAlways = none,
+        NotifyAlways = ForceCollideContinuous,
         OnlyNotifyWhenInAllowedCollisionTable = none,
         NoResolve = none,
-        CheckOnly = none,
-        NoInfo = Active,
+        CheckOnly = ForceCollideContinuous,
+        NoInfo = none,
         RayTest = none,
         OTHER_CONTACT_TEST = none,
         RaiseNotification = none,

@@ -18,11 +18,11 @@ namespace GameObjects
         DamageRadius = Attack,
         Projectile = Attack,
         Character = Controller,
-        NONE = Default,
+        // the attack type too: what a bomb's blast (BombAttack) and Silence's invincibility sphere hit with
+        NONE = Attack,
         BOUNCE = 12,
         Background,
         Body,
-        CPU,
         Deadly,
         Detatched,
         DynamicObject,
@@ -32,5 +32,6 @@ namespace GameObjects
         NoForceImmovable,
         PlayerWeapon,
         Sim = Attack,
+        CPU = Attack,
     }
 }
