@@ -12,6 +12,8 @@ using GameObjectCollections.CharacterController.Zombie;
 using GameObjectCollections.PowerUp;
 using GameObjects;
 using GameObjects.Entity;
+using GameObjects.Camera;
+using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.EntityStorage;
@@ -24,8 +26,9 @@ namespace VexxAndSilence.Tests
 {
     /// <summary>
     /// Issue 7 (004_GameObjectCollections), the character jobs: an attack hits a target body, a zombie's AI picks
-    /// its target, a power-up applies. The players are Silence as the intro builds her from the placeholder Content;
-    /// collisions reach the characters through Game1.OnCollisionBegin, as the physics world's reports do each frame.
+    /// its target, a power-up applies; issue 12, hits are reported by the physics world. The players are Silence and the
+    /// zombie as the game builds them from the placeholder Content; the world is the one Game1 made, sized as a level
+    /// sizes it, and stepped with Game1.ReleaseEvents as Game1's update thread steps them.
     /// </summary>
     [Collection("Game")]
     public class CharacterJobsTests : IDisposable
@@ -37,6 +40,15 @@ namespace VexxAndSilence.Tests
         public CharacterJobsTests(GameFixture Fixture)
         {
             this.Fixture = Fixture;
+            PhysicsWorld World = GameInstance.PhysicsWorld;
+            if (World.WorldDimensions.X == 0)
+            {
+                // as GameLevel.LoadLevel sizes it (before the first level it has no size: every body is out of it)
+                World.BeginLoading(false);
+                World.WorldCenter = Vector3Class.Create(0, 0, 0);
+                World.WorldDimensions = Vector3Class.Create(100, 100, 100);
+                World.EndLoading(false);
+            }
         }
 
         public void Dispose()
@@ -56,7 +68,8 @@ namespace VexxAndSilence.Tests
         {
             SilenceController Silence = new SilenceController(0, GameInstance);
             Made.Add(Silence);
-            Silence.SetPosition(Vector3Class.Create(0, 0, Z));
+            Silence.SetPosition(Vector3Class.Create(0, 10, Z));
+            Silence.CharacterNode.Animate(0);
             return Silence;
         }
 
@@ -69,19 +82,35 @@ namespace VexxAndSilence.Tests
         }
 
         /// <summary>
-        /// Silence's body in the placeholder Content has no damage sphere: give it one, set up as GameBody reads them.
+        /// Steps of the physics world, each followed by Game1.ReleaseEvents, as Game1.TrueUpdate runs them.
         /// </summary>
-        private PhysicsBody GiveDamageSphere(GameBody Body)
+        private void Step(int Steps)
         {
-            PhysicsBody Sphere = GameInstance.PhysicsWorld.PhysicsBodyStorage.LoadCompoundPhysicsBody(new Compound_CreationInfo(new Primitive[] { new Sphere(0.5f) }));
-            Sphere.CollisionMode = CollisionModes.NotCollidable;
-            Sphere.ParentObject = Body;
-            Sphere.PhysicsType = (int)PhysicsTypes.DamageSphere;
-            Sphere.ClearAllowedCollision();
-            Sphere.AddAllowedCollision((int)PhysicsTypes.Attack);
-            typeof(GameBody).GetField("DamageSpheres", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Body, new PhysicsBody[] { Sphere });
-            typeof(GameBody).GetField("DamageSphereNames", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Body, new string[] { "Head" });
-            return Sphere;
+            for (int i = 0; i < Steps; i++)
+            {
+                GameInstance.PhysicsWorld.ManualUpdate(1f / 60f);
+                Fixture.Game.ReleaseEvents(1f / 60f);
+            }
+        }
+
+        /// <summary>
+        /// A small volume that reports what it touches.
+        /// </summary>
+        private class Probe : GameEmptyPhysicsVolume
+        {
+            public readonly List<GameObject> Touched = new List<GameObject>();
+
+            public Probe(GameInstance GameInstance, PhysicsTypes Type, Vector3Class Position)
+                : base(GameInstance, Type, GameInstance.PhysicsWorld.PhysicsBodyStorage.LoadCompoundPhysicsBody(new Compound_CreationInfo(new Sphere(0.1f))))
+            {
+                PhysicsBody.ParentObject = this;
+                SetPosition(Position);
+            }
+
+            public override void OnCollisionBegin(PhysicsBody HitBody, GameObject GameObject, List<CollisionInfoClass> Info)
+            {
+                Touched.Add(GameObject);
+            }
         }
 
         /// <summary>
@@ -105,61 +134,75 @@ namespace VexxAndSilence.Tests
         }
 
         /// <summary>
-        /// A zombie as its editor constructor makes it, on Silence's body, running on one of her animations, with its
-        /// attack sphere set up as LoadZombieCharacter does. (The Content has no zombie, and a zombie file's load
-        /// also needs the speech bubbles' bodies.)
+        /// A zombie as the levels' EnemyWrapper loads it.
         /// </summary>
-        private class TestZombie : ZombieCharacter
+        private ZombieCharacter Zombie(float Z)
         {
-            public TestZombie(GameInstance GameInstance)
-                : base(GameInstance)
-            {
-                this.AttackRun = new AnimationInfo(new EntityNameStruct("Gun_Run", "Silence\\HandGun"), 0f, 0f, 1f);
-                this.AddObject_Instant(GameObject.Create(GameInstance, GameItemTypes.AnimatedBody, SilenceBody));
-                this.AttackSphereIndex = this.AddObject_Instant(AttackUtilities.CreateAttackSphere(GameInstance, Vector3Class.Create(0.5f, 0.5f, 0.5f), PrimitiveTypes.Sphere));
-                this.AttackSphere.PhysicsBody.ClearAllowedCollision();
-                this.AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.DamageSphere);
-                this.AttackSphere.PhysicsBody.PhysicsType = (int)PhysicsTypes.Sim;
-                this.GenericSetup();
-            }
-
-            public PhysicsBody Attack { get { return this.AttackSphere.PhysicsBody; } }
+            ZombieCharacter Zombie = (ZombieCharacter)BaseCollection.Create(GameInstance, new EntityNameStruct("Zombie", "Zombie"), CollectionTypes.Zombie);
+            Made.Add(Zombie);
+            Zombie.SetPosition(Vector3Class.Create(0, 10, Z));
+            return Zombie;
         }
 
         #endregion
 
         [Fact]
-        public void AZombiesAttackReachingSilencesDamageSphereKillsHer()
+        public void AZombiesAttackSphereMovedOntoSilencesDamageSphereIsReportedByTheWorldAndKillsHer()
         {
-            SilenceController Target = Silence(0);
-            PhysicsBody DamageSphere = GiveDamageSphere(Target.CharacterNode);
+            SilenceController Target = Silence(30);
             int Deaths = 0;
             Target.OnDeadCallback = () => { Deaths++; return false; };
-            TestZombie Zombie = new TestZombie(GameInstance);
-            Made.Add(Zombie);
+            GameEmptyPhysicsVolume Attack = (GameEmptyPhysicsVolume)typeof(ZombieCharacter).GetProperty("AttackSphere", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Zombie(40));
 
-            Assert.True(((LanbeDex.World)GameInstance.PhysicsWorld).PerformCollisionTest((LanbeDex.Body)Zombie.Attack, (LanbeDex.Body)DamageSphere));
-            Collide(Zombie.Attack, DamageSphere);
-            Assert.False(Target.IsDead);
+            // as the zombie strikes (OnAttackBegin), by Silence's side (the damage sphere is round her, the body a narrow box)
+            Attack.Enabled = true;
+            Attack.SetPosition(Vector3Class.Create(0, 10, 31));
+            Step(2);
+            Assert.True(Target.IsPreDead);
             GameInstance.EventTimer.Animate(1.2f);
-
             Assert.Equal(1, Deaths);
             Assert.True(Target.IsDead);
         }
 
         [Fact]
+        public void TheWorldReportsADamageSphereOnlyToTheTypesItAllowsAndNothingOfTheCameraBody()
+        {
+            SilenceController Target = Silence(20);
+
+            // a volume of another type than an attack's: inside her damage sphere, beside her body, it is not reported;
+            // inside her body (which takes every type) it is
+            Probe Beside = new Probe(GameInstance, PhysicsTypes.Trigger, Vector3Class.Create(0, 10, 20.7f));
+            Probe Inside = new Probe(GameInstance, PhysicsTypes.Trigger, Vector3Class.Create(0, 10, 20f));
+            Made.Add(Beside);
+            Made.Add(Inside);
+            Step(2);
+            Assert.Empty(Beside.Touched);
+            Assert.Contains(Target.CharacterNode, Inside.Touched);
+
+            // the camera's body as it moves by physics (with mass, so the world tests it): reported to nothing
+            CameraContainer Camera = new CameraContainer(GameInstance, 1f, -1);
+            Made.Add(Camera);
+            Camera.SetMotionType(CameraContainer.CameraInfoMotionTypes.PhysicsMove);
+            Camera.PhysicsBody.UseGravity = false;
+            Camera.PhysicsBody.Position = Vector3Class.Create(0, 10, -20);
+            Probe Near = new Probe(GameInstance, PhysicsTypes.Trigger, Vector3Class.Create(0, 10, -20.5f));
+            Made.Add(Near);
+            Step(2);
+            Assert.Empty(Near.Touched);
+        }
+
+        [Fact]
         public void AZombieTargetsTheNearestEnabledPlayerAndTurnsToIt()
         {
-            ZombieCharacter Zombie = new TestZombie(GameInstance);
-            Made.Add(Zombie);
-            SilenceController Far = Silence(7), Near = Silence(-6);
+            ZombieCharacter Zombie = this.Zombie(0);
+            SilenceController Far = Silence(45), Near = Silence(-30);
             Assert.Null(Zombie.Opponent);
 
             Zombie.Opponents = new UserCharacter[] { Far, Near };
             Assert.Same(Near, Zombie.Opponent);
             Zombie.Animate(0.1f);
-            Assert.True(Zombie.CharacterNode.FacingDirection.Z > 0);   // beyond its aggro distance (5): it waits
-            Near.SetPosition(Vector3Class.Create(0, 0, -3));
+            Assert.True(Zombie.CharacterNode.FacingDirection.Z > 0);   // beyond its aggro distance (20): it waits
+            Near.SetPosition(Vector3Class.Create(0, 10, -3));
             Zombie.Animate(0.1f);
             Assert.True(Zombie.CharacterNode.FacingDirection.Z < 0);
 

@@ -3,6 +3,12 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using GameMainLoop;
+using Base3DWrappers;
+using GameObjectCollections.Attacks.Projectile;
+using GameObjectCollections.CharacterController.Silence;
+using GameObjectCollections.CharacterController.StateMachine;
+using GameObjectCollections.CharacterController.Zombie;
+using GameObjectCollections.Gun;
 using GameObjectCollections.Menu;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
@@ -241,8 +247,10 @@ namespace VexxAndSilence.Tests
             StepUntil(() => MainLoopComponent.DemoVersion);
         }
 
-        [Fact]
-        public void TrialPlaysTheDemosLevelWhereStartPausesBResumesAndLosingTheLastLifeOpensTheDeathMenu()
+        /// <summary>
+        /// From the start menu into the demo's level (the only one in trial), joined by controller 0 as player 1.
+        /// </summary>
+        private void PlayTheDemosLevel()
         {
             ReachStartMenu();
 
@@ -261,17 +269,22 @@ namespace VexxAndSilence.Tests
             StepUntilAt<SurvivalLevel>();
             Assert.Equal(0, MainLoopComponent.ControllerPlayerMap[0]);
             Assert.True(MainLoopComponent.Running_Players[0].Enabled);
+        }
+
+        [Fact]
+        public void TrialPlaysTheDemosLevelWhereStartPausesBResumesAndLosingTheLastLifeOpensTheDeathMenu()
+        {
+            PlayTheDemosLevel();
 
             Press(MadButtons.Start);
             StepUntilAt<PauseMenu_Component>();
             Press(MadButtons.B);
             StepUntilAt<SurvivalLevel>();
 
-            // on the last life the character's death takes it: lives run out, the death menu opens
+            // on the last life the zombie that the level's wrapper sends takes it: lives run out, the death menu opens
             int Lives = MainLoopComponent.PlayerLives[0];
             Assert.Equal(MainLoopComponent.PlayerInitialLives, Lives);
             MainLoopComponent.PlayerLives[0] = 0;
-            BetweenSteps(() => MainLoopComponent.Running_Players[0].DeathTest(false, false));
             StepUntilAt<DeathMenu_Component>();
             Assert.False(MainLoopComponent.Running_Players[0].Enabled);
 
@@ -282,6 +295,101 @@ namespace VexxAndSilence.Tests
             StepUntil(() => Get<float>(Death, "PreMenuTimer") <= 0);
             Choose("DeathMenu", "No");
             StepUntilAt<StartMenu_Component>();
+        }
+
+        #endregion
+
+        #region playing
+
+        private string StateOf(SilenceController Silence)
+        {
+            CharacterState State = Get<CharacterState>(Silence.StateMachine, "CurrentState");
+            return State == null ? "" : State.StateName;
+        }
+
+        private void QuitTheLevel()
+        {
+            Press(MadButtons.Start);
+            StepUntilAt<PauseMenu_Component>();
+            Choose("PauseMenu", "Quit");
+            StepUntilAt<ConfirmQuit_Component>();
+            Press(MadButtons.DPadDown);
+            Press(MadButtons.A);
+            StepUntilAt<StartMenu_Component>();
+        }
+
+        /// <summary>
+        /// The demo's level sends a zombie in the first wave (its EnemyWrapper, as the wave allows): it comes for Silence, and
+        /// her shot, reported by the physics world on its damage sphere, kills it for her score.
+        /// </summary>
+        [Fact]
+        public void InTheDemosLevelAZombieComesForSilenceAndHerShotKillsItForHerScore()
+        {
+            PlayTheDemosLevel();
+            SilenceController Silence = MainLoopComponent.Running_Players[0];
+            GameObjects.SceneBase Scene = Fixture.GameInstance.Scene;
+            StepUntil(() => Scene.EnemyList.Count > 0);
+            ZombieCharacter Zombie = (ZombieCharacter)Scene.EnemyList[0];
+            float Away = Math.Abs(Zombie.Position.Z - Silence.Position.Z);
+            StepUntil(() => Math.Abs(Zombie.Position.Z - Silence.Position.Z) < Away - 1);
+
+            // facing it, out of reach of her melee
+            int Score = Silence.BaseScore;
+            Press(MadButtons.X);
+            StepUntil(() => Zombie.IsDead);
+            StepUntil(() => Silence.BaseScore > Score);
+
+            QuitTheLevel();
+        }
+
+        /// <summary>
+        /// Silence in the demo's level: the pad's left stick as Game1 hands it to MainLoop each step (from the pad's
+        /// wrapper), its buttons through MainLoop.ButtonDown; the level's floor holds her.
+        /// </summary>
+        [Fact]
+        public void InTheDemosLevelSilenceWalksOnTheFloorJumpsShootsAndSwitchesGuns()
+        {
+            PlayTheDemosLevel();
+            SilenceController Silence = MainLoopComponent.Running_Players[0];
+            // she starts a little above the floor, and comes to rest on it
+            StepUntil(() => Silence.CharacterPosition.Y < 0.95f && Math.Abs(Silence.CharacterNode.PhysicsBody.Velocity.Y) < 0.01f);
+            float Height = Silence.CharacterPosition.Y, Z = Silence.CharacterPosition.Z;
+            Assert.InRange(Height, 0.85f, 0.95f);
+
+            // the stick walks her along the floor
+            object Pad = Fixture.Field<Array>("PlayersJoysticks").GetValue(0);
+            Vector2Class Stick = (Vector2Class)Pad.GetType().GetField("ThumbStickLeft").GetValue(Pad);
+            Stick.SetValue(1, 0);
+            StepUntil(() => Math.Abs(Silence.CharacterPosition.Z - Z) > 2);
+            Stick.SetValue(0, 0);
+            Assert.InRange(Silence.CharacterPosition.Y, Height - 0.05f, Height + 0.05f);
+
+            // A: she rises and comes down on the floor
+            Press(MadButtons.A);
+            Assert.Equal("Jump", StateOf(Silence));
+            StepUntil(() => Silence.CharacterPosition.Y > Height + 1);
+            StepUntil(() => StateOf(Silence) == "Walk");
+            Assert.InRange(Silence.CharacterPosition.Y, Height - 0.05f, Height + 0.05f);
+
+            // X: a projectile leaves her gun and flies away from her
+            ProjectileAttack[] Shots = Get<ProjectileAttack[]>(Get<GunAttack>(Silence, "CurrentGun"), "ProjectileCache");
+            Press(MadButtons.X);
+            ProjectileAttack Shot = Array.Find(Shots, P => P.RigidObj.Enabled);
+            Assert.NotNull(Shot);
+            float Distance = 0;
+            StepUntil(() =>
+            {
+                Vector3Class.Distance(Shot.RigidObj.Position, Silence.CharacterPosition, out Distance);
+                return Distance > 3;
+            });
+
+            // the D-pad: once the shotgun is drawn, its state machine runs her
+            CharacterStateMachine HandGun = Silence.StateMachine;
+            Press(MadButtons.DPadRight);
+            StepUntil(() => Silence.StateMachine != HandGun && StateOf(Silence) == "Walk");
+            Assert.Equal(1, Silence.WeaponIndex);
+
+            QuitTheLevel();
         }
 
         #endregion

@@ -74,11 +74,19 @@ namespace ContentBuilder
 
         public static void Container(BinaryWriter W, ConatinerTypes Type, EntityNameStruct Name, GameItemTypes ItemType)
         {
+            Container(W, Type, Name, ItemType, Vector3Class.Create());
+        }
+
+        /// <summary>
+        /// A container of a collection's node (GameObjectContainer.Write): its kind, the item's name and type, where it stands.
+        /// </summary>
+        public static void Container(BinaryWriter W, ConatinerTypes Type, EntityNameStruct Name, GameItemTypes ItemType, Vector3Class Translation)
+        {
             W.Write((byte)Type);
             Name.Write(W);
             W.Write("");
             W.Write((byte)ItemType);
-            SerialUtilities.Write(W, Vector3Class.Create());
+            SerialUtilities.Write(W, Translation);
             SerialUtilities.Write(W, Vector3Class.Create());
         }
 

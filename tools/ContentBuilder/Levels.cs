@@ -32,7 +32,10 @@ namespace ContentBuilder
             return Attacks.RigidBody(new Compound_CreationInfo(Box), 0f);
         }
 
-        public static byte[] Level()
+        /// <summary>
+        /// The level: the floor, the zombies' wrapper 10 ahead of the start, a power-up 6 behind it on the floor.
+        /// </summary>
+        public static byte[] Level(EntityNameStruct Zombie, EntityNameStruct PowerUp)
         {
             GameLevelStats Stats = new GameLevelStats();
             Stats.MeshNames = new string[0];
@@ -56,8 +59,10 @@ namespace ContentBuilder
 
             // GameObject (no inherited item), GameObjectCollection (the nodes)
             W.Write(false);
-            W.Write(1);
+            W.Write(3);
             Attacks.Container(W, ConatinerTypes.Reference, Floor, GameItemTypes.RigidBody);
+            Zombies.Wrapper(W, Zombie, Vector3Class.Create(0, 1, 10));
+            Zombies.PowerUpNode(W, PowerUp, Vector3Class.Create(0, 0.4f, -6));
 
             // GameLevel: the light, the character's start, no initial animations, no spawn point mappings
             LightClass.DefaultLight.Write(W);

@@ -5,6 +5,7 @@ using Base3DWrappers;
 using EvteLor.Definitions.MadFont;
 using EvteLor.Definitions.MadShaders;
 using GameObjectCollections.CharacterController.StateMachine;
+using GameObjectCollections.PowerUp;
 using GameObjectCollections.CharacterController.StateMachine.States;
 using GameObjects;
 
@@ -167,6 +168,20 @@ namespace ContentBuilder
         // 004 SilenceController.InitializeBombos
         static readonly EntityNameStruct Bomb = new EntityNameStruct("TestBomb", "BombAttack");
 
+        // 004 ZombieCharacter: the zombie the levels' EnemyWrapper spawns (BaseCollection.Create), its body, the animations it
+        // plays with their lengths, and the speech bubbles ZombieSpeechBubbles loads
+        static readonly EntityNameStruct Zombie = new EntityNameStruct("Zombie", "Zombie");
+        static readonly EntityNameStruct ZombieBody = new EntityNameStruct("Zombie", "Characters");
+        static readonly Dictionary<string, float> ZombieAnimations = new Dictionary<string, float>
+        {
+            { "Idle", 1f }, { "AttackRun", 1f }, { "QuickPause", 0.4f }, { "Attack", 1f }, { "Hit", 0.3f },
+        };
+        static readonly string[] SpeechBubbles = new string[] { "Blood", "Brains", "Die", "give_brains", "kill_you" };
+
+        // 004 GamePowerUp: the power-up the levels place, and its item
+        static readonly EntityNameStruct OneUp = new EntityNameStruct("OneUp", "PowerUp");
+        static readonly EntityNameStruct OneUpBody = new EntityNameStruct("OneUp", "PowerUp");
+
         // 003 Loading_Component: the levels that the level selection chooses, the first the demo's (GameLevel.LoadLevel)
         static readonly string[] Levels = new string[] { "sp_001_lvl_001", "sp_001_lvl_002", "sp_001_lvl_003" };
 
@@ -273,9 +288,24 @@ namespace ContentBuilder
 
             foreach (string Name in Levels)
             {
-                Archive.Add(ItemFile(GameItemTypes.Level, new EntityNameStruct(Name, "Level\\Survival_Pack_One")), ContentBuilder.Levels.Level());
+                Archive.Add(ItemFile(GameItemTypes.Level, new EntityNameStruct(Name, "Level\\Survival_Pack_One")), ContentBuilder.Levels.Level(Zombie, OneUp));
             }
             Archive.Add(ItemFile(GameItemTypes.RigidBody, ContentBuilder.Levels.Floor), ContentBuilder.Levels.FloorBody());
+
+            Dictionary<string, EntityNameStruct> ZombieAnimationNames = new Dictionary<string, EntityNameStruct>();
+            foreach (string Name in ZombieAnimations.Keys)
+            {
+                ZombieAnimationNames[Name] = new EntityNameStruct(Name, "Zombie");
+                Archive.Add(ItemFile(GameItemTypes.Animation, ZombieAnimationNames[Name]), Characters.Animation(Name, ZombieAnimations[Name]));
+            }
+            Archive.Add(ItemFile(GameItemTypes.Collection, Zombie), Zombies.Zombie(ZombieBody, ZombieAnimationNames));
+            Archive.Add(ItemFile(GameItemTypes.AnimatedBody, ZombieBody), Characters.AnimatedBody(Vector3Class.Create(0.6f, 1.8f, 0.6f), "Body"));
+            foreach (string Name in SpeechBubbles)
+            {
+                Archive.Add(ItemFile(GameItemTypes.RigidBody, new EntityNameStruct(Name, "SpeechBubbles")), Attacks.RigidBody(1f));
+            }
+            Archive.Add(ItemFile(GameItemTypes.Collection, OneUp), Zombies.PowerUp(OneUpBody, GamePowerUp.PowerUpTypes.OneUp));
+            Archive.Add(ItemFile(GameItemTypes.RigidBody, OneUpBody), Attacks.RigidBody(Attacks.Sphere(0.4f), 0f));
 
             // the player character (005 GameFileUtilities.GetItemFileName: MojiWorldContent/TYPE/SUBPATH/NAME.EXTENSION)
             foreach (string Name in SilenceCharacters)
