@@ -289,7 +289,7 @@ namespace ContentBuilder
             W.Write(false);
             W.Write(1);
             Container(W, ConatinerTypes.Value, new EntityNameStruct("", null), GameItemTypes.PhysicsVolume);
-            PhysicsEntity(W, Sphere(0.5f));
+            PhysicsEntity(W, Sphere(1.3f));             // reaches a zombie that strikes her
             W.Write((int)PhysicsTypes.Attack);
 
             W.Write(Connection);
