@@ -178,9 +178,8 @@ namespace ContentBuilder
         };
         static readonly string[] SpeechBubbles = new string[] { "Blood", "Brains", "Die", "give_brains", "kill_you" };
 
-        // 004 GamePowerUp: the power-up the levels place, and its item
+        // 004 GamePowerUp: the power-up the levels place (a collection), and its item (a rigid body of the same name)
         static readonly EntityNameStruct OneUp = new EntityNameStruct("OneUp", "PowerUp");
-        static readonly EntityNameStruct OneUpBody = new EntityNameStruct("OneUp", "PowerUp");
 
         // 003 Loading_Component: the levels that the level selection chooses, the first the demo's (GameLevel.LoadLevel)
         static readonly string[] Levels = new string[] { "sp_001_lvl_001", "sp_001_lvl_002", "sp_001_lvl_003" };
@@ -304,8 +303,8 @@ namespace ContentBuilder
             {
                 Archive.Add(ItemFile(GameItemTypes.RigidBody, new EntityNameStruct(Name, "SpeechBubbles")), Attacks.RigidBody(1f));
             }
-            Archive.Add(ItemFile(GameItemTypes.Collection, OneUp), Zombies.PowerUp(OneUpBody, GamePowerUp.PowerUpTypes.OneUp));
-            Archive.Add(ItemFile(GameItemTypes.RigidBody, OneUpBody), Attacks.RigidBody(Attacks.Sphere(0.4f), 0f));
+            Archive.Add(ItemFile(GameItemTypes.Collection, OneUp), Zombies.PowerUp(OneUp, GamePowerUp.PowerUpTypes.OneUp));
+            Archive.Add(ItemFile(GameItemTypes.RigidBody, OneUp), Attacks.RigidBody(Attacks.Sphere(0.4f), 0f));
 
             // the player character (005 GameFileUtilities.GetItemFileName: MojiWorldContent/TYPE/SUBPATH/NAME.EXTENSION)
             foreach (string Name in SilenceCharacters)
