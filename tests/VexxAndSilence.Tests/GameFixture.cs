@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace VexxAndSilence.Tests
@@ -10,13 +12,39 @@ namespace VexxAndSilence.Tests
     /// </summary>
     public class GameFixture : IDisposable
     {
-        public readonly Game1 Game;
+        public Game1 Game;
+
+        // every thread the game starts (Game1.InitializeThreads in the first frame, the load threads its update thread
+        // starts) runs with this value set and loses it when it ends
+        private readonly AsyncLocal<bool> StartedByTheGame;
+        private readonly HashSet<Thread> GameThreads = new HashSet<Thread>();
+        private ExecutionContext GameContext;
 
         public GameFixture()
         {
             Environment.CurrentDirectory = AppContext.BaseDirectory;
-            Game = new Game1();
-            Game.RunOneFrame();
+            StartedByTheGame = new AsyncLocal<bool>(GameThreadStartsOrEnds);
+            ExecutionContext.Run(ExecutionContext.Capture(), State =>
+            {
+                StartedByTheGame.Value = true;
+                GameContext = ExecutionContext.Capture();
+                Game = new Game1();
+                Game.RunOneFrame();
+            }, null);
+        }
+
+        private void GameThreadStartsOrEnds(AsyncLocalValueChangedArgs<bool> Change)
+        {
+            if (!Change.ThreadContextChanged || Thread.CurrentThread.IsBackground)
+                return;
+
+            lock (GameThreads)
+            {
+                if (Change.CurrentValue)
+                    GameThreads.Add(Thread.CurrentThread);
+                else if (GameThreads.Remove(Thread.CurrentThread))
+                    Monitor.PulseAll(GameThreads);
+            }
         }
 
         public T Field<T>(string Name)
@@ -41,7 +69,7 @@ namespace VexxAndSilence.Tests
 
         public void Frame()
         {
-            Game.RunOneFrame();
+            ExecutionContext.Run(GameContext, State => Game.RunOneFrame(), null);
             WindowThreadWork();
         }
 
@@ -50,8 +78,19 @@ namespace VexxAndSilence.Tests
             RunWindowThreadWork.Invoke(null, null);
         }
 
+        // as the program leaves: Game.Exit, whose next frame runs Game1.OnExiting (it stops the game's threads), then,
+        // once none of the game's threads runs any more, Dispose (the device goes)
         public void Dispose()
         {
+            Game.Exit();
+            Game.RunOneFrame();
+
+            lock (GameThreads)
+            {
+                while (GameThreads.Count > 0)
+                    Monitor.Wait(GameThreads);
+            }
+
             Game.Dispose();
         }
     }
