@@ -4,7 +4,9 @@ using System.Reflection;
 using System.Threading;
 using GameMainLoop;
 using Base3DWrappers;
+using GameObjectCollections.Attacks.Melee;
 using GameObjectCollections.Attacks.Projectile;
+using GameObjectCollections.CharacterController;
 using GameObjectCollections.CharacterController.Silence;
 using GameObjectCollections.CharacterController.StateMachine;
 using GameObjectCollections.CharacterController.Zombie;
@@ -319,17 +321,25 @@ namespace VexxAndSilence.Tests
         }
 
         /// <summary>
+        /// The zombie that the demo's level sends in the first wave (its EnemyWrapper, as the wave allows).
+        /// </summary>
+        private ZombieCharacter TheFirstZombieInTheDemosLevel()
+        {
+            PlayTheDemosLevel();
+            GameObjects.SceneBase Scene = Fixture.GameInstance.Scene;
+            StepUntil(() => Scene.EnemyList.Count > 0);
+            return (ZombieCharacter)Scene.EnemyList[0];
+        }
+
+        /// <summary>
         /// The demo's level sends a zombie in the first wave (its EnemyWrapper, as the wave allows): it comes for Silence, and
         /// her shot, reported by the physics world on its damage sphere, kills it for her score.
         /// </summary>
         [Fact]
         public void InTheDemosLevelAZombieComesForSilenceAndHerShotKillsItForHerScore()
         {
-            PlayTheDemosLevel();
+            ZombieCharacter Zombie = TheFirstZombieInTheDemosLevel();
             SilenceController Silence = MainLoopComponent.Running_Players[0];
-            GameObjects.SceneBase Scene = Fixture.GameInstance.Scene;
-            StepUntil(() => Scene.EnemyList.Count > 0);
-            ZombieCharacter Zombie = (ZombieCharacter)Scene.EnemyList[0];
             float Away = Math.Abs(Zombie.Position.Z - Silence.Position.Z);
             StepUntil(() => Math.Abs(Zombie.Position.Z - Silence.Position.Z) < Away - 1);
 
@@ -338,6 +348,30 @@ namespace VexxAndSilence.Tests
             Press(MadButtons.X);
             StepUntil(() => Zombie.IsDead);
             StepUntil(() => Silence.BaseScore > Score);
+
+            QuitTheLevel();
+        }
+
+        /// <summary>
+        /// X with the wrapper's zombie close in front (GameCharacter.AttackIsUrgentCheck) strikes her hand gun's melee: the
+        /// physics world reports its sphere on the zombie's damage sphere, the zombie dies and her score rises by the melee's.
+        /// </summary>
+        [Fact]
+        public void InTheDemosLevelHerMeleeKillsAZombieCloseInFrontForTheMeleesScore()
+        {
+            ZombieCharacter Zombie = TheFirstZombieInTheDemosLevel();
+            SilenceController Silence = MainLoopComponent.Running_Players[0];
+            MethodInfo UrgentCheck = typeof(GameCharacter).GetMethod("AttackIsUrgentCheck", Fields);
+            StepUntil(() => (bool)UrgentCheck.Invoke(Silence, null));
+
+            int Score = Silence.BaseScore;
+            Press(MadButtons.X);
+            Assert.Equal("Melee", StateOf(Silence));
+
+            // it dies (and its wrapper sends it again) by her melee, scored as her hand gun's melee
+            StepUntil(() => Silence.BaseScore >= Score + 100);
+            Assert.Equal(Score + 100, Silence.BaseScore);
+            Assert.Same(Get<MeleeAttack>(Silence, "HandGunMelee"), Get<GameObjects.Entity.GameObject>(Zombie, "LastAttack").ParentObject);
 
             QuitTheLevel();
         }

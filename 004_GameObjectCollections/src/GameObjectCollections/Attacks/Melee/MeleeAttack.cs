@@ -328,7 +328,7 @@ namespace GameObjectCollections.Attacks.Melee
     {
       this.AttackSphere.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.Translate | MadPhysicsDefinitions.Bodies.CollisionModes.RayTest;
       this.AttackSphere.PhysicsBody.ClearAllowedCollision();
-      this.AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
+      this.AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.DamageSphere);
     }
 
     public void Reset()
