@@ -12,25 +12,29 @@ namespace VexxAndSilence.Tests
     /// </summary>
     public class GameFixture : IDisposable
     {
-        public Game1 Game;
+        public readonly Game1 Game;
 
         // every thread the game starts (Game1.InitializeThreads in the first frame, the load threads its update thread
         // starts) runs with this value set and loses it when it ends
         private readonly AsyncLocal<bool> StartedByTheGame;
         private readonly HashSet<Thread> GameThreads = new HashSet<Thread>();
-        private ExecutionContext GameContext;
+        private readonly ExecutionContext GameContext;
 
         public GameFixture()
         {
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             StartedByTheGame = new AsyncLocal<bool>(GameThreadStartsOrEnds);
+            ExecutionContext Context = null;
+            Game1 Started = null;
             ExecutionContext.Run(ExecutionContext.Capture(), State =>
             {
                 StartedByTheGame.Value = true;
-                GameContext = ExecutionContext.Capture();
-                Game = new Game1();
-                Game.RunOneFrame();
+                Context = ExecutionContext.Capture();
+                Started = new Game1();
+                Started.RunOneFrame();
             }, null);
+            GameContext = Context;
+            Game = Started;
         }
 
         private void GameThreadStartsOrEnds(AsyncLocalValueChangedArgs<bool> Change)
