@@ -106,6 +106,8 @@ namespace VelvoDor.SoundEffectVersion
 
 		public void Stop()
 		{
+			if ( SoundEffectInstance == null )
+				return;
 			if ( SoundEffectInstance.IsLooped )
 			{
 				SoundEffectInstance.Pause();
