@@ -137,7 +137,12 @@ namespace VelvoDor.SoundEffectVersion
 
 		public void PlaySound( int SoundID, bool Looping, SoundFinishedDelegate Del )
 		{
-			if ( Mute ) return;
+			if ( Mute )
+			{
+				OnSoundFinished( SoundID );
+				SoundFinishedDelegates[SoundID] = Del;
+				return;
+			}
 			LoadedSounds[SoundID].Play( Looping );
 			OnSoundFinished( SoundID );
 
