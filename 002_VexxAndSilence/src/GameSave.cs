@@ -55,8 +55,8 @@ namespace VexxAndSilence
                             this.ClearInfo();
                         }
                         fs.Close();
-                        container.Dispose();
                     }
+                    container.Dispose();
                 }
 
             }
@@ -91,7 +91,7 @@ namespace VexxAndSilence
                 }
                 catch (Exception e)
                 {
-                    return true;
+                    return false;
                 }
 
                 fs.Close();
@@ -99,10 +99,10 @@ namespace VexxAndSilence
             }
             catch (Exception e)
             {
-                return true;
+                return false;
             }
 
-            return false;
+            return true;
         }
 
         #endregion

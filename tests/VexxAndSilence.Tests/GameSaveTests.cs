@@ -22,7 +22,7 @@ namespace VexxAndSilence.Tests
             Assert.Empty(Directory.GetFiles(root, "*", SearchOption.AllDirectories));
 
             trial.TrialVersion = false;
-            Assert.False(trial.Save());
+            Assert.True(trial.Save());
             Assert.False(trial.SurvivalHighScoreCheck("Silence", 400, 2));
 
             GameSave loaded = new GameSave();
