@@ -1017,6 +1017,7 @@ namespace VexxAndSilence
                         if ((PlayersJoysticks[i].ButtonState[JoystickWrapper.GetButtonIndex(Buttons.Start)] == JoystickWrapper.ButtonStates.ToDown) || (PlayersJoysticks[i].ButtonState[JoystickWrapper.GetButtonIndex(Buttons.Start)] == JoystickWrapper.ButtonStates.Down))
                         {
                             GetStorageDevice(i);
+                            break;
                         }
                     }
                     break;
