@@ -96,10 +96,15 @@ namespace VexxAndSilence.Tests
         /// </summary>
         private void Press(MadButtons Button)
         {
+            PressOn(0, Button);
+        }
+
+        private void PressOn(int ControllerIndex, MadButtons Button)
+        {
             BetweenSteps(() =>
             {
-                MainLoop.ButtonDown(0, Button);
-                MainLoop.ButtonUp(0, Button);
+                MainLoop.ButtonDown(ControllerIndex, Button);
+                MainLoop.ButtonUp(ControllerIndex, Button);
             });
         }
 
@@ -295,6 +300,49 @@ namespace VexxAndSilence.Tests
             Press(MadButtons.DPadDown);
             Assert.Equal("Yes", Get<GameMenu>(Death, "DeathMenu").SelectedItemName);
             StepUntil(() => Get<float>(Death, "PreMenuTimer") <= 0);
+            Choose("DeathMenu", "No");
+            StepUntilAt<StartMenu_Component>();
+        }
+
+        /// <summary>
+        /// Controller 1's Start joins a partner; each player who dies out is checked for the level's high score, so the
+        /// partner who scores higher after player 1 has died out holds it, and the high scores show.
+        /// </summary>
+        [Fact]
+        public void InTheDemosLevelThePartnerWhoDiesOutLastWithTheHigherScoreHoldsTheLevelsHighScore()
+        {
+            PlayTheDemosLevel();
+            PressOn(1, MadButtons.Start);
+            Assert.True(MainLoopComponent.Running_Players[1].Enabled);
+
+            // here controller 1 has no pad, so the game pauses for it as it would for a pad pulled out; its B resumes
+            StepUntilAt<PauseMenu_Component>();
+            PressOn(1, MadButtons.B);
+            StepUntilAt<SurvivalLevel>();
+
+            int Level = (int)Levels.sp_001_lvl_001;
+            GameSaveInterface Save = ((InitializationInterface)Fixture.Game).GameSave;
+            BetweenSteps(() =>
+            {
+                MainLoopComponent.Running_Players[0].BaseScore = 7000;
+                MainLoopComponent.PlayerLives[0] = -1;
+            });
+            StepUntil(() => !MainLoopComponent.Running_Players[0].Enabled);
+            Assert.Equal(7000, Save.SurvivalHighScores[Level].Value);
+
+            BetweenSteps(() =>
+            {
+                MainLoopComponent.Running_Players[1].BaseScore = 8000;
+                MainLoopComponent.PlayerLives[1] = -1;
+            });
+            StepUntilAt<HighScores_Component>();
+            Assert.Equal(8000, Save.SurvivalHighScores[Level].Value);
+
+            // then the death menu, whose No leads to the start menu
+            StepUntil(() => Get<int>(Current, "CurrentSlideOn") < 0);
+            Press(MadButtons.B);
+            StepUntilAt<DeathMenu_Component>();
+            StepUntil(() => Get<float>(Current, "PreMenuTimer") <= 0);
             Choose("DeathMenu", "No");
             StepUntilAt<StartMenu_Component>();
         }

@@ -1069,11 +1069,11 @@ namespace GameMainLoop
                         playerName = "Player " + (i + 1).ToString();
                     }
 
-                    IsHighScores = IsHighScores
-                        || Initialization.GameSave.SurvivalHighScoreCheck(
+                    IsHighScores = Initialization.GameSave.SurvivalHighScoreCheck(
                         playerName, 
                         MainLoopComponent.Running_Players[i].BaseScore, 
-                        SurvivalLevel);
+                        SurvivalLevel)
+                        || IsHighScores;
                 }
             }
 
@@ -1320,7 +1320,7 @@ namespace GameMainLoop
 
                     highScoreCheckIndex = (int)CurrentLevelIndex;
 
-                    IsHighScore = IsHighScore || SurvivalHighScoreCheck(highScoreCheckIndex);
+                    IsHighScore = SurvivalHighScoreCheck(highScoreCheckIndex) || IsHighScore;
 
                     if (IsHighScore)
                     {
@@ -1362,7 +1362,7 @@ namespace GameMainLoop
 
                         highScoreCheckIndex = (int)CurrentLevelIndex;
 
-                        IsHighScore = IsHighScore || SurvivalHighScoreCheck(highScoreCheckIndex);
+                        IsHighScore = SurvivalHighScoreCheck(highScoreCheckIndex) || IsHighScore;
 
                         #region Remove Controller-Player Mapping
 
