@@ -80,7 +80,6 @@ namespace GameMainLoop
             {
                 return;
             }
-            SlideOnTime = AnaloguStickMin;
             float Timer = SlideOnTimer + SecondsElapsed;
             while (Timer > SlideOnTime)
             {
