@@ -26,6 +26,7 @@ namespace GameObjectCollections.Attacks.Bomb
 
         protected float             FuseTime = 3.0f;
         private bool                Deactivated = false;
+        private int                 LaunchCount = 0;
         private EventTimer.EventTimerElapsedDelegateF   OnLightsOffDel;
         public bool                 LaunchReady = true;
         private Vector3Class        EmptyVector = Vector3Class.Create(0, 0, 0);
@@ -35,7 +36,6 @@ namespace GameObjectCollections.Attacks.Bomb
         protected float             BlastDuration = 2.0f;
         private bool                BlastFinished = true;
         private EventTimer.EventTimerElapsedDelegateF    OnBlastEndDel;
-        private EventTimer.EventTimerElapsedDelegateF   OnBlastBeginDel;
 
         public float                PowerMultiplyer = 1.0f;
 
@@ -207,7 +207,8 @@ namespace GameObjectCollections.Attacks.Bomb
             LaunchReady = false;
             BlastFinished = false;
 
-            GameInstance.EventTimer.AddEvent(OnBlastBeginDel, FuseTime);
+            int launchId = ++LaunchCount;
+            GameInstance.EventTimer.AddEvent(new EventTimer.EventTimerElapsedDelegateF(delegate() { if (launchId == LaunchCount) OnBlastBegin(); }), FuseTime);
 
             RigidObj.SetPosition(Position);
             RigidObj.Enabled = true;
@@ -429,7 +430,6 @@ namespace GameObjectCollections.Attacks.Bomb
             Splatter.Enabled = false;
 
             this.OnBlastEndDel = new EventTimer.EventTimerElapsedDelegateF(OnBlastEnd);
-            this.OnBlastBeginDel = new EventTimer.EventTimerElapsedDelegateF(OnBlastBegin);
             this.OnLightsOffDel = new EventTimer.EventTimerElapsedDelegateF(OnLightsOff);
         }
 
