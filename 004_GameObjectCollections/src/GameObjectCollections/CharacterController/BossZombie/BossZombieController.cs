@@ -198,7 +198,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
                 EatTimes[0] = ZombieEatRightStart;
                 EatTimes[1] = ZombieEatRightEnd;
             }
-            LeftEat.LoadAsForeground(CharacterNode, 0.1f, 0.1f, EatDelegates, EatTimes, true);
+            (CurrentCrypt == CryptLeft ? LeftEat : RightEat).LoadAsForeground(CharacterNode, 0.1f, 0.1f, EatDelegates, EatTimes, true);
             ZombieState = ZombieStates.Eat;
         }
         void OnEatSoundBegin()
