@@ -299,8 +299,8 @@ namespace GameObjectCollections.CharacterController.Zombie {
 					if (InitialParticles != null) {
 						InitialParticles.Reset(true);
 						InitialParticles.Enabled = true;
+						InitialParticles.Connect(CharacterNode.GlobalConnectionSphere, InitialParticleOffset);
 					}
-					InitialParticles.Connect(CharacterNode.GlobalConnectionSphere, InitialParticleOffset);
 				} else if (ImmediateAggro) {
 					Chase();
 				} else {
@@ -330,8 +330,10 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			if (IsFlier) {
 				CharacterNode.PhysicsBody.AddAllowedCollision(4);
 			}
-			InitialParticles.Enabled = false;
-			InitialParticles.Reset();
+			if (InitialParticles != null) {
+				InitialParticles.Enabled = false;
+				InitialParticles.Reset();
+			}
 			if (ImmediateAggro) {
 				Chase();
 			} else {
@@ -802,13 +804,13 @@ namespace GameObjectCollections.CharacterController.Zombie {
 				GunAttack.KillBurstFire();
 			}
 			while (Energy <= 0 && ZombieState != ZombieStates.Die) { //need loop to go through more than one level in one command.
-				Energy += EnergyLevels[DestructState]; //Energy will be incorrect if more than one level is skipped - when does this ever happen
 				GameParticleMachine particles = DeathParticles;
 				if (SwitchState()) {
 					Idle.LoadAsBackground(CharacterNode, 0f, true);
 					CharacterNode.Enabled = false; //last state
 					ZombieState = ZombieStates.Die;
 				}
+				Energy += EnergyLevels[DestructState]; //Energy will be incorrect if more than one level is skipped - when does this ever happen
 				if (particles != null) {
 					particles.Reset(true);
 					particles.Enabled = true;
