@@ -188,7 +188,6 @@ namespace GameObjectCollections.Level
                     }
                 }
             }
-            SpawnPointMappings.Clear();
         }
 
         public static void WriteLevel(GameLevel Level, GameLevelStats Stats, GameObjectCollections.Level.LoadingScreens.LoadingScreenManager LoadingScreenManager, EntityNameStruct ItemName)
