@@ -397,6 +397,7 @@ namespace GameObjectCollections.CharacterController.MasterMind
             this.AttackSphere.Connect(this.CharacterNode.GetConnection("PeopleLauncher"), this.tempM);
             this.AttackSphere.Enabled = false;
 
+            if (this.FinalAttackSphere == null) return;
             this.FinalAttackSphere.PhysicsBody.CollisionMode = CollisionModes.Rigid | CollisionModes.ProvidesCollisionResponse;
             this.FinalAttackSphere.PhysicsBody.ClearAllowedCollision();
             this.FinalAttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
@@ -422,7 +423,8 @@ namespace GameObjectCollections.CharacterController.MasterMind
         }
         public void UpdateFinalAttackSphere(MatrixClass Transform, Vector3Class Scaling)
         {
-            if (Scaling == ((Compound_CreationInfo)this.FinalAttackSphere.PhysicsBody.PhysicsBodyCreationInfo).Primitives[0].Scaling &&
+            if (this.FinalAttackSphere != null &&
+                Scaling == ((Compound_CreationInfo)this.FinalAttackSphere.PhysicsBody.PhysicsBodyCreationInfo).Primitives[0].Scaling &&
                 Transform == ((Compound_CreationInfo)this.FinalAttackSphere.PhysicsBody.PhysicsBodyCreationInfo).Primitives[0].Transform) return;
             Compound_CreationInfo cinfo = new Compound_CreationInfo(new Box(Scaling));
             cinfo.Primitives[0].Transform.SetValue(Transform);
@@ -883,7 +885,7 @@ namespace GameObjectCollections.CharacterController.MasterMind
         public int AddObject_Instant(GameObject GO)
         {
             List<GameObject> Objects = new List<GameObject>(this.CollectionNodes);
-            int i = this.CollectionNodes.Length - this.LosPooBombos.Length;
+            int i = this.CollectionNodes.Length - (this.LosPooBombos == null ? 0 : this.LosPooBombos.Length);
             Objects.Insert(i, GO);
             this.CollectionNodes = Objects.ToArray();
             return i;
