@@ -205,6 +205,9 @@ namespace GameObjectCollections.Attacks.Projectile
              this.FlyingSound = BaseAttack.FlyingSound;
              this.FinalSound = BaseAttack.FinalSound;
 
+             this.TotalEnergy = BaseAttack.TotalEnergy;
+             this.PenetrateZombies = BaseAttack.PenetrateZombies;
+
              RigidObj.PhysicsBody.UseGravity = BaseAttack.UsesGravity;
         }
 
