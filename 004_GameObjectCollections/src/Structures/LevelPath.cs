@@ -151,6 +151,7 @@ namespace GameObjectCollections.LevPath
             Items.RemoveAt(index);
 
             CollectionNodes=Items.ToArray();
+            GetNodes(Nodes);
         }
 
         public GameEmptyPhysicsVolume AddPathNode()
