@@ -746,8 +746,6 @@ namespace GameObjectCollections.Gun
             Auto_OverHeatPMOffset = BaseAttack.Auto_OverHeatPMOffset;
             SimultaneousProjectileCount = BaseAttack.SimultaneousProjectileCount;
             SimultaneousProjectileAngle = BaseAttack.SimultaneousProjectileAngle;
-            if (BaseBody != null && BaseBody is GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.GameAnimatedBody)
-                ConnectGun((GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.GameAnimatedBody)BaseBody);
             SemiAutoBurstDelay = BaseAttack.SemiAutoBurstDelay;
             _SemiAutoBurstCount = BaseAttack.SemiAutoBurstCount;
             FlareIndex = BaseAttack.FlareIndex;
@@ -765,6 +763,8 @@ namespace GameObjectCollections.Gun
             LaserSight_MaxLength = BaseAttack.LaserSight_MaxLength;
             LaserSight_Offset = BaseAttack.LaserSight_Offset;
             LaserSight_GrowSpeed = BaseAttack.LaserSight_GrowSpeed;
+            if (BaseBody != null && BaseBody is GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.GameAnimatedBody)
+                ConnectGun((GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.GameAnimatedBody)BaseBody);
         }
         public GunAttack(GameInstance GameInstance, BinaryReader breader, EntityNameStruct ItemName)
             : base(GameInstance, breader, ItemName)
