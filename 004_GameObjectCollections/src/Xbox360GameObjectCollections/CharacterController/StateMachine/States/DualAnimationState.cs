@@ -135,6 +135,7 @@ namespace GameObjectCollections.CharacterController.StateMachine.States
         {
             base.OnStateEnter(AnalogStick);
             finished = false;
+            DATimes[1] = VelocityTime;
             SingleAnimation.LoadAsForeground(Character.CharacterNode, MergeInTime, MergeOutTime, DAEvents, DATimes);
             LoopAnimation.LoadAsBackground(Character.CharacterNode, MergeInTime, false);
         }
