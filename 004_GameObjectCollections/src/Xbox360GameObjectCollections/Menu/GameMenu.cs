@@ -201,7 +201,7 @@ namespace GameObjectCollections.Menu
                 ItemChangeSound.Play(false);
             }
             Next = Current;
-            SubMoveCursor(Down, Current);
+            SubMoveCursor(Down, Current < 0 ? (Down ? CursorSelections.Count - 1 : 0) : Current);
             
         }
         private int _Current;
