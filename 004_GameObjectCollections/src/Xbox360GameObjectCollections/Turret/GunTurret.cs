@@ -299,7 +299,7 @@ namespace GameObjectCollections.Turret
                     LaserSight.Enabled = false;
                 }
                 tempV.SetValue(GunAccessory.Position);
-                for (int i = 0; i < Opponents.Length; i++)
+                for (int i = 0; Opponents != null && i < Opponents.Length; i++)
                 {
                     if (Opponents[i].Enabled)
                     {
