@@ -89,6 +89,8 @@ namespace GameObjects.Camera
         public void Activate()
         {
             GlobalCameraInfo.SetCamera( CameraInfo );
+            if ( CameraInfoMotionType == CameraInfoMotionTypes.PhysicsMove )
+                PhysicsBody.Enabled = true;
             Active = true;
         }
 
@@ -192,6 +194,8 @@ namespace GameObjects.Camera
                 return;
             TargetCameraInfo.Position.SetValue( Destination );
             use_FinalTarget = false;
+            this.TargetBody1 = null;
+            this.TargetBody2 = null;
 
 
             tempV.SetAs_Subtract( Target, CameraInfo.Position );
@@ -218,6 +222,7 @@ namespace GameObjects.Camera
             }
             this.PosOffset.SetValue( PosOffset );
             this.TargetOffset.SetValue( TargetOffset );
+            use_FinalTarget = false;
         }
 
         public void SetInfo_Single( Vector3Class Destination, Vector3Class Target )
