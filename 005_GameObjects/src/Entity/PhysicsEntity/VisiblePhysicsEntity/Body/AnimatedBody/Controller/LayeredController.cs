@@ -124,7 +124,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             {
                 // Normally this has to be run before you call any MatrixUtilityFunct
                 MatrixClass[] Orig;
-                lock (_transformations)
+                lock (ControllersLock)
                     if (boneCount > _transformations.Length)
                     {
                         Orig = _transformations;
@@ -164,7 +164,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             {
                 tempFrameMatrices[i] = MatrixClass.Create();
             }
-            lock (Controllers)
+            lock (ControllersLock)
             {
                 Controllers.Add(this);
                 Keepers.SetLength(Controllers.Count);
@@ -464,7 +464,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
             if (aniset.ani_time > event_time && aniset.last_ani_time < event_time) return true;
 
-            if (aniset.last_ani_time < event_time && aniset.ani_time < aniset.last_ani_time) return true;
+            if (aniset.ani_time < aniset.last_ani_time && (aniset.last_ani_time < event_time || aniset.ani_time > event_time)) return true;
             return false;
         }
 
@@ -600,7 +600,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
                 // Normally this has to be run before you call any MatrixUtilityFunct
                 TempTransform4Bone[] Orig;
 
-                lock (tempTransList)
+                lock (ControllersLock)
                     if (tempTransList.Length < boneCount)
                     {
                         Orig = tempTransList;
@@ -680,6 +680,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         }
 
         static bool AnimationThreadActive = false;
+        static readonly object ControllersLock = new object();
         static ExtendableArray<LayeredController> Controllers = new ExtendableArray<LayeredController>(100);
         static ExtendableArray<LayeredController> Keepers = new ExtendableArray<LayeredController>(100);
 
@@ -697,7 +698,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         //I don't use Game time, as this thread is not attached to the main thread.
         public static void AnimationThread(float SecondsElapsed)
         {
-            lock (Controllers)
+            lock (ControllersLock)
             {
                 int i = 0;
                 Keepers.Clear();
@@ -805,7 +806,8 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         private void ImportAnimationStateThread()
         {
             for (int i = 0; i < BoneFrames.Length; i++)
-                BoneFrames[i].SetCombinedTransformationMatrix(Clone.BoneFrames[i].CombinedTransformationMatrix);
+                if (BoneFrames[i] != null && Clone.BoneFrames[i] != null)
+                    BoneFrames[i].SetCombinedTransformationMatrix(Clone.BoneFrames[i].CombinedTransformationMatrix);
 
             Clone = null;
         }
@@ -820,7 +822,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
         public static void ClearDisposed()
         {
-            lock (Controllers)
+            lock (ControllersLock)
             {
                 Keepers.ClearAndNull(null);
                 int i = 0;
