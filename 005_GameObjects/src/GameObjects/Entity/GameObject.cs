@@ -91,6 +91,7 @@ namespace GameObjects.Entity
             itemName = Base.itemName;
             inheritedItemName = Base.inheritedItemName;
             UniqueName = Base.UniqueName;
+            GameInstance.CurrentLoadingCount_Incr(itemName);
             globalConnectionSphere = new ConnectionSphere("", 0.1f, this, true);
         }
 
