@@ -428,6 +428,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             //updates all object space connections
             for (int a = 0; a < RenderFrames.Length; a++)
             {
+                if (RenderFrames[a] == null) continue;
                 /* Entity connections */
                 if (RenderFrames[a].connectionIndex >= 0)
                 {
@@ -627,7 +628,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
             foreach (BotFrame DoBone in RenderFrames)
             {
-                DoBone.Dispose(this.GameInstance.RenderController);
+                if (DoBone != null) DoBone.Dispose(this.GameInstance.RenderController);
             }
 
             foreach (ShaderInfo DoShader in Shaders)
@@ -866,7 +867,8 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         {
             for (int a = 0; a < RenderFrames.Length; a++)
             {
-                this.RenderFrames[a].SetCombinedTransformationMatrix(otherBody.RenderFrames[a].CombinedTransformationMatrix);
+                if (this.RenderFrames[a] != null && otherBody.RenderFrames[a] != null)
+                    this.RenderFrames[a].SetCombinedTransformationMatrix(otherBody.RenderFrames[a].CombinedTransformationMatrix);
             }
 
             this.AniController.ImportAnimationState(otherBody.AniController);
