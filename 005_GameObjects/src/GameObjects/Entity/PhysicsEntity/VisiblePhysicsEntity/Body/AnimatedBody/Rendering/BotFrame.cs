@@ -26,6 +26,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         private MatrixClass[] TempBoneMatrices;
         private MatrixClass[] RenderBoneMatrices;
         private bool BoneMatrixUpdate;                              //Signals that the renderthread version (RenderBoneMatrices) needs to be updated.
+        private readonly object BoneMatrixLock = new object();
 
         public BotFrame(string name, int index)
         {
@@ -152,7 +153,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             if (this.TempBoneMatrices != null)
             {
                 MatrixClass[] SwapMatrix;
-                lock (this.TempBoneMatrices)
+                lock (this.BoneMatrixLock)
                 {
                     SwapMatrix = this.BoneMatrices;
                     this.BoneMatrices = this.TempBoneMatrices;
@@ -167,7 +168,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             if (this.TempBoneMatrices != null)
             {
                 MatrixClass[] SwapMatrix;
-                lock (this.TempBoneMatrices)
+                lock (this.BoneMatrixLock)
                 {
                     
                     if (this.BoneMatrixUpdate)
