@@ -242,8 +242,8 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             merge_out_time = CloneSet.merge_out_time;
             merge_timer = CloneSet.merge_timer;
             merge_value = CloneSet.merge_value;
-            new_event_time = CloneSet.new_event_time;
-            new_time_event = CloneSet.new_time_event;
+            new_event_time = new Utilities.ExtendableArray<float>(InitialEventCount);
+            new_time_event = new Utilities.ExtendableArray<ForegroundAnimationTimeDelegateF>(InitialEventCount);
             RunMode = CloneSet.RunMode;
             StartTime = CloneSet.StartTime;
             SpeedTweak = CloneSet.SpeedTweak;
