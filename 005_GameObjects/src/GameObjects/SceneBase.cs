@@ -62,6 +62,8 @@ namespace GameObjects
         #region RenderList Locking
         #region LockObj
         public object GatherAlphaMeshes_LockObj = new object();
+        readonly object AnimateLists_LockObj = new object();
+        readonly object RenderLists_LockObj = new object();
         #endregion
 
         #region GatherListStuffPool
@@ -161,7 +163,7 @@ namespace GameObjects
         public void Animate(float SecondsElapsed)
         {
             #region Get Me Latest batch of animating stuff
-            lock (AnimateObjects_Temp)
+            lock (AnimateLists_LockObj)
             {
                 if (AnimateUpdate)
                 {
@@ -235,7 +237,7 @@ namespace GameObjects
             GatherAlphaMeshes();
 
             #region Copy Render Lists
-            lock (RenderObjects)
+            lock (RenderLists_LockObj)
             {
                 ExtendableArray<AlphaMeshClass>[] TEMP;
 
@@ -246,7 +248,7 @@ namespace GameObjects
             #endregion
 
             #region Copy Animate Lists
-            lock (AnimateObjects_Temp)
+            lock (AnimateLists_LockObj)
             {
                 ExtendableArray<Entity.GameObject> TEMP;
 
@@ -267,7 +269,7 @@ namespace GameObjects
                 AnimateObjects_Working.Clear();
                 QuadTree.VisibleCheck(AnimateObjects_Working);
 
-                lock (AnimateObjects_Temp)
+                lock (AnimateLists_LockObj)
                 {
                     AnimateUpdate = true;
                     ExtendableArray<Entity.GameObject> TEMP;
@@ -293,7 +295,7 @@ namespace GameObjects
                     RenderObjects_Working[(int)RenderLevels.AlphaBlend_Unsorted].Sort(NameComparison);
                 }
                 #region Copy Render Lists
-                lock (RenderObjects)
+                lock (RenderLists_LockObj)
                 {
                     ExtendableArray<AlphaMeshClass>[] TEMP;
                     RenderUpdate = true;
@@ -333,7 +335,7 @@ namespace GameObjects
             }
 
             #region Set Render Objects
-            lock (RenderObjects)
+            lock (RenderLists_LockObj)
             {
                 if (RenderUpdate)
                 {
