@@ -221,7 +221,7 @@ namespace GameObjects.Text
         private int AddWord(int line, FontInfo CurrentFontInfo, Vector2Class Size, Vector2Class LetterSize,
             ExtendableArray<int> Word, float WordLength)
         {
-            while (Cursor.X + WordLength > Size.X)
+            while (Cursor.X + WordLength > Size.X && (Cursor.X > 0 || Word.Count > 1))
             {
                 //before line break, apply last word with character wrapping if neccesary
                 float SubWordLength = 0;
@@ -229,7 +229,7 @@ namespace GameObjects.Text
                 int i = 0;
                 for (; i < Word.Count - 1; i++)
                 {
-                    if (Cursor.X + SubWordLength + GetLetterSpacing(CurrentFontInfo, LetterSize, Word[i]) >= Size.X) { break; }
+                    if ((i > 0 || Cursor.X > 0) && Cursor.X + SubWordLength + GetLetterSpacing(CurrentFontInfo, LetterSize, Word[i]) >= Size.X) { break; }
                     SubWordLength += GetLetterSpacing(CurrentFontInfo, LetterSize, Word[i]);
                     SubWord.Add(Word[i]);
                 }
