@@ -17,10 +17,11 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
         private static bool ParticleThreadActive = false;
         private static ExtendableArray<GameParticleMachine> ParticleMachines = new ExtendableArray<GameParticleMachine>();
         private static ExtendableArray<GameParticleMachine> Keepers = new ExtendableArray<GameParticleMachine>();
+        private static readonly object ParticleMachinesLock = new object();
 
         private void Init()
         {
-            lock (ParticleMachines)
+            lock (ParticleMachinesLock)
             {
                 ParticleMachines.Add(this);
                 Keepers.SetLength(ParticleMachines.BaseArray.Length);
@@ -196,7 +197,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
             get { return ParticleMachines.BaseArray.Length; }
             set 
             {
-                lock (ParticleMachines)
+                lock (ParticleMachinesLock)
                 {
                     ParticleMachines.SetBaseSize(value);
                     Keepers.SetBaseSize(value);
@@ -205,7 +206,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
         }
         public static void ParticleMachineAnimationThread(float SecondsElapsed)
         {
-            lock (ParticleMachines)
+            lock (ParticleMachinesLock)
             {
                 int a = 0;
 
@@ -228,7 +229,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
 
         public static void ClearDisposed()
         {
-            lock (ParticleMachines)
+            lock (ParticleMachinesLock)
             {
                 int a = 0;
 
