@@ -129,11 +129,11 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         }
         public static bool operator ==(AnimationInfo value1, AnimationInfo value2)
         {
-            return value1.Equals(value2);
+            return ReferenceEquals(value1, null) ? ReferenceEquals(value2, null) : value1.Equals(value2);
         }
         public static bool operator !=(AnimationInfo value1, AnimationInfo value2)
         {
-            return !value1.Equals(value2);
+            return !(value1 == value2);
         }
     }
 }
