@@ -82,12 +82,12 @@ namespace GameObjects
         // Overloading the == (equals) operator
         public static bool operator ==(EntityNameStruct value1, EntityNameStruct value2)
         {
-            return value1.Equals(value2);
+            return object.Equals(value1, value2);
         }
         // Overloading the != (Not equals) operator
         public static bool operator !=(EntityNameStruct value1, EntityNameStruct value2)
         {
-            return !value1.Equals(value2);
+            return !object.Equals(value1, value2);
         }
 
         // Overrides base object class Equals
@@ -98,7 +98,7 @@ namespace GameObjects
         }
         public override int GetHashCode()
         {
-            return this.GetString().GetHashCode();
+            return (this.Name == null) ? 0 : this.Name.GetHashCode();
         }
         
         /// <summary>
