@@ -28,9 +28,9 @@ namespace GameObjects
             string FullPath = GetItemDirectory(SubPath, Type, GameInstance);
             foreach (string sp in Directory.GetDirectories(FullPath))
             {
-                string newpath = sp;
+                string newpath = sp.Substring(FullPath.Length + 1);
                 if (!string.IsNullOrEmpty(SubPath))
-                    newpath = Path.Combine(SubPath, sp);
+                    newpath = Path.Combine(SubPath, newpath);
 
                 retlist.Add(newpath);
                 foreach (string s in GetSubPaths(newpath, Type, GameInstance))
