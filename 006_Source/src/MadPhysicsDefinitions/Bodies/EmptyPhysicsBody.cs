@@ -51,7 +51,13 @@ namespace MadPhysicsDefinitions.Bodies
         public override Vector3Class Position
         {
             get { nonScaledTransform.GetTranslation(position); return position; }
-            set { nonScaledTransform.SetAs_Translation(value.X, value.Y, value.Z); }
+            set
+            {
+                nonScaledTransform.GetTranslation(tempV);
+                tempV.SetAs_Subtract(value, tempV);
+                tempM.SetAs_Translation(tempV);
+                nonScaledTransform.SetAs_Multiply(nonScaledTransform, tempM);
+            }
         }
 
         public override MatrixClass NonScaledTransform
