@@ -78,7 +78,7 @@ namespace LanbeDex.CollisionGeometries.Trimesh
             {
                 float fact = -(norm.X * (linept.X - pt1.X) + norm.Y * (linept.Y - pt1.Y) + norm.Z * (linept.Z - pt1.Z)) / (norm.X * vect.X + norm.Y * vect.Y + norm.Z * vect.Z);
 
-                if (fact < 0) return false;
+                if (fact < 0 || fact > 1) return false;
                 pt_int.X = linept.X + vect.X * fact;
                 pt_int.Y = linept.Y + vect.Y * fact;
                 pt_int.Z = linept.Z + vect.Z * fact;
