@@ -70,7 +70,7 @@ namespace LanbeDex.CollisionGeometries.Trimesh
 
             Contacts.Add(Contact.GenerateFinalContact());
 
-            if (Contacts.Count >= MaxContacts)
+            if (Contacts.Count > MaxContacts)
             {
                 // find the shallowest contact and remove it.
                 int deep = -1;
