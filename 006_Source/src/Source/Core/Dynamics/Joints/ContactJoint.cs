@@ -95,6 +95,7 @@ namespace LanbeDex
                 J2a.SetAs_Cross (c2,normal);
                 J2a.Negate ();
                 VecCopy(J2l, info.JA.BaseArray, info.J2lp);
+                VecCopy(J2a, info.JA.BaseArray, info.J2ap);
             }
             VecCopy(J1a, info.JA.BaseArray, info.J1ap);
             VecCopy(J1l, info.JA.BaseArray, info.J1lp);
