@@ -117,10 +117,10 @@ namespace LanbeDex
 
         public static bool ray_sphere_helper(Collision_Ray ray, Vector3Class sphere_pos, float radius, bool mode, ref ContactInfo contact)
         {
-            q.SetAs_Subtract(ray.Position, sphere_pos);
-            float b = CrazyMath.DOTTO(q, ray.Rotation, 2, 4);
+            e.SetAs_Subtract(ray.Position, sphere_pos);
+            float b = CrazyMath.DOTTO(e, ray.Rotation, 2, 4);
             float c;
-            Vector3Class.Dot(q, q, out c);
+            Vector3Class.Dot(e, e, out c);
             c -= radius * radius;
 
             float k = b * b - c;
