@@ -447,7 +447,7 @@ namespace LanbeDex
                     Jinfo.J1lp = MatrixMath.PAD(_nsetsposition) * ofs[i] + 6 * Joints[i].JointNodes[0].OtherBody.tag;
                     Jinfo.J1ap = Jinfo.J1lp + 3;
 
-                    if (Joints[i].JointNodes.Count>1)
+                    if (Joints[i].JointNodes.Count>1 && Joints[i].JointNodes[1].OtherBody.tag >= 0)
                     {
                         Jinfo.J2lp = MatrixMath.PAD(_nsetsposition) * ofs[i] + 6 * Joints[i].JointNodes[1].OtherBody.tag;
                         Jinfo.J2ap = Jinfo.J2lp + 3;

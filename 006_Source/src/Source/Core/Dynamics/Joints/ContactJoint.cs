@@ -86,7 +86,7 @@ namespace LanbeDex
             J2a.SetValue(0f, 0f, 0f);
             J1l.SetValue(normal);
             J1a.SetAs_Cross (c1,normal);
-            if (JointNodes.Count > 1)
+            if (JointNodes.Count > 1 && info.J2lp >= 0)
             {
                 c2.SetAs_Subtract(contact.geom.Pos, JointNodes[1].OtherBody.Position);
 
@@ -174,7 +174,7 @@ namespace LanbeDex
                 }
                 J1l.SetValue(t1);
                 J1a.SetAs_Cross (c1, t1);
-                if (JointNodes.Count > 1)
+                if (JointNodes.Count > 1 && info.J2lp >= 0)
                 {
                     J2l.SetValue(t1);
                     J2l.Negate ();
@@ -204,7 +204,7 @@ namespace LanbeDex
             {
                 J1l.SetValue(t2);
                 J1a.SetAs_Cross (c1, t2);
-                if (JointNodes.Count > 1)
+                if (JointNodes.Count > 1 && info.J2lp >= 0)
                 {
                     J2l.SetValue(t2);
                     J2l.Negate ();
