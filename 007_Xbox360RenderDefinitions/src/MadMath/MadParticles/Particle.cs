@@ -92,7 +92,7 @@ namespace EvteLor.Definitions.MadParticles
                     }
                 }                
             }            
-            MergeValue = Age / MaxAge;
+            MergeValue = MaxAge > 0 ? Age / MaxAge : (LoopDuration > 0 ? Age / LoopDuration : 0);
         }
 
         private static Vector3Class dir=Vector3Class.Create();
