@@ -417,6 +417,7 @@ namespace EvteLor.Definitions.MadShaders
             AlphaTest = BaseShader.AlphaTest;
             Alpha = BaseShader.Alpha;
             ShadowIntensity = BaseShader.ShadowIntensity;
+            CullMode = BaseShader.CullMode;
             AlphaSort = BaseShader.AlphaSort;
         }
 
