@@ -481,6 +481,7 @@ namespace EvteLor.Definitions.MadCamera
             out1.tangent_vector.SetValue(tangent_vector);
             out1.tangent_up_vector.SetValue(tangent_up_vector);
 
+            out1.Update();
             out1.FinalUpdate();
             return out1;
         }
