@@ -39,7 +39,7 @@ namespace EvteLor.Definitions.MadFont
         }
         public void Write(BinaryWriter bwriter)
         {
-            bwriter.Write(FontTexture);
+            bwriter.Write(FontTexture ?? string.Empty);
             SerialUtilities.Write(bwriter, FontSpacing);
             bwriter.Write(AsciiAlphabetBegin);
             bwriter.Write(AsciiAlphabetEnd);
