@@ -164,7 +164,8 @@ namespace EvteLor.Definitions.MadMesh
                     float t1 = w2.Y - w1.Y;
                     float t2 = w3.Y - w1.Y;
 
-                    float r = 1.0f / (s1 * t2 - s2 * t1);
+                    float denom = s1 * t2 - s2 * t1;
+                    float r = denom == 0 ? 0 : 1.0f / denom;
                     Vector3Class sdir = Vector3Class.Create((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r,
                             (t2 * z1 - t1 * z2) * r);
                     Vector3Class tdir = Vector3Class.Create((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r,
@@ -277,7 +278,7 @@ namespace EvteLor.Definitions.MadMesh
             vertices = clone.vertices;
             bone_names = clone.bone_names;
             bone_transforms = clone.bone_transforms;
-            combined_transform = clone.combined_transform;
+            combined_transform.SetValue(clone.combined_transform);
 
         }
 
