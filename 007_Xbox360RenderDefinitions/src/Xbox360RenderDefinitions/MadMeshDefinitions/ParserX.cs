@@ -40,10 +40,17 @@ namespace EvteLor.Definitions.MadMesh
                 while (line.StartsWith("Frame ") == false)
                 {
                     if (sr.EndOfStream)
+                    {
+                        if (lastFrame == rootFrame)
+                            break;
                         throw new Exception("DrasaTecUtilities 23 : bad file");
+                    }
 
                     line = sr.ReadLine().Trim();
                 }
+
+                if (line.StartsWith("Frame ") == false)
+                    break;
 
                 // We've got a frame so build it
 
@@ -432,8 +439,18 @@ namespace EvteLor.Definitions.MadMesh
                 line = sr.ReadLine().Trim();
                 mats[j] = int.Parse(line.Substring(0, line.Length - 1));
             }
-            while (line != "}")
+            int depth = 1;
+            while (depth > 0)
+            {
                 line = sr.ReadLine().Trim();
+                foreach (char c in line)
+                {
+                    if (c == '{')
+                        depth++;
+                    else if (c == '}')
+                        depth--;
+                }
+            }
             return mats;
         }
 
