@@ -38,6 +38,7 @@ namespace EvteLor.Definitions.MadParticles
         static ExtendableArray<Particle> GlobalReusableParticles = new ExtendableArray<Particle>();
         ExtendableArray<Particle> LivingParticles;
         bool ParticlesUpdated;
+        private readonly object ParticlesLock = new object();
         ShaderInfo Shader;
         int ParticlesRemaining;
         float TimeSinceLastAdd;
@@ -119,7 +120,7 @@ namespace EvteLor.Definitions.MadParticles
 
             if (Settings.ParticleShader.Effect == StandardShaders.Merged3DTextured)
             {
-                MergeIndex = Settings.ParticleShader.Extra_FloatArrays_Keys.IndexOf("MergeValue");
+                MergeIndex = Settings.ParticleShader.Extra_Floats_Keys.IndexOf("MergeValue");
             }
 
 
@@ -315,7 +316,7 @@ namespace EvteLor.Definitions.MadParticles
                 ReusableParticles.AddRange(AnimateParticles);
             }
             AnimateParticles.Clear();
-            lock (Particles)
+            lock (ParticlesLock)
             {
                 Particles.Clear();
                 ParticlesUpdated = true;
@@ -462,7 +463,7 @@ namespace EvteLor.Definitions.MadParticles
                 LastCameraPosition.SetValue(Camera.Position);
             }
 
-            lock (Particles)
+            lock (ParticlesLock)
             {
                 Particles.Clear();
                 Particles.AddRange(AnimateParticles);
@@ -588,7 +589,7 @@ namespace EvteLor.Definitions.MadParticles
                 return;
             }
 
-            lock (Particles)
+            lock (ParticlesLock)
             {
                 if (ParticlesUpdated)
                 {
