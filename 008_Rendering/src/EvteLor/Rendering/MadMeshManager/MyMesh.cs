@@ -41,7 +41,7 @@ namespace EvteLor.Rendering.DeviceManager.MadMeshManager
                 }
                 catch
                 {
-                    VertexDeclaration = null;
+                    throw;
                 }
             }
             VertexBuffer = new VertexBuffer(device, VertexDeclaration, VerticesLength / vertexStride, Microsoft.Xna.Framework.Graphics.BufferUsage.WriteOnly);
