@@ -291,6 +291,8 @@ namespace EvteLor.Rendering.DeviceManager.MadTextureManager
                                     Handled = false;
                                 }
                                 break;
+                            case TextureTypes.RenderTarget:
+                                break;
                             default:
                                 throw new Exception("Texture Dispose error oi8dy987");
                         }
