@@ -120,6 +120,7 @@ namespace VexxAndSilence.Tests
             Assert.Equal(new[] { 42, 0, 1, 2, 3, 4, 5, 6, 7, 8 }, array.ToArray());
 
             array.RemoveObj(3);
+            array.RemoveObj(99); // not held: nothing goes
             Assert.Equal(8, array.RemoveFromTail());
             array.Sort((a, b) => b.CompareTo(a));
             Assert.Equal(new[] { 42, 7, 6, 5, 4, 2, 1, 0 }, array.ToArray());

@@ -205,7 +205,9 @@ namespace Utilities
 
         public void RemoveObj(T Value)
         {
-            RemoveAt(IndexOfObj(Value));
+            int index = IndexOfObj(Value);
+            if (index >= 0)
+                RemoveAt(index);
         }
 
         public int IndexOfObj(T Value)
