@@ -64,9 +64,9 @@ namespace Utilities
 
             temp = 0.5f;
 
-            int DivideX = (int)Math.Ceiling(FullQuadrantSize.X / PartitionSize.X);
-            int DivideY = (int)Math.Ceiling(FullQuadrantSize.Y / PartitionSize.Y);
-            int DivideZ = (int)Math.Ceiling(FullQuadrantSize.Z / PartitionSize.Z);
+            int DivideX = PartitionSize.X > 0 ? (int)Math.Ceiling(FullQuadrantSize.X / PartitionSize.X) : 1;
+            int DivideY = PartitionSize.Y > 0 ? (int)Math.Ceiling(FullQuadrantSize.Y / PartitionSize.Y) : 1;
+            int DivideZ = PartitionSize.Z > 0 ? (int)Math.Ceiling(FullQuadrantSize.Z / PartitionSize.Z) : 1;
 
             for (int x = 0; x < DivideX; x++)
             {
