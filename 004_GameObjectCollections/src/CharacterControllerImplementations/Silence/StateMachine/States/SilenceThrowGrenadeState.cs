@@ -78,6 +78,7 @@ namespace GameObjectCollections.CharacterController.StateMachine.States
 
             this.finished = false;
 
+            this.TGTimes[1] = this.VelocityTime;
             this.SingleAnimation.LoadAsForeground(this.Character.CharacterNode, this.MergeInTime, this.MergeOutTime, this.TGEvents, this.TGTimes);
 
             this.ThrowTimer = 0;

@@ -42,6 +42,7 @@ namespace GameObjectCollections.CharacterController.StateMachine.States
         {
             base.OnStateEnter(AnalogStick);
             finished = false;
+            SSFTimes[1] = VelocityTime;
             SingleAnimation.LoadAsForeground(Character.CharacterNode, MergeInTime, MergeOutTime, SSFEvents, SSFTimes);
 
             if (StraightFire)

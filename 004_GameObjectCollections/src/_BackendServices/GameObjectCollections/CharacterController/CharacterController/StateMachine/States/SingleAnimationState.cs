@@ -81,6 +81,7 @@ namespace GameObjectCollections.CharacterController.StateMachine.States
         {
             base.OnStateEnter(AnalogStick);
             finished = false;
+            SingleAnimationTimes[1] = VelocityTime;
             SingleAnimation.LoadAsForeground(Character.CharacterNode, MergeInTime, MergeOutTime, SingleAnimationEvents, SingleAnimationTimes);
         }
 
