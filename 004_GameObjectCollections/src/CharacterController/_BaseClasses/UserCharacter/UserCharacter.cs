@@ -39,6 +39,7 @@ namespace GameObjectCollections.CharacterController
         protected ExtendableArray<ScoreInfo> NewScores = new ExtendableArray<ScoreInfo>(500);
         private ExtendableArray<ScoreInfo> DrawableNewScores = new ExtendableArray<ScoreInfo>(500);
         private ExtendableArray<ScoreInfo> Keepers = new ExtendableArray<ScoreInfo>(500);
+        private readonly object NewScoresLock = new object();
         
         protected SoundWrapper ScoreSound;
         static ExtendableArray<ScoreInfo> ScoresReserve;
@@ -118,14 +119,14 @@ namespace GameObjectCollections.CharacterController
             }
 
             ExtendableArray<ScoreInfo> Temp = this.NewScores;
-            lock (NewScores)
+            lock (NewScoresLock)
                 NewScores = Keepers;
             Keepers = Temp;
         }
         public ExtendableArray<ScoreInfo> GetDrawableNewScores()
         {
             DrawableNewScores.Clear();
-            lock (NewScores)
+            lock (NewScoresLock)
                 DrawableNewScores.AddRange(NewScores);
             return DrawableNewScores;
         }
@@ -141,7 +142,7 @@ namespace GameObjectCollections.CharacterController
             Info.Score = Score;
             Info.Position.SetValue(Position);
             Info.PreCountdownTimer = 1f;
-            lock (NewScores)
+            lock (NewScoresLock)
                 NewScores.Add(Info);
         }
         private static ScoreInfo GetScore()
@@ -160,7 +161,7 @@ namespace GameObjectCollections.CharacterController
             for (int i = 0; i < NewScores.Count; i++)
                 RecycleScore(NewScores[i]);
 
-            lock (NewScores)
+            lock (NewScoresLock)
                 NewScores.Clear();
             BaseScore = 0;
             ExtraLifeCounter = 0;
