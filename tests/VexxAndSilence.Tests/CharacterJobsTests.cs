@@ -25,8 +25,8 @@ using Xunit;
 namespace VexxAndSilence.Tests
 {
     /// <summary>
-    /// Issue 7 (004_GameObjectCollections), the character jobs: an attack hits a target body, a zombie's AI picks
-    /// its target, a power-up applies; issue 12, hits are reported by the physics world. The players are Silence and the
+    /// The character jobs of GameObjectCollections: an attack hits a target body, a zombie's AI picks
+    /// its target, a power-up applies; hits are reported by the physics world. The players are Silence and the
     /// zombie as the game builds them from the placeholder Content; the world is the one Game1 made, sized as a level
     /// sizes it, and stepped with Game1.ReleaseEvents as Game1's update thread steps them.
     /// </summary>

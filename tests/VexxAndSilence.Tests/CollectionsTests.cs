@@ -15,7 +15,7 @@ using Xunit;
 namespace VexxAndSilence.Tests
 {
     /// <summary>
-    /// Issue 7 (004_GameObjectCollections): collections built as a level load builds them (BaseCollection.Create
+    /// GameObjectCollections: collections built as a level load builds them (BaseCollection.Create
     /// over the bytes their own Write gives), a character's state machine on the input MainLoop passes,
     /// cut scenes, survival waves. Test data is made here with the project's own classes and write code.
     /// </summary>

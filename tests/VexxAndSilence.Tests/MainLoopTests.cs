@@ -18,7 +18,7 @@ using Xunit;
 namespace VexxAndSilence.Tests
 {
     /// <summary>
-    /// Issue 8 (003_survivalpack1galdalin): GameMainLoop.MainLoop and its screens as the real Game1 runs them: its
+    /// GameMainLoop.MainLoop and its screens as the real Game1 runs them: its
     /// update thread animates MainLoop, its window thread (here the test's) draws it, and buttons go in as Game1's
     /// ReleaseEvents hands them over (MainLoop.ButtonDown/ButtonUp with GameMainLoop.MadButtons). Every test starts and
     /// ends at the start menu, so the tests run in any order.
