@@ -166,29 +166,29 @@ namespace EvteLor.Definitions
             }
 
             Vector3Class Center;
-            Vector3Class Top;
             Vector3Class Right;
+            Vector3Class Top;
 
             Center = GlobalTempValues.AnimateThread.TempVector3_1;
             Center.SetValue(Position);
 
-            Top = GlobalTempValues.AnimateThread.TempVector3_2;
-            Vector3Class.Multiply(Camera.TangentVector, ref Radius, Top);
-            Vector3Class.Add(Top, Position, Top);
-
-            Right = GlobalTempValues.AnimateThread.TempVector3_3;
-            Right.SetValue(Camera.TangentVector);
-            GlobalTempValues.AnimateThread.TempMatrix_1.SetAs_RotationAxis(Camera.DirectionVector, FloatMath.PI / 2.0f);
-            Right.TransformCoordinate(GlobalTempValues.AnimateThread.TempMatrix_1);
-            Vector3Class.Multiply(Right, ref Radius, Right);
+            Right = GlobalTempValues.AnimateThread.TempVector3_2;
+            Vector3Class.Multiply(Camera.TangentVector, ref Radius, Right);
             Vector3Class.Add(Right, Position, Right);
 
-            Top.TransformCoordinate(Camera.ViewProjection);
+            Top = GlobalTempValues.AnimateThread.TempVector3_3;
+            Top.SetValue(Camera.TangentVector);
+            GlobalTempValues.AnimateThread.TempMatrix_1.SetAs_RotationAxis(Camera.DirectionVector, FloatMath.PI / 2.0f);
+            Top.TransformCoordinate(GlobalTempValues.AnimateThread.TempMatrix_1);
+            Vector3Class.Multiply(Top, ref Radius, Top);
+            Vector3Class.Add(Top, Position, Top);
+
             Right.TransformCoordinate(Camera.ViewProjection);
+            Top.TransformCoordinate(Camera.ViewProjection);
             Center.TransformCoordinate(Camera.ViewProjection);
 
-            float VsX = System.Math.Abs(Center.X - Top.X);
-            float VsY = System.Math.Abs(Center.Y - Right.Y);
+            float VsX = System.Math.Abs(Center.X - Right.X);
+            float VsY = System.Math.Abs(Center.Y - Top.Y);
 
             if (System.Math.Abs(Cursor.X - Center.X) < VsX && System.Math.Abs(Cursor.Y - Center.Y) < VsY)
             {
