@@ -60,8 +60,8 @@ public partial class MadRenderer : RenderControllerInterface
     private bool InitialValueSet = false;
     private bool ViewableWorldSet = false;
     private bool ShadowMapping = false;
-    private Matrix[] InstancedMatrices = new Matrix[48];
-    private Vector4[] InstancedMaterials = new Vector4[48];
+    private Matrix[] InstancedMatrices = new Matrix[MaxInstancedCount];
+    private Vector4[] InstancedMaterials = new Vector4[MaxInstancedCount];
     public int DebugRenderCount = 0;
     public bool UseLinearTexture = false;
     private MatrixClass SplatterWorld = MatrixClass.Create();
@@ -859,12 +859,12 @@ public partial class MadRenderer : RenderControllerInterface
 
     private void SetMaterial(int EffectID, ShaderInfo Info)
     {
-        bool InitialValueSet = Info.LightingOn &&
+        bool UseFullLighting = Info.LightingOn &&
             (RenderMode == RenderModes.Initial_LinearDepth
             || RenderMode == RenderModes.Initial_AlphaTest);
 
-        this.DeviceManager.EffectManager[EffectID].SetValue("UseFullLighting", InitialValueSet);
-        if (InitialValueSet)
+        this.DeviceManager.EffectManager[EffectID].SetValue("UseFullLighting", UseFullLighting);
+        if (UseFullLighting)
         {
             this.DeviceManager.EffectManager[EffectID].SetValue("LightPolarize_Min", Info.LightPolarize_Min);
         }
@@ -872,7 +872,7 @@ public partial class MadRenderer : RenderControllerInterface
         this.DeviceManager.EffectManager[EffectID].SetValue("ShadowIntensity", Info.ShadowIntensity);
         this.DeviceManager.EffectManager[EffectID].SetValue("MaxSpecularPwr", 100.0f);
         this.DeviceManager.EffectManager[EffectID].SetValue("MtrlAmbient", Info.MaterialStruct.Ambient, 255);
-        if (InitialValueSet)
+        if (UseFullLighting)
         {
             this.DeviceManager.EffectManager[EffectID].SetValue("MtrlDiffuse", Info.MaterialStruct.Diffuse, 255);
             this.DeviceManager.EffectManager[EffectID].SetValue("MtrlSpecular", (float)Info.MaterialStruct.SpecularIndex);
