@@ -196,13 +196,13 @@ namespace EvteLor.Rendering.DeviceManager.MadTextureManager
             ((MadTexture)this.GetObject(RenderTargetTextureID)).Texture = texture2D;
         }
 
-        public void Resize(int AmbientMaterialTexture, GraphicsDevice graphicsDevice, int p, int p_4)
+        public void Resize(int RenderTargetTextureID, GraphicsDevice graphicsDevice, int Width, int Height)
         {
-            MadRenderTarget Old = (MadRenderTarget)this[AmbientMaterialTexture];
-            MadRenderTarget New = new MadRenderTarget(graphicsDevice, Old.Name, p, p_4, Old.RenderTarget.LevelCount, Old.RenderTarget.Format);
+            MadRenderTarget Old = (MadRenderTarget)this[RenderTargetTextureID];
+            MadRenderTarget New = new MadRenderTarget(graphicsDevice, Old.Name, Width, Height, Old.RenderTarget.LevelCount, Old.RenderTarget.Format);
             New.RefCount = Old.RefCount;
             Old.Dispose();
-            this.Mad3DList[AmbientMaterialTexture] = New;
+            this.Mad3DList[RenderTargetTextureID] = New;
         }
 
 
