@@ -54,11 +54,11 @@ namespace Utilities
         private void CreatePartitions(Vector3Class PartitionSize)
         {
             Vector3Class FullQuadrantSize = Vector3Class.Create();
-            Vector3Class TopLeft = Vector3Class.Create();
+            Vector3Class QuadrantCenter = Vector3Class.Create();
             FullQuadrantSize.SetAs_Subtract(QuadrantMax, QuadrantMin);
             float temp = 0.5f;
-            TopLeft.SetAs_Multiply(FullQuadrantSize, ref temp);
-            TopLeft.SetAs_Add(TopLeft, QuadrantMin);
+            QuadrantCenter.SetAs_Multiply(FullQuadrantSize, ref temp);
+            QuadrantCenter.SetAs_Add(QuadrantCenter, QuadrantMin);
             Vector3Class SubQuadStartPos = Vector3Class.Create();
             Vector3Class SubQuadIndex = Vector3Class.Create();
 
@@ -77,7 +77,7 @@ namespace Utilities
                         temp = 0.5f;
                         
                         SubQuadStartPos.SetAs_Multiply(FullQuadrantSize, ref temp);
-                        SubQuadStartPos.SetAs_Subtract(TopLeft, SubQuadStartPos);
+                        SubQuadStartPos.SetAs_Subtract(QuadrantCenter, SubQuadStartPos);
 
                         SubQuadIndex.SetValue(x * PartitionSize.X, y * PartitionSize.Y, z * PartitionSize.Z);
 

@@ -39,9 +39,9 @@ namespace EvteLor.Definitions.MadCamera
             MatrixClass view = MatrixClass.Create();
             view.SetAs_LookAt(cameraFloatUp, cameraTarget, cameraUpVector);
 
-            MatrixClass projecion = MatrixClass.Create();
-            projecion.SetAs_OrthographicOffCenter(1, -1, -1, 1, 0.1f, 100.0f);
-            ViewProj2D.SetAs_Multiply(view, projecion);
+            MatrixClass projection = MatrixClass.Create();
+            projection.SetAs_OrthographicOffCenter(1, -1, -1, 1, 0.1f, 100.0f);
+            ViewProj2D.SetAs_Multiply(view, projection);
         }
 
         public void SetCamera(CameraInfo CameraInfoStruct)
