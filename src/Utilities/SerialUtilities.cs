@@ -555,8 +555,7 @@ namespace Utilities
             bwriter.Write(ones);
             foreach (float currentVal in Vals)
             {
-                float val2 = currentVal;
-                bwriter.Write(val2);
+                bwriter.Write(currentVal);
             }
         }
 

@@ -516,10 +516,10 @@ namespace EvteLor.Definitions.MadMesh
                         }
                         else
                         {
-                            BitConverter.GetBytes((short)vertexdata.bone_indices[0]).CopyTo(FinalVertices, vertexindex); vertexindex += 2;
-                            BitConverter.GetBytes((short)vertexdata.bone_indices[1]).CopyTo(FinalVertices, vertexindex); vertexindex += 2;
-                            BitConverter.GetBytes((short)vertexdata.bone_indices[2]).CopyTo(FinalVertices, vertexindex); vertexindex += 2;
-                            BitConverter.GetBytes((short)vertexdata.bone_indices[3]).CopyTo(FinalVertices, vertexindex); vertexindex += 2;
+                            BitConverter.GetBytes(vertexdata.bone_indices[0]).CopyTo(FinalVertices, vertexindex); vertexindex += 2;
+                            BitConverter.GetBytes(vertexdata.bone_indices[1]).CopyTo(FinalVertices, vertexindex); vertexindex += 2;
+                            BitConverter.GetBytes(vertexdata.bone_indices[2]).CopyTo(FinalVertices, vertexindex); vertexindex += 2;
+                            BitConverter.GetBytes(vertexdata.bone_indices[3]).CopyTo(FinalVertices, vertexindex); vertexindex += 2;
                         }
             
                         BitConverter.GetBytes(vertexdata.bone_weights[0]).CopyTo(FinalVertices, vertexindex); vertexindex += 4;

@@ -240,8 +240,7 @@ namespace EvteLor.Definitions.MadParticles
                     ret = new List<ShaderInfo>();
                     for (int i = 0; i < max_pc; i++)
                     {
-                        ShaderInfo s = Shader.Clone();
-                        ret.Add(s);
+                        ret.Add(Shader.Clone());
                     }
 
                     if (!string.IsNullOrEmpty(Name))

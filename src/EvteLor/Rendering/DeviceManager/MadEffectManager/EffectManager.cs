@@ -45,9 +45,7 @@ namespace EvteLor.Rendering.DeviceManager.MadEffectManager
         public int CloneEffect(Definitions.MadShaders.StandardShaders Shader, int Clone, string Name)
         {
 
-            MadEffect e = new MadEffect(Name, this[Clone].Effect.Clone());
-
-            return InsertObject(e);
+            return InsertObject(new MadEffect(Name, this[Clone].Effect.Clone()));
         }
 
         /// <summary>
@@ -84,9 +82,7 @@ namespace EvteLor.Rendering.DeviceManager.MadEffectManager
                 effect.CurrentTechnique = effect.Techniques[technique];
             }
 
-            MadEffect _effect = new MadEffect(name, effect);
-
-            return InsertObject(_effect);
+            return InsertObject(new MadEffect(name, effect));
         }
     }
 }
