@@ -61,16 +61,16 @@ namespace GameObjects
             }
             instance.LineShader.MaterialStruct.Ambient.SetValue(vectorColor);
             instance.LineShader.MaterialStruct.Diffuse.SetValue(vectorColor);
-            float cosx = -Rotation.Vertical_Rotation(Vector, GlobalTempValues.RenderThread.TempVector3_1);
-            float cosy = Rotation.Horizantal_Rotation(Vector);
+            float VerticalAngle = -Rotation.Vertical_Rotation(Vector, GlobalTempValues.RenderThread.TempVector3_1);
+            float HorizontalAngle = Rotation.Horizantal_Rotation(Vector);
             //part 1
             GlobalTempValues.RenderThread.TempMatrix_1.SetAs_Translation(0.0f, 0.0f, 0.5f);
             GlobalTempValues.RenderThread.TempMatrix_2.SetAs_Scaling(3.0f * radius, 3.0f * radius, length);
-            GlobalTempValues.RenderThread.TempMatrix_3.SetAs_RotationX(cosx);
+            GlobalTempValues.RenderThread.TempMatrix_3.SetAs_RotationX(VerticalAngle);
 
             tempM.SetAs_Multiply(GlobalTempValues.RenderThread.TempMatrix_1, GlobalTempValues.RenderThread.TempMatrix_2, GlobalTempValues.RenderThread.TempMatrix_3);
 
-            GlobalTempValues.RenderThread.TempMatrix_1.SetAs_RotationY(cosy + FloatMath.PI / 2);
+            GlobalTempValues.RenderThread.TempMatrix_1.SetAs_RotationY(HorizontalAngle + FloatMath.PI / 2);
             GlobalTempValues.RenderThread.TempMatrix_2.SetAs_Translation(BasePosition);
 
             tempM.SetAs_Multiply(tempM, GlobalTempValues.RenderThread.TempMatrix_1, GlobalTempValues.RenderThread.TempMatrix_2);
@@ -87,8 +87,8 @@ namespace GameObjects
 
             tempM.SetAs_Multiply(GlobalTempValues.RenderThread.TempMatrix_1, GlobalTempValues.RenderThread.TempMatrix_2, GlobalTempValues.RenderThread.TempMatrix_3);
 
-            GlobalTempValues.RenderThread.TempMatrix_1.SetAs_RotationX(cosx);
-            GlobalTempValues.RenderThread.TempMatrix_2.SetAs_RotationY(cosy + FloatMath.PI / 2);
+            GlobalTempValues.RenderThread.TempMatrix_1.SetAs_RotationX(VerticalAngle);
+            GlobalTempValues.RenderThread.TempMatrix_2.SetAs_RotationY(HorizontalAngle + FloatMath.PI / 2);
             GlobalTempValues.RenderThread.TempMatrix_3.SetAs_Translation(BasePosition);
 
             tempM.SetAs_Multiply(tempM, GlobalTempValues.RenderThread.TempMatrix_1, GlobalTempValues.RenderThread.TempMatrix_2, GlobalTempValues.RenderThread.TempMatrix_3);

@@ -394,35 +394,35 @@ namespace GameObjects.Camera
                 }
             }
 
-            float horizantalloss = RotationStep_Horizantal*SecondsElapsed;
+            float rotationStep = RotationStep_Horizantal*SecondsElapsed;
             if ( Rotation.FindMinimumDifference( TargetCameraInfo.RotationHorizantal, CameraInfo.RotationHorizantal ) > 0.01f )
             {
                 float delta = Rotation.NormalizeAngle( TargetCameraInfo.RotationHorizantal - CameraInfo.RotationHorizantal );
                 if ( delta > FloatMath.PI )
                 {
-                    horizantalloss = -horizantalloss;
+                    rotationStep = -rotationStep;
                     delta = FloatMath.PI*2 - delta;
                 }
-                horizantalloss = horizantalloss*delta;
-                if ( Math.Abs( horizantalloss ) > delta )
+                rotationStep = rotationStep*delta;
+                if ( Math.Abs( rotationStep ) > delta )
                     CameraInfo.RotationHorizantal = TargetCameraInfo.RotationHorizantal;
                 else
-                    CameraInfo.RotationHorizantal += horizantalloss;
+                    CameraInfo.RotationHorizantal += rotationStep;
             }
-            horizantalloss = RotationStep_Vertical*SecondsElapsed;
+            rotationStep = RotationStep_Vertical*SecondsElapsed;
             if ( Rotation.FindMinimumDifference( TargetCameraInfo.RotationVertical, CameraInfo.RotationVertical ) > 0.01f )
             {
                 float delta = Rotation.NormalizeAngle( TargetCameraInfo.RotationVertical - CameraInfo.RotationVertical );
                 if ( delta > FloatMath.PI )
                 {
-                    horizantalloss = -horizantalloss;
+                    rotationStep = -rotationStep;
                     delta = FloatMath.PI*2 - delta;
                 }
-                horizantalloss = horizantalloss*delta;
-                if ( Math.Abs( horizantalloss ) > delta )
+                rotationStep = rotationStep*delta;
+                if ( Math.Abs( rotationStep ) > delta )
                     CameraInfo.RotationVertical = TargetCameraInfo.RotationVertical;
                 else
-                    CameraInfo.RotationVertical += horizantalloss;
+                    CameraInfo.RotationVertical += rotationStep;
             }
         }
 

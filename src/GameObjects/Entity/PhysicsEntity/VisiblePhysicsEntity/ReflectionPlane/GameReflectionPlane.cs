@@ -17,17 +17,17 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ReflectionPlane
         protected SizeClass ReflectionResolution;
         private int reflectionRTS = -1;
 
-        Vector3Class tempReflectionPlane = Vector3Class.Create();
+        Vector3Class tempReflectionNormal = Vector3Class.Create();
 
         public void GetReflectionPlane(PlaneClass Result)
         {
             tempV.SetValue(0, 0, 0);
             tempV.TransformCoordinate(PhysicsBody.NonScaledTransform);
 
-            tempReflectionPlane.SetValue(0, 0, 1);
-            tempReflectionPlane.TransformNormal(PhysicsBody.NonScaledTransform);
+            tempReflectionNormal.SetValue(0, 0, 1);
+            tempReflectionNormal.TransformNormal(PhysicsBody.NonScaledTransform);
 
-            Result.SetFromPointNormal(tempV, tempReflectionPlane);
+            Result.SetFromPointNormal(tempV, tempReflectionNormal);
         }
         
         public int ReflectionTexture

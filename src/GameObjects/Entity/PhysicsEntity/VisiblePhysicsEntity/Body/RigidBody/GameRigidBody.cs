@@ -42,11 +42,11 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody
         public GameRigidBody(GameInstance MojiWorldInstance, BinaryReader breader, EntityNameStruct ItemName)
             : base(MojiWorldInstance, breader, ItemName)
         {
-            string BumpMapName = null;
+            string SharedName = null;
             if (ShareEffects)
-                BumpMapName = ItemName.GetString();
+                SharedName = ItemName.GetString();
 
-            Shader = new ShaderInfo(MojiWorldInstance.RenderController, breader, true, BumpMapName);
+            Shader = new ShaderInfo(MojiWorldInstance.RenderController, breader, true, SharedName);
             UseConstantRotation = breader.ReadBoolean();
             if (UseConstantRotation)
             {
