@@ -238,9 +238,7 @@ namespace GameObjects.Entity.PhysicsEntity
         {
             get
             {
-                float yDist = Math.Abs(GameInstance.RenderController.Camera.Position.X - PhysicsBody.Position.X);
-
-                return yDist;
+                return Math.Abs(GameInstance.RenderController.Camera.Position.X - PhysicsBody.Position.X);
             }
         }
 
@@ -274,7 +272,7 @@ namespace GameObjects.Entity.PhysicsEntity
         {
             PhysicsBody = LanlarixWorldInstance.PhysicsWorld.PhysicsBodyStorage.Read(breader, LanlarixWorldInstance.RenderController);
             PhysicsBody.CollisionMode = CollisionModes.CollidableWithGameObjects | CollisionModes.Spawned | CollisionModes.SpeedLimiting;
-            PhysicsBody.PhysicsType = -1;
+            PhysicsBody.PhysicsType = (int)PhysicsTypes.Default;
 
             ConnectionSpheres = new ConnectionSphere[breader.ReadInt32()];
             for (int i = 0; i < ConnectionSpheres.Length; i++)

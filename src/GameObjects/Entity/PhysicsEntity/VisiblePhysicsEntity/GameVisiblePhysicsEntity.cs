@@ -29,25 +29,25 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity
         public override void GetDrawableObjects(Utilities.ExtendableArray<AlphaMeshClass>[] MeshLevels)
         {
             if (UseDrawOrder(DrawOrder.AlwaysUpFront))
-                MeshLevels[1].Add(myAMC);
+                MeshLevels[(int)SceneBase.RenderLevels.Initial_Lit_LinearDepth].Add(myAMC);
 
             if (UseDrawOrder(DrawOrder.Additive))
-                MeshLevels[2].Add(myAMC);
+                MeshLevels[(int)SceneBase.RenderLevels.Initial_Lit_AlphaTest].Add(myAMC);
 
             if (UseDrawOrder(DrawOrder.Distortion))
-                MeshLevels[5].Add(myAMC);
+                MeshLevels[(int)SceneBase.RenderLevels.Lighting].Add(myAMC);
 
             if (UseDrawOrder(DrawOrder.Stenciled))
-                MeshLevels[3].Add(myAMC);
+                MeshLevels[(int)SceneBase.RenderLevels.AlphaBlend_Unsorted].Add(myAMC);
 
             if (UseDrawOrder(DrawOrder.Blend))
             {
                 myAMC.dist = RenderMinDistanceToCameraSquared;
-                MeshLevels[4].Add(myAMC);
+                MeshLevels[(int)SceneBase.RenderLevels.AlphaBlend_Sorted].Add(myAMC);
             }
 
             if (CastsShadow)
-                MeshLevels[0].Add(myAMC);
+                MeshLevels[(int)SceneBase.RenderLevels.Shadow].Add(myAMC);
 
             
         }

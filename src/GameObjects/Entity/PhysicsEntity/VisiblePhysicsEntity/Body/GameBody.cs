@@ -112,9 +112,9 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body
                 DamageSpheres[a] = MojiWorldInstance.PhysicsWorld.PhysicsBodyStorage.Read(breader, MojiWorldInstance.RenderController);
                 DamageSpheres[a].CollisionMode = CollisionModes.NotCollidable;
                 DamageSpheres[a].ParentObject = this;
-                DamageSpheres[a].PhysicsType = 6;
+                DamageSpheres[a].PhysicsType = (int)PhysicsTypes.DamageSphere;
                 DamageSpheres[a].ClearAllowedCollision();
-                DamageSpheres[a].AddAllowedCollision(0);
+                DamageSpheres[a].AddAllowedCollision((int)PhysicsTypes.Attack);
                 DamageSphereNames[a] = breader.ReadString();
             }
 

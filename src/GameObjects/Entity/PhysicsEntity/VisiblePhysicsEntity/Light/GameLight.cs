@@ -92,7 +92,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Light
 
         public override void GetDrawableObjects( ExtendableArray<AlphaMeshClass>[] MeshLevels )
         {
-            MeshLevels[5].Add( AlphaMeshClass );
+            MeshLevels[(int)SceneBase.RenderLevels.Lighting].Add( AlphaMeshClass );
         }
 
         public override void Animate( float SecondsElapsed )

@@ -141,7 +141,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
 
 
-            this.PhysicsBody.PhysicsType = 4;
+            this.PhysicsBody.PhysicsType = (int)PhysicsTypes.Character;
 
             SingleTimeEventWrap.Add(null); //for background animation with TimeEvent
             SingleEventTimeWrap.Add(0); //for background animation with TimeEvent
@@ -309,13 +309,13 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
                     tempShader.WorldUpdate = (PhysicsBody.Mass <= 0 && this.IsConnected == false && ShareEffects==false) ? AlwaysUpdateShader : true;
 
-                    bool Min = AlwaysUpdateShader;
-                    tempShader.TextureUpdate = Min;
-                    tempShader.MaterialUpdate = Min;
-                    tempShader.ExtrasUpdate = Min;
-                    tempShader.AlphaUpdate = Min;
-                    tempShader.InitialBoneUpdate = Min;
-                    tempShader.DepthTextureUpdate = Min;
+                    bool Override = AlwaysUpdateShader;
+                    tempShader.TextureUpdate = Override;
+                    tempShader.MaterialUpdate = Override;
+                    tempShader.ExtrasUpdate = Override;
+                    tempShader.AlphaUpdate = Override;
+                    tempShader.InitialBoneUpdate = Override;
+                    tempShader.DepthTextureUpdate = Override;
 
 
                 }
