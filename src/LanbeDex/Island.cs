@@ -255,7 +255,7 @@ namespace LanbeDex
             int nb = this.Bodies.Count;
 
 
-            int _nsetsposition = 6 * nb;
+            int n6 = 6 * nb;
 
             for (int i = 0; i < nb; i++)
             {
@@ -352,7 +352,7 @@ namespace LanbeDex
          
             // create the mass matrix for this island
 
-             invM.SetLength(_nsetsposition*MatrixMath.PAD(_nsetsposition));
+             invM.SetLength(n6*MatrixMath.PAD(n6));
              for (int i=0;i<invM.Count;i++)
              {
                  invM[i] = 0;
@@ -360,25 +360,25 @@ namespace LanbeDex
              
              for (int i =0 ;i<nb;i++)
              {
-                 int o = i*6*MatrixMath.PAD(_nsetsposition)+i*6;    //INDEX
+                 int o = i*6*MatrixMath.PAD(n6)+i*6;    //INDEX
                  
                  invM[o]= Bodies[i].invMass;
-                invM[o+MatrixMath.PAD(_nsetsposition)+1]= Bodies[i].invMass;
-                invM[o+2*MatrixMath.PAD(_nsetsposition)+2]= Bodies[i].invMass;
-                o+=3*MatrixMath.PAD(_nsetsposition)+3;
+                invM[o+MatrixMath.PAD(n6)+1]= Bodies[i].invMass;
+                invM[o+2*MatrixMath.PAD(n6)+2]= Bodies[i].invMass;
+                o+=3*MatrixMath.PAD(n6)+3;
                 
                 for (int j = 0; j < 3; j++)
                 {
                     for (int k = 0; k < 3; k++)
                     {
-                        invM[o+j*MatrixMath.PAD(_nsetsposition)+k] = invI[i*12+j*4+k];
+                        invM[o+j*MatrixMath.PAD(n6)+k] = invI[i*12+j*4+k];
                     }
                 }
                         
             }
 
-             fe.SetLength(_nsetsposition);
-             v.SetLength(_nsetsposition);
+             fe.SetLength(n6);
+             v.SetLength(n6);
             for (int i =0;i<nb;i++)
             {
                   for (int k = 0; k < 3; k++)
@@ -402,7 +402,7 @@ namespace LanbeDex
                 }
                 
             }
-            vnew.SetLength(_nsetsposition);
+            vnew.SetLength(n6);
             for (int i =0; i< vnew.Count;i++)
             {
                 vnew[i] = 0;
@@ -426,13 +426,13 @@ namespace LanbeDex
                     lo[i] = float.NegativeInfinity;
                     hi[i] = float.PositiveInfinity;
                 }
-                J.SetLength(m * MatrixMath.PAD(_nsetsposition));
+                J.SetLength(m * MatrixMath.PAD(n6));
                 for (int i =0;i<J.Count;i++)
                 {
                     J[i] = 0;
                 }
 
-                Jinfo.rowskip = MatrixMath.PAD(_nsetsposition);
+                Jinfo.rowskip = MatrixMath.PAD(n6);
                 Jinfo.fps = 1f/stepsize;
                 Jinfo.erp = Constants.GlobalERP;
                 
@@ -444,12 +444,12 @@ namespace LanbeDex
                 // Jacobian is constructed here
                 for (int i = 0; i < nj;i++)
                 {
-                    Jinfo.J1lp = MatrixMath.PAD(_nsetsposition) * ofs[i] + 6 * Joints[i].JointNodes[0].OtherBody.tag;
+                    Jinfo.J1lp = MatrixMath.PAD(n6) * ofs[i] + 6 * Joints[i].JointNodes[0].OtherBody.tag;
                     Jinfo.J1ap = Jinfo.J1lp + 3;
 
                     if (Joints[i].JointNodes.Count>1 && Joints[i].JointNodes[1].OtherBody.tag >= 0)
                     {
-                        Jinfo.J2lp = MatrixMath.PAD(_nsetsposition) * ofs[i] + 6 * Joints[i].JointNodes[1].OtherBody.tag;
+                        Jinfo.J2lp = MatrixMath.PAD(n6) * ofs[i] + 6 * Joints[i].JointNodes[1].OtherBody.tag;
                         Jinfo.J2ap = Jinfo.J2lp + 3;
                     }
                     else
@@ -489,13 +489,13 @@ namespace LanbeDex
               
 
                 // compute A = J*invM*J'. First compute JinvM = J*invM.
-                JinvM.SetLength(m * MatrixMath.PAD(_nsetsposition));
-                MatrixMath.Multiply0(JinvM.BaseArray, J.BaseArray, invM.BaseArray, m, _nsetsposition, _nsetsposition);
+                JinvM.SetLength(m * MatrixMath.PAD(n6));
+                MatrixMath.Multiply0(JinvM.BaseArray, J.BaseArray, invM.BaseArray, m, n6, n6);
 
                 int padm = MatrixMath.PAD(m);
 
                 A.SetLength(m * padm);
-                MatrixMath.Multiply2(A.BaseArray, JinvM.BaseArray, J.BaseArray, m, _nsetsposition, m);
+                MatrixMath.Multiply2(A.BaseArray, JinvM.BaseArray, J.BaseArray, m, n6, m);
 
                 
                 for (int i = 0; i < m; i++)
@@ -506,17 +506,17 @@ namespace LanbeDex
                 // compute the right hand side `rhs'
                 // tmp1 = invM * fe
 
-                tmp1.SetLength(_nsetsposition);
-                MatrixMath.Multiply0(tmp1.BaseArray, invM.BaseArray, fe.BaseArray, _nsetsposition, _nsetsposition, 1);
+                tmp1.SetLength(n6);
+                MatrixMath.Multiply0(tmp1.BaseArray, invM.BaseArray, fe.BaseArray, n6, n6, 1);
 
-                    for (int i = 0; i < _nsetsposition; i++)
+                    for (int i = 0; i < n6; i++)
                     {
                         tmp1[i] += v[i] / stepsize;
                     }
 
                    // rhs = J * tmp1
                     rhs.SetLength(m);
-                    MatrixMath.Multiply0(rhs.BaseArray, J.BaseArray, tmp1.BaseArray, m, _nsetsposition, 1);
+                    MatrixMath.Multiply0(rhs.BaseArray, J.BaseArray, tmp1.BaseArray, m, n6, 1);
 
                     for (int i = 0; i < m; i++)
                     {
@@ -533,19 +533,19 @@ namespace LanbeDex
 
                     // tmp1 = J' * lambda
 
-                    MatrixMath.Multiply1(tmp1.BaseArray, J.BaseArray, lambda.BaseArray, _nsetsposition, m, 1);
+                    MatrixMath.Multiply1(tmp1.BaseArray, J.BaseArray, lambda.BaseArray, n6, m, 1);
 
                     // add fe
-                    for (int i = 0; i < _nsetsposition; i++)
+                    for (int i = 0; i < n6; i++)
                     {
                         tmp1[i] += fe[i];
                     }
 
                     // vnew = v + stepsize * invM * tmp1
-                    MatrixMath.Multiply0(vnew.BaseArray, invM.BaseArray, tmp1.BaseArray, _nsetsposition, _nsetsposition, 1);
+                    MatrixMath.Multiply0(vnew.BaseArray, invM.BaseArray, tmp1.BaseArray, n6, n6, 1);
                    
 
-                    for (int i = 0; i < _nsetsposition; i++)
+                    for (int i = 0; i < n6; i++)
                     {
                         vnew[i] = v[i] + stepsize * vnew[i];
                     }
@@ -559,9 +559,9 @@ namespace LanbeDex
             }
             else
             {
-                MatrixMath.Multiply0(vnew.BaseArray, invM.BaseArray, fe.BaseArray, _nsetsposition, _nsetsposition, 1);
+                MatrixMath.Multiply0(vnew.BaseArray, invM.BaseArray, fe.BaseArray, n6, n6, 1);
 
-                for (int i = 0; i < _nsetsposition; i++)
+                for (int i = 0; i < n6; i++)
                 {
                     vnew[i] = v[i] + stepsize * vnew[i];
                 }

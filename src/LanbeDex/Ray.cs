@@ -23,9 +23,9 @@ namespace LanbeDex
         /// </summary>
         public void SetInfo(Vector3Class Position, float Length, Vector3Class Direction)
         {
-            float unused;
-            Vector3Class.LengthSq(Direction, out unused);
-            if (Math.Abs(unused - 1.0f) > 0.0001f)
+            float lengthSq;
+            Vector3Class.LengthSq(Direction, out lengthSq);
+            if (Math.Abs(lengthSq - 1.0f) > 0.0001f)
             {
                 throw new Exception("physics logic error uis456zs55");
             }

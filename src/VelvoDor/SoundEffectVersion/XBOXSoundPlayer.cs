@@ -198,15 +198,15 @@ namespace VelvoDor.SoundEffectVersion
 			}
 			if ( SoundFinishedDelegates.Count > 0 )
 			{
-				List<int> playingsounds = new List<int>();
+				List<int> finishedSounds = new List<int>();
 				foreach ( int SoundID in SoundFinishedDelegates.Keys )
 				{
 					if ( !LoadedSounds[SoundID].IsPlaying )
 					{
-						playingsounds.Add( SoundID );
+						finishedSounds.Add( SoundID );
 					}
 				}
-				foreach ( int SoundID in playingsounds )
+				foreach ( int SoundID in finishedSounds )
 				{
 					OnSoundFinished( SoundID );
 				}

@@ -73,17 +73,17 @@ namespace LanbeDex.CollisionGeometries.Trimesh
             if (Contacts.Count > MaxContacts)
             {
                 // find the shallowest contact and remove it.
-                int deep = -1;
+                int shallowest = -1;
                 float d2 = float.MaxValue;
                 for (int i = 0; i < Contacts.Count; i++)
                 {
                     if (Contacts[i].Depth < d2)
                     {
                         d2 = Contacts[i].Depth;
-                        deep = i;
+                        shallowest = i;
                     }
                 }
-                Contacts.RemoveAt(deep);
+                Contacts.RemoveAt(shallowest);
             }
         }
 
