@@ -505,8 +505,7 @@ namespace LanbeDex
 
         internal void Create(string MeshName, MatrixClass InitialOffset, float mass, World PhysicsWorld, PhysicsBodyCreationInfo CreationInfo, EvteLor.Definitions.RenderControllerInterface RenderController)
         {
-            CollisionGeometry Collisions = new Collision_Trimesh(MeshName, InitialOffset, RenderController);
-            Create(new CollisionGeometry[] { Collisions }, mass, PhysicsWorld, CreationInfo);
+            Create(new CollisionGeometry[] { new Collision_Trimesh(MeshName, InitialOffset, RenderController) }, mass, PhysicsWorld, CreationInfo);
         }
         internal void Create(MadPhysicsDefinitions.Primitives.Primitive[] PS, float mass, World PhysicsWorld, PhysicsBodyCreationInfo CreationInfo)
         {

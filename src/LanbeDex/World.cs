@@ -731,7 +731,7 @@ namespace LanbeDex
                         if (c.JointNodes.Count == 1)
                             c.contact.geom.SwitchBodies();
 
-                        OtherBody.Joints.Add((Joint)c);
+                        OtherBody.Joints.Add(c);
                         Added = true;
                     }
                 }
