@@ -60,9 +60,9 @@ namespace GameObjectCollections.LevPath
 
             Node(0).PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.none;
             Node(0).PhysicsBody.ClearAllowedCollision();
-            Node(0).PhysicsBody.AddAllowedCollision(4);
+            Node(0).PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
 
-            Node(0).PhysicsBody.PhysicsType = 7;
+            Node(0).PhysicsBody.PhysicsType = (int)PhysicsTypes.Trigger;
         }
 
         public void GetPathSection(int node, Base3DWrappers.PlaneClass Result)
@@ -87,7 +87,7 @@ namespace GameObjectCollections.LevPath
                 tile.Enabled = true;
                 tile.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.AllowCollidable;
                 tile.PhysicsBody.ClearAllowedCollision();
-                tile.PhysicsBody.AddAllowedCollision(4);
+                tile.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
                 tile.ParentObject = null;
             }
         }

@@ -288,7 +288,7 @@ namespace GameObjectCollections.Level
                     if (((PhysicsTypes)GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType) == PhysicsTypes.Trigger ||
                         ((PhysicsTypes)GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType) == PhysicsTypes.Deadly)
                     {
-                        GameObject.AsPhysicsEntity.PhysicsBody.AddAllowedCollision(4);
+                        GameObject.AsPhysicsEntity.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
                         GameObject.AsPhysicsEntity.PhysicsBody.CollisionMode = CollisionModes.AllowedCollision;
                     }
                 }

@@ -45,7 +45,7 @@ namespace GameObjectCollections.Level
                 {
                     ((GamePhysicsEntity)CollectionNodes[ix - 1].AsEmptyPhysicsVolume).PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.SolidBody;
                     ((GamePhysicsEntity)CollectionNodes[ix - 1].AsEmptyPhysicsVolume).PhysicsBody.ClearAllowedCollision();
-                    ((GamePhysicsEntity)CollectionNodes[ix - 1].AsEmptyPhysicsVolume).PhysicsBody.AddAllowedCollision(4);
+                    ((GamePhysicsEntity)CollectionNodes[ix - 1].AsEmptyPhysicsVolume).PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
                 }
             }
         }

@@ -183,8 +183,8 @@ namespace GameObjectCollections.PowerUp
             Item.PhysicsBody.XZConstraint = tempV;
             Item.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.AllowCollidable | MadPhysicsDefinitions.Bodies.CollisionModes.RaiseNotification;
             Item.PhysicsBody.ClearAllowedCollision();
-            Item.PhysicsBody.AddAllowedCollision(4);
-            Item.PhysicsBody.AddAllowedCollision(-1);
+            Item.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
+            Item.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Default);
 
             if (PM != null)
             {

@@ -278,7 +278,7 @@ namespace GameObjectCollections.Attacks.Bomb
             AttackSphere.Enabled = true;
             AttackSphere.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.OTHER_CONTACT_TEST;
             AttackSphere.PhysicsBody.ClearAllowedCollision();
-            AttackSphere.PhysicsBody.AddAllowedCollision(6);//plane entity
+            AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.DamageSphere);
             AttackSphere.PhysicsBody.PhysicsType = (int)PhysicsTypes.NONE;
 
             if (BlastParticleMachine != null)

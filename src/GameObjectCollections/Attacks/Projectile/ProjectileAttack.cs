@@ -390,7 +390,7 @@ namespace GameObjectCollections.Attacks.Projectile
             
 
             RigidObj.PhysicsBody.ClearAllowedCollision();
-            RigidObj.PhysicsBody.AddAllowedCollision(-1);
+            RigidObj.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Default);
 
             RigidObj.PhysicsBody.OnlyCollideWithVisible = true;
 
@@ -408,9 +408,9 @@ namespace GameObjectCollections.Attacks.Projectile
             AttackSphere.Enabled = true;
             AttackSphere.PhysicsBody.CollisionMode = CollisionModes.RaiseNotification | CollisionModes.AllowCollidable;
             AttackSphere.PhysicsBody.ClearAllowedCollision();
-            AttackSphere.PhysicsBody.AddAllowedCollision(6);
+            AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.DamageSphere);
 
-            AttackSphere.PhysicsBody.PhysicsType = 0;
+            AttackSphere.PhysicsBody.PhysicsType = (int)PhysicsTypes.Attack;
 
             AttackSphere.Connect(RigidObj.GlobalConnectionSphere, AttackSphereOffset);
             AttackSphere.PhysicsBody.OnlyCollideWithVisible = true;
@@ -515,7 +515,7 @@ namespace GameObjectCollections.Attacks.Projectile
 
             if (GameObject.ItemType == GameObjects.GameItemTypes.PhysicsVolume)
             {
-                if (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType != 1)
+                if (GameObject.AsPhysicsEntity.PhysicsBody.PhysicsType != (int)PhysicsTypes.Boundary)
                     return;
             }
             if (PenetrateZombies)

@@ -755,7 +755,7 @@ namespace GameObjectCollections.CharacterController.BossZombie
         {
             GenericSetup();
             CharacterNode.PhysicsBody.ClearAllowedCollision();
-            CharacterNode.PhysicsBody.AddAllowedCollision(-1);
+            CharacterNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Default);
             VomitGun.ConnectGun(CharacterNode);
             FartGun.ConnectGun(CharacterNode);
             BurpGun.ConnectGun(CharacterNode);

@@ -1288,7 +1288,7 @@ namespace GameObjectCollections.CharacterController.MasterMind
         {
             this.GenericSetup();
             this.CharacterNode.PhysicsBody.ClearAllowedCollision();
-            this.CharacterNode.PhysicsBody.AddAllowedCollision(-1);
+            this.CharacterNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Default);
 
             this.BusGun.ConnectGun(this.CharacterNode);
             this.CarGun.ConnectGun(this.CharacterNode);

@@ -98,7 +98,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 													 MadPhysicsDefinitions.Bodies.CollisionModes.CharacterBlock; //BIT 4 NEEDS TO BE SET!!!!!!!!!!!!!
 			ConnectAttackSphere();
 			AttackSphere.PhysicsBody.ClearAllowedCollision();
-			AttackSphere.PhysicsBody.AddAllowedCollision(6);//create plane entity 
+			AttackSphere.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.DamageSphere);
 			AttackSphere.PhysicsBody.PhysicsType = (int)PhysicsTypes.Sim;
 			DestructState = 0;
 			Energy = EnergyLevels[DestructState];
@@ -288,10 +288,10 @@ namespace GameObjectCollections.CharacterController.Zombie {
 				animatingHit = false;
 				CharacterNode.PhysicsBody.ClearAllowedCollision();
 				if (!HasInitialAnimation && IsFlier) {
-					CharacterNode.PhysicsBody.AddAllowedCollision(4);
+					CharacterNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
 				}
 				if (HasInitialAnimation) {
-					CharacterNode.PhysicsBody.AddAllowedCollision(-1);
+					CharacterNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Default);
 					ZombieState = ZombieStates.Initial;
 					Idle.LoadAsBackground(CharacterNode, 0f, true);
 					InitialAnimation.LoadAsForeground(CharacterNode, 0, 0.3f, OnInitialDoneDel, float.MaxValue, true);
@@ -328,7 +328,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 		private void OnInitialDone() {
 			CharacterNode.PhysicsBody.ClearAllowedCollision();
 			if (IsFlier) {
-				CharacterNode.PhysicsBody.AddAllowedCollision(4);
+				CharacterNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
 			}
 			if (InitialParticles != null) {
 				InitialParticles.Enabled = false;
@@ -568,7 +568,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 					CharacterNode.PhysicsBody.ClearAllowedCollision();
 					if (CharacterNode.VisibleCheckResult) {
 						if (!HasInitialAnimation && IsFlier) {
-							CharacterNode.PhysicsBody.AddAllowedCollision(4);
+							CharacterNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
 						}
 						CharacterNode.PhysicsBody.AutoFreeze = false;
 						CharacterNode.PhysicsBody.Frozen = false;
@@ -577,7 +577,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 							CharacterNode.PhysicsBody.AutoFreeze = true;
 							CharacterNode.PhysicsBody.Frozen = true;
 						}
-						CharacterNode.PhysicsBody.AddAllowedCollision(-1);
+						CharacterNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Default);
 					}
 				}
 			}
@@ -941,7 +941,7 @@ namespace GameObjectCollections.CharacterController.Zombie {
 			Revive(Position, true);
 			Opponents = null;
 			CharacterNode.PhysicsBody.ClearAllowedCollision();
-			CharacterNode.PhysicsBody.AddAllowedCollision(-1);
+			CharacterNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Default);
 		}
 		public override void Revive(Vector3Class Position, bool ResetAll) {
 			while (DestructState > 0) {//remove highest state
