@@ -629,7 +629,7 @@ namespace GameObjectCollections.CharacterController.MasterMind
                 }
             }
             if (TargetGun < 0) return;
-            if (TargetGun == 3)
+            if (TargetGun == (int)DaGuns.People)
                 this.FireCount = 1;
             else this.FireCount = 1;
             this.DoFireGun((DaGuns)TargetGun);

@@ -275,7 +275,7 @@ namespace GameObjectCollections.CharacterController.Silence
         Vector3Class pos = Vector3Class.Create();
         Vector3Class vel = Vector3Class.Create();
         Vector2Class Speed = new Vector2Class();
-        string tempstr = "WeaponR";
+        string WeaponConnectionName = "WeaponR";
         bool usespawnpoint = true;
         const float InvincibilityTime = 3;
         const float ShieldInvincibilityTime = 15;
@@ -525,7 +525,7 @@ namespace GameObjectCollections.CharacterController.Silence
             if (GetBomby == null)
                 return;
 
-            CharacterNode.GetConnection(tempstr).GetPosition(pos);
+            CharacterNode.GetConnection(WeaponConnectionName).GetPosition(pos);
             pos.X = CharacterNode.Position.X;
 
             Direction.SetValue(CharacterNode.FacingDirection);
@@ -772,7 +772,7 @@ namespace GameObjectCollections.CharacterController.Silence
             InvincibilityAttackSphere.Connect(CharacterNode.GlobalConnectionSphere, tempM);
 
             if (BonusMode.Current != BonusModes.Suicidal)
-                GameInstance.EventTimer.AddEvent(OnInvincibilityFinishedDel, 3);
+                GameInstance.EventTimer.AddEvent(OnInvincibilityFinishedDel, InvincibilityTime);
             else
                 GameInstance.EventTimer.AddEvent(OnInvincibilityFinishedDel, .5f);
 
