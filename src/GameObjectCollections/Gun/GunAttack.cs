@@ -333,7 +333,7 @@ namespace GameObjectCollections.Gun
                     OverHeatPM.StopEmitting();
                 else if (currentAutoHeat >= 1 && !OverHeatPM.IsEmitting)
                 {
-                    OverHeatPM.Connect(((GameBody)BaseBody).GetConnection(ProjectileConnection), Auto_OverHeatPMOffset);
+                    OverHeatPM.Connect(BaseBody.GetConnection(ProjectileConnection), Auto_OverHeatPMOffset);
                     OverHeatPM.StartEmitting();
                 }
             }

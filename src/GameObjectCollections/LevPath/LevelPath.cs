@@ -83,12 +83,12 @@ namespace GameObjectCollections.LevPath
             {
                 Nodes[0].Enabled = false;
 
-                var tile = Nodes[Nodes.Count - 1];
-                tile.Enabled = true;
-                tile.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.AllowCollidable;
-                tile.PhysicsBody.ClearAllowedCollision();
-                tile.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
-                tile.ParentObject = null;
+                var LastNode = Nodes[Nodes.Count - 1];
+                LastNode.Enabled = true;
+                LastNode.PhysicsBody.CollisionMode = MadPhysicsDefinitions.Bodies.CollisionModes.AllowCollidable;
+                LastNode.PhysicsBody.ClearAllowedCollision();
+                LastNode.PhysicsBody.AddAllowedCollision((int)PhysicsTypes.Character);
+                LastNode.ParentObject = null;
             }
         }
 

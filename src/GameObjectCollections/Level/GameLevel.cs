@@ -340,8 +340,7 @@ namespace GameObjectCollections.Level
                 PreLoadCounter++;
                 try
                 {
-                    int efxI = GameInstance.RenderController.LoadEffect(EvteLor.Definitions.MadShaders.ShaderInfo.DeprShaderMap((EvteLor.Definitions.MadShaders.StandardShaders)efx));
-                    PreLoadedEffects.Add(efxI);
+                    PreLoadedEffects.Add(GameInstance.RenderController.LoadEffect(EvteLor.Definitions.MadShaders.ShaderInfo.DeprShaderMap((EvteLor.Definitions.MadShaders.StandardShaders)efx)));
                 }
                 catch (Exception)
                 {

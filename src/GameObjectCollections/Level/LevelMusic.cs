@@ -119,21 +119,21 @@ namespace GameObjectCollections.Level
             base.OnCollisionBegin(HitBody, GameObject, Info);
             int PlayerIndex = -1;
             //DETECT WHICH PLAYER, then find which body they hit
-            for (int strp = 0; strp < Running_Players.Length; strp++)
+            for (int i = 0; i < Running_Players.Length; i++)
             {
-                if (GameObject.TopLevelParent == Running_Players[strp])
+                if (GameObject.TopLevelParent == Running_Players[i])
                 {
-                    PlayerIndex = strp;
+                    PlayerIndex = i;
                 }
             }
             if (PlayerIndex < 0) { return; }
 
             int MusicSectorIndex = -1;
-            for (int gotr = 0; gotr < CollectionNodes.Length; gotr++)
+            for (int i = 0; i < CollectionNodes.Length; i++)
             {
-                if (HitBody == CollectionNodes[gotr].AsEmptyPhysicsVolume.PhysicsBody)
+                if (HitBody == CollectionNodes[i].AsEmptyPhysicsVolume.PhysicsBody)
                 {
-                    MusicSectorIndex = gotr + 1;
+                    MusicSectorIndex = i + 1;
                     break;
                 }
             }
@@ -159,21 +159,21 @@ namespace GameObjectCollections.Level
             base.OnCollisionEnd(HitBody, GameObject);
             int PlayerIndex = -1;
             //DETECT WHICH PLAYER, then find which body they hit
-            for (int strp = 0; strp < Running_Players.Length; strp++)
+            for (int i = 0; i < Running_Players.Length; i++)
             {
-                if (GameObject.TopLevelParent == Running_Players[strp])
+                if (GameObject.TopLevelParent == Running_Players[i])
                 {
-                    PlayerIndex = strp;
+                    PlayerIndex = i;
                 }
             }
             if (PlayerIndex < 0) { return; }
 
             int MusicSectorIndex = -1;
-            for (int gotr = 0; gotr < CollectionNodes.Length; gotr++)
+            for (int i = 0; i < CollectionNodes.Length; i++)
             {
-                if (HitBody == CollectionNodes[gotr].AsEmptyPhysicsVolume.PhysicsBody)
+                if (HitBody == CollectionNodes[i].AsEmptyPhysicsVolume.PhysicsBody)
                 {
-                    MusicSectorIndex = gotr + 1;
+                    MusicSectorIndex = i + 1;
                     break;
                 }
             }

@@ -5,7 +5,7 @@ using GameObjects;
 
 using Base3DWrappers;
 
-using BasicAttackGameObjects = GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody.GameRigidBody;
+using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
 
 using GameObjectCollections.InteractiveObjects;
 using GameObjectCollections.Gun;
@@ -17,7 +17,7 @@ namespace GameObjectCollections.Turret
 {
     public class GunTurret : GunAttack,SniperLockable
     {
-        public BasicAttackGameObjects GunAccessory { get { return (BasicAttackGameObjects)CollectionNodes[0]; } }
+        public GameRigidBody GunAccessory { get { return (GameRigidBody)CollectionNodes[0]; } }
         public override CollectionTypes CollectionType { get { return CollectionTypes.Turret; } }
        
         
@@ -411,7 +411,7 @@ namespace GameObjectCollections.Turret
             MadPhysicsDefinitions.Bodies.Compound_CreationInfo CSphere = new MadPhysicsDefinitions.Bodies.Compound_CreationInfo(new MadPhysicsDefinitions.Primitives.Primitive[] { new MadPhysicsDefinitions.Primitives.Sphere(1) });
             this.AddObject(new GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume.GameEmptyPhysicsVolume(GameInstance, PhysicsTypes.Entity, GameInstance.PhysicsWorld.PhysicsBodyStorage.LoadCompoundPhysicsBody(CSphere)));
 
-            FireSound = new SoundWrapper(GameInstance, new EntityNameStruct((string)null, (string)null));
+            FireSound = new SoundWrapper(GameInstance, new EntityNameStruct(null, null));
             this.Animate(0.0f);
             Init();
         }

@@ -199,13 +199,11 @@ namespace GameObjectCollections.CharacterController.StateMachine.States
 
             if (Math.Abs(AnalogStick.X) > 0.0001f)
             {
-                float test = AnalogStick.X * MaxMoveSpeed;
+                Character.SetGoalVelocityXZ(AnalogStick.X * MaxMoveSpeed);
 
-                Character.SetGoalVelocityXZ(test);
+                float FacingSign = AnalogStick.X / Math.Abs(AnalogStick.X);
 
-                float lol = AnalogStick.X / Math.Abs(AnalogStick.X);
-
-                facing.SetAs_Multiply(Character.CharacterNode.PhysicsBody.XZConstraint, ref lol);
+                facing.SetAs_Multiply(Character.CharacterNode.PhysicsBody.XZConstraint, ref FacingSign);
                 Character.CharacterNode.SetFacingDirection_AniThread(facing);
             }
 
