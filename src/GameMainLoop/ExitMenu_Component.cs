@@ -71,13 +71,13 @@ namespace GameMainLoop
                 if (MoveAmount > AnaloguStickMin)
                 {
                     ExitMenu.MoveCursor(false);
-                    AnaloguStickTimer = 0.5f;
+                    AnaloguStickTimer = AnalogueStickSampleInterval;
                     AnalogueActive = true;
                 }
-                else if (MoveAmount < -0.3f)
+                else if (MoveAmount < -AnaloguStickMin)
                 {
                     ExitMenu.MoveCursor(true);
-                    AnaloguStickTimer = 0.5f;
+                    AnaloguStickTimer = AnalogueStickSampleInterval;
                     AnalogueActive = true;
                 }
             }

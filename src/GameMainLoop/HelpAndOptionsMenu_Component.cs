@@ -130,14 +130,14 @@ namespace GameMainLoop
                 {
                     HelpAndOptionsMenu.MoveCursor(false);
                     MenuRumbleSet(ControllerIndex);
-                    AnaloguStickTimer = 0.5f;
+                    AnaloguStickTimer = AnalogueStickSampleInterval;
                     AnalogueActive = true;
                 }
-                else if (Scale < -0.3f)
+                else if (Scale < -AnaloguStickMin)
                 {
                     HelpAndOptionsMenu.MoveCursor(true);
                     MenuRumbleSet(ControllerIndex);
-                    AnaloguStickTimer = 0.5f;
+                    AnaloguStickTimer = AnalogueStickSampleInterval;
                     AnalogueActive = true;
                 }
             }

@@ -201,17 +201,17 @@ namespace GameMainLoop
 					this.PauseMenu.MoveCursor(false);
 					MenuRumbleSet(ControllerIndex);
 
-					AnaloguStickTimer	=	0.5f;
+					AnaloguStickTimer	=	AnalogueStickSampleInterval;
 					AnalogueActive		=	true;
 
 				}
 				else
-					if(	AnaloguStickPCT < -0.3f )
+					if(	AnaloguStickPCT < -AnaloguStickMin )
 				{
 					this.PauseMenu.MoveCursor(true);
 					MenuRumbleSet(ControllerIndex);
 
-					AnaloguStickTimer	=	0.5f;
+					AnaloguStickTimer	=	AnalogueStickSampleInterval;
 					AnalogueActive		=	true;
 				}
 
@@ -260,7 +260,7 @@ namespace GameMainLoop
             if ((this.PausingController >= 0)
             &&  (ControllerIndex != this.PausingController))
             {
-                if (Button == default(MadButtons)) { this.PausingController = -1; }
+                if (Button == MadButtons.Start) { this.PausingController = -1; }
                 return;
             }
 

@@ -130,13 +130,13 @@ namespace GameMainLoop
                 if (Stick > AnaloguStickMin)
                 {
                     LevelSelectionMenu.MoveCursor(false);
-                    AnaloguStickTimer = 0.5f;
+                    AnaloguStickTimer = AnalogueStickSampleInterval;
                     AnalogueActive = true;
                 }
-                else if (Stick < -0.3f)
+                else if (Stick < -AnaloguStickMin)
                 {
                     LevelSelectionMenu.MoveCursor(true);
-                    AnaloguStickTimer = 0.5f;
+                    AnaloguStickTimer = AnalogueStickSampleInterval;
                     AnalogueActive = true;
                 }
             }
