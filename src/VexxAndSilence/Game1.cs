@@ -224,8 +224,7 @@ namespace VexxAndSilence
 
         private float GetElapsedTime(double Current, double Last)
         {
-            float Answer = (float)(Current - Last);
-            return Math.Min(MainLoop.MaxTimeStep, Answer);
+            return Math.Min(MainLoop.MaxTimeStep, (float)(Current - Last));
         }
 
         public void AchievementReached(GameObjects.Achievements Achievement)
@@ -899,7 +898,7 @@ namespace VexxAndSilence
                         if (Render2PPS < 60)
                             Render = "*";
 
-                        float XCoordinateStatsMaxTimePerLoadTime = Math.Max(0f, Utilities.TimeProbe.Seconds("TotalLoadTime"));
+                        float TotalLoadTime = Math.Max(0f, Utilities.TimeProbe.Seconds("TotalLoadTime"));
 
                         if (format_str == null)
                         {
@@ -913,7 +912,7 @@ namespace VexxAndSilence
                             Update, UpdatePPS, AnimatePPS, PhysicsPPS,
                             Update2, Update2PPS,
                             Update3, Update3PPS,
-                            Render, Render2PPS, RenderPPS, XCoordinateStatsMaxTimePerLoadTime);
+                            Render, Render2PPS, RenderPPS, TotalLoadTime);
                     }
                     else
                     {

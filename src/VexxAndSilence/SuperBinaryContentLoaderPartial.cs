@@ -130,8 +130,7 @@ namespace VexxAndSilence
             {
                 filename = LanguageTextureMap[filename.ToLower()];
             }
-            T ret = ContentManagerStack[0].Load<T>(filename);
-            return ret;
+            return ContentManagerStack[0].Load<T>(filename);
         }
 
         #endregion
@@ -228,8 +227,7 @@ namespace VexxAndSilence
         public override T Load<T>(string assetName)
         {
             // the game names its assets from the working folder, the root included
-            T Res = ReadAsset<T>(System.IO.Path.GetRelativePath(RootDirectory, assetName), null);
-            return Res;
+            return ReadAsset<T>(System.IO.Path.GetRelativePath(RootDirectory, assetName), null);
         }
     }
 }
