@@ -327,8 +327,10 @@ namespace VexxAndSilence.Tests
                 MainLoopComponent.Running_Players[0].BaseScore = 7000;
                 MainLoopComponent.PlayerLives[0] = -1;
             });
-            StepUntil(() => !MainLoopComponent.Running_Players[0].Enabled);
-            Assert.Equal(7000, Save.SurvivalHighScores[Level].Value);
+            // the update thread runs beside the test's frames: player 1 has died out once her controller no longer maps
+            // to her, which the game does after her score's check
+            StepUntil(() => MainLoopComponent.ControllerPlayerMap[0] < 0 && Save.SurvivalHighScores[Level].Value == 7000);
+            Assert.False(MainLoopComponent.Running_Players[0].Enabled);
 
             BetweenSteps(() =>
             {
