@@ -340,10 +340,13 @@ namespace VexxAndSilence.Tests
             StepUntilAt<HighScores_Component>();
             Assert.Equal(8000, Save.SurvivalHighScores[Level].Value);
 
-            // then the death menu, whose No leads to the start menu
+            // then the death menu, whose No leads to the start menu; a screen's Begin has run once the update thread
+            // lets go of the render lock that it switches screens under
+            BetweenSteps(() => { });
             StepUntil(() => Get<int>(Current, "CurrentSlideOn") < 0);
             Press(MadButtons.B);
             StepUntilAt<DeathMenu_Component>();
+            BetweenSteps(() => { });
             StepUntil(() => Get<float>(Current, "PreMenuTimer") <= 0);
             Choose("DeathMenu", "No");
             StepUntilAt<StartMenu_Component>();
