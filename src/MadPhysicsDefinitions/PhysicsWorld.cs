@@ -10,8 +10,8 @@ namespace MadPhysicsDefinitions
 {
     /// <summary>
     /// The physics world as the game sees it. An engine overrides it; the game steps it through ManualUpdate
-    /// (or, when made with UseUpdateThread, it steps itself on a thread of its own) in fixed steps of
-    /// 1 / UpdatesPerSecond seconds.
+    /// (or, when made with UseUpdateThread, it steps itself on a thread of its own from the game's first
+    /// ManualUpdate on) in fixed steps of 1 / UpdatesPerSecond seconds.
     /// </summary>
     public abstract class PhysicsWorld
     {
@@ -34,7 +34,6 @@ namespace MadPhysicsDefinitions
             {
                 UpdateThread = new Thread(UpdateThreadLoop);
                 UpdateThread.IsBackground = true;
-                UpdateThread.Start();
             }
         }
 
@@ -58,7 +57,11 @@ namespace MadPhysicsDefinitions
         public void ManualUpdate(float SecondsElapsed)
         {
             if (UseUpdateThread)
+            {
+                if (!UpdateThread.IsAlive)
+                    UpdateThread.Start();
                 return;
+            }
             float Step = 1f / UpdatesPerSecond;
             UpdateTimer += SecondsElapsed;
             while (UpdateTimer >= Step)

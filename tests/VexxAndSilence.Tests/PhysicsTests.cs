@@ -56,9 +56,9 @@ namespace VexxAndSilence.Tests
         /// <summary>
         /// The world as Game1 makes it, loaded as a level loads it with a 100-wide world and the given bodies.
         /// </summary>
-        private static LanbeDex.World CreateWorld()
+        private static LanbeDex.World CreateWorld(bool UseUpdateThread = false)
         {
-            LanbeDex.World World = new LanbeDex.World(60, false);
+            LanbeDex.World World = new LanbeDex.World(60, UseUpdateThread);
             ((PhysicsWorld)World).Initialize(Vector3Class.Create(0, 0, 0), Vector3Class.Create(0, 0, 0),
                 new Dictionary<string, PhysicsMaterialPropertiesClass>(), DispatchProxy.Create<RenderControllerInterface, MeshServer>());
             World.BeginLoading(false);
@@ -107,6 +107,22 @@ namespace VexxAndSilence.Tests
             Ball.Position = Vector3Class.Create(0, 10, 0);
             States = Run(World, 1);
             Assert.Equal(new[] { SynchronizedCollisionStates.End }, States);
+        }
+
+        [Fact]
+        public void AWorldThatStepsItselfStartsAtTheGamesFirstStepOnceItIsBuilt()
+        {
+            // its thread stepped the world from the base constructor on, before World was built: a NullReferenceException took the process down
+            LanbeDex.World World = CreateWorld(true);
+            PhysicsBody Ball = AddBody(World, new Sphere(0.5f), 1, 3);
+            World.EndLoading(false);
+            System.Threading.Thread.Sleep(100);
+            Assert.Equal(3f, Ball.Position.Y);
+
+            World.ManualUpdate(0);
+            for (int i = 0; i < 100 && Ball.Position.Y == 3f; i++)
+                System.Threading.Thread.Sleep(10);
+            Assert.True(Ball.Position.Y < 3f);
         }
 
         [Fact]
